@@ -1,0 +1,253 @@
+// Stand-in for the Unity engine's Component, Behaviour, MonoBehaviour and ScriptableObject: lifecycle messages, coroutines and Invoke.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public partial class Component : Object
+    {
+        internal GameObject gameObjectRef;
+        internal bool awoken, enabledState, started;
+        internal readonly int creationOrder = ++creationCounter;
+        static int creationCounter;
+
+        public GameObject gameObject { get => gameObjectRef; internal set => gameObjectRef = value; }
+        public Transform transform => gameObjectRef?.transform;
+        public override string name { get => gameObjectRef != null ? gameObjectRef.name : base.name; set { if (gameObjectRef != null) gameObjectRef.name = value; else base.name = value; } }
+        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
+        public bool CompareTag(string tag) => gameObject.CompareTag(tag);
+
+        // Called once a frame after LateUpdate for a component on an active object (enabled, for a Behaviour).
+        protected internal virtual void HostAdvance(float dt) { }
+
+        internal virtual bool HostWantsEnabled => true;
+
+        // Brings the component to the state its object's activation asks for: Awake once, then OnEnable/OnDisable.
+        internal void HostSync()
+        {
+            if (destroyed || gameObjectRef == null) return;
+            bool goActive = gameObjectRef.activeInHierarchy;
+            if (goActive && !awoken)
+            {
+                awoken = true;
+                Messages.Call(this, "Awake");
+                if (destroyed) return;
+            }
+            bool want = goActive && awoken && HostWantsEnabled;
+            if (want != enabledState)
+            {
+                enabledState = want;
+                Messages.Call(this, want ? "OnEnable" : "OnDisable");
+            }
+            if (!goActive && this is MonoBehaviour mb) mb.StopAllCoroutines();
+        }
+
+        internal void HostDestroyComponent(bool wasActive)
+        {
+            if (destroyed) return;
+            if (enabledState) { enabledState = false; Messages.Call(this, "OnDisable"); }
+            if (this is MonoBehaviour mb) { mb.StopAllCoroutines(); mb.CancelInvoke(); }
+            if (awoken) Messages.Call(this, "OnDestroy");
+            if (!(this is Transform)) gameObjectRef?.components.Remove(this);
+            base.DestroyNow();
+        }
+
+        internal override void DestroyNow()
+        {
+            if (this is Transform) { Debug.LogError("Destroying the Transform is not allowed; destroy the GameObject instead."); return; }
+            HostDestroyComponent(gameObjectRef != null && gameObjectRef.activeInHierarchy);
+        }
+
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
+        public Component GetComponent(Type type) => gameObject.GetComponent(type);
+        public Component GetComponent(string type) => gameObject.GetComponent(type);
+        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
+        public bool TryGetComponent(Type type, out Component component) => gameObject.TryGetComponent(type, out component);
+        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
+        public Component[] GetComponents(Type type) => gameObject.GetComponents(type);
+        public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
+        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
+        public Component GetComponentInChildren(Type type) => gameObject.GetComponentInChildren(type);
+        public Component GetComponentInChildren(Type type, bool includeInactive) => gameObject.GetComponentInChildren(type, includeInactive);
+        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(List<T> results) => gameObject.GetComponentsInChildren(results);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInChildren(includeInactive, results);
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => gameObject.GetComponentsInChildren(type, includeInactive);
+        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
+        public T GetComponentInParent<T>(bool includeInactive) => gameObject.GetComponentInParent<T>(includeInactive);
+        public Component GetComponentInParent(Type type) => gameObject.GetComponentInParent(type);
+        public T[] GetComponentsInParent<T>() => gameObject.GetComponentsInParent<T>();
+        public T[] GetComponentsInParent<T>(bool includeInactive) => gameObject.GetComponentsInParent<T>(includeInactive);
+        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInParent(includeInactive, results);
+
+        public void SendMessage(string methodName) => gameObject.SendMessage(methodName);
+        public void SendMessage(string methodName, object value) => gameObject.SendMessage(methodName, value);
+        public void SendMessage(string methodName, SendMessageOptions options) => gameObject.SendMessage(methodName, options);
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => gameObject.SendMessage(methodName, value, options);
+        public void BroadcastMessage(string methodName) => gameObject.BroadcastMessage(methodName);
+        public void BroadcastMessage(string methodName, object parameter) => gameObject.BroadcastMessage(methodName, parameter);
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => gameObject.BroadcastMessage(methodName, options);
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => gameObject.BroadcastMessage(methodName, parameter, options);
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.SendMessageUpwards(methodName, value, options);
+    }
+
+    public partial class Behaviour : Component
+    {
+        bool enabledValue = true;
+        public bool enabled
+        {
+            get => enabledValue;
+            set { if (enabledValue == value) return; enabledValue = value; HostSync(); }
+        }
+        public bool isActiveAndEnabled => !destroyed && enabledState;
+        internal override bool HostWantsEnabled => enabledValue;
+    }
+
+    public partial class MonoBehaviour : Behaviour
+    {
+        internal readonly List<Coroutine> coroutines = new List<Coroutine>();
+
+        public bool useGUILayout { get; set; } = true;
+        public static void print(object message) => Debug.Log(message);
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null) throw new NullReferenceException("routine is null");
+            if (gameObject == null || !gameObject.activeInHierarchy)
+            {
+                Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!");
+                return null;
+            }
+            var co = new Coroutine(this, routine);
+            coroutines.Add(co);
+            co.Advance();
+            return co;
+        }
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            var result = value == null ? Messages.Invoke(this, methodName) : Messages.Invoke(this, methodName, value);
+            if (result is IEnumerator e)
+            {
+                var co = StartCoroutine(e);
+                if (co != null) co.methodName = methodName;
+                return co;
+            }
+            return null;
+        }
+        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
+        public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines.ToList()) if (c.root == routine) c.Stop(); }
+        public void StopCoroutine(string methodName) { foreach (var c in coroutines.ToList()) if (c.methodName == methodName) c.Stop(); }
+        public void StopAllCoroutines() { foreach (var c in coroutines.ToList()) c.Stop(); }
+
+        public void Invoke(string methodName, float time) => InvokeSchedule.Add(this, methodName, time, -1f);
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => InvokeSchedule.Add(this, methodName, time, repeatRate);
+        public void CancelInvoke() => InvokeSchedule.Cancel(this, null);
+        public void CancelInvoke(string methodName) => InvokeSchedule.Cancel(this, methodName);
+        public bool IsInvoking() => InvokeSchedule.Has(this, null);
+        public bool IsInvoking(string methodName) => InvokeSchedule.Has(this, methodName);
+    }
+
+    public partial class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Serializer.FillDefaults(so);
+            Messages.Call(so, "Awake");
+            Messages.Call(so, "OnEnable");
+            return so;
+        }
+        public void SetDirty() { }
+    }
+
+    // Finds and calls message methods by name on a class and its bases, whatever their access.
+    internal static class Messages
+    {
+        static readonly Dictionary<(Type, string), MethodInfo[]> cache = new Dictionary<(Type, string), MethodInfo[]>();
+
+        internal static MethodInfo[] Find(Type type, string name)
+        {
+            if (cache.TryGetValue((type, name), out var found)) return found;
+            var list = new List<MethodInfo>();
+            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+                list.AddRange(t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(m => m.Name == name && !m.IsGenericMethodDefinition && !m.IsAbstract && !list.Any(o => o.GetBaseDefinition() == m.GetBaseDefinition())));
+            return cache[(type, name)] = list.ToArray();
+        }
+
+        // A lifecycle message with no argument; returns whether the target has it.
+        internal static bool Call(object target, string name)
+        {
+            var m = Find(target.GetType(), name).FirstOrDefault(x => x.GetParameters().Length == 0);
+            if (m == null) return false;
+            Run(target, m, Array.Empty<object>());
+            return true;
+        }
+
+        // A message with one optional argument, as SendMessage delivers it.
+        internal static bool Send(object target, string name, object arg)
+        {
+            var methods = Find(target.GetType(), name);
+            var m = methods.FirstOrDefault(x => x.GetParameters().Length == 1 && (arg == null ? !x.GetParameters()[0].ParameterType.IsValueType : x.GetParameters()[0].ParameterType.IsInstanceOfType(arg)))
+                    ?? methods.FirstOrDefault(x => x.GetParameters().Length == 0);
+            if (m == null) return false;
+            Run(target, m, m.GetParameters().Length == 0 ? Array.Empty<object>() : new[] { arg });
+            return true;
+        }
+
+        internal static object Invoke(object target, string name, params object[] args)
+        {
+            var m = Find(target.GetType(), name).FirstOrDefault(x => x.GetParameters().Length == args.Length);
+            if (m == null) { Debug.LogError($"Trying to Invoke method: {target.GetType().Name}.{name} couldn't be called."); return null; }
+            return Run(target, m, args, false);
+        }
+
+        static object Run(object target, MethodInfo m, object[] args, bool startCoroutine = true)
+        {
+            try
+            {
+                var result = m.Invoke(target, args);
+                if (startCoroutine && result is IEnumerator e && target is MonoBehaviour mb && mb.gameObject != null && mb.gameObject.activeInHierarchy)
+                    mb.StartCoroutine(e);
+                return result;
+            }
+            catch (TargetInvocationException ex)
+            {
+                Debug.LogException(ex.InnerException ?? ex);
+                return null;
+            }
+        }
+    }
+
+    // The pending Invoke and InvokeRepeating calls of all behaviours.
+    internal static class InvokeSchedule
+    {
+        class Entry { public MonoBehaviour target; public string method; public float due; public float repeat; }
+        static readonly List<Entry> entries = new List<Entry>();
+
+        internal static void Add(MonoBehaviour target, string method, float time, float repeat) =>
+            entries.Add(new Entry { target = target, method = method, due = Time.time + Mathf.Max(0f, time), repeat = repeat });
+        internal static void Cancel(MonoBehaviour target, string method) => entries.RemoveAll(e => e.target == (object)target && (method == null || e.method == method));
+        internal static bool Has(MonoBehaviour target, string method) => entries.Any(e => e.target == (object)target && (method == null || e.method == method));
+        internal static void Clear() => entries.Clear();
+
+        internal static void RunDue()
+        {
+            foreach (var e in entries.Where(e => e.due <= Time.time + 1e-6f).OrderBy(e => e.due).ToList())
+            {
+                if (!entries.Contains(e)) continue;
+                if (Object.IsNull(e.target)) { entries.Remove(e); continue; }
+                if (!e.target.gameObject.activeInHierarchy) continue;
+                if (e.repeat > 0f) e.due += e.repeat; else entries.Remove(e);
+                Messages.Invoke(e.target, e.method);
+            }
+        }
+    }
+}
