@@ -1,5 +1,4 @@
 using UnityEngine;
-using TalveVex.Fungus.UI;
 
 /// <summary>
 /// Fungus UI Template Manager の DialogPosition から Invoke する用の

@@ -14,7 +14,7 @@ public class GlobalHandResetManager : MonoBehaviour
 
     [Header("Chained Actions (e.g., Teleport)")]
     [Tooltip("手放し処理の直後に実行される後続イベント。テレポート処理を行うメソッドなどを登録します。")]
-    [SerializeField] private UnityEvent<TeleportTargetData> _onPostResetTeleport = new UnityEvent<TeleportTargetData>();
+    [SerializeField] private UnityEvent<TeleportTarget> _onPostResetTeleport = new UnityEvent<TeleportTarget>();
 
     private void Awake()
     {
@@ -41,7 +41,7 @@ public class GlobalHandResetManager : MonoBehaviour
     /// 引数に渡された targetData を後続イベント（_onPostResetTeleport）へ受け渡します。
     /// </summary>
     /// <param name="targetData">テレポート移動の指示データ</param>
-    public void ExecuteResetAndTeleport(TeleportTargetData targetData)
+    public void ExecuteResetAndTeleport(TeleportTarget targetData)
     {
         // 1. まず手放し処理を実行
         _onHandResetRequested?.Invoke();

@@ -6,7 +6,7 @@ public class RandomVibrationLoop : MonoBehaviour
 {
     [Header("Target Controller")]
     [Tooltip("操作対象の AnimatorVibrationPreset コンポーネント")]
-    [SerializeField] private AnimatorVibrationPreset targetVibrator = null;
+    [SerializeField] private AnimatorVibrationManager targetVibrator = null;
 
     [Header("Vibration Loop Settings")]
     [Tooltip("複数のループパターンのリスト")]
@@ -181,7 +181,7 @@ public class RandomVibrationLoop : MonoBehaviour
                 yield return null;
             }
 
-            // The preset index is passed on unchecked; its range is up to AnimatorVibrationPreset.
+            // The preset index is passed on unchecked; its range is up to AnimatorVibrationManager.
             targetVibrator.VibrateByIndex(presetIndex);
         }
     }

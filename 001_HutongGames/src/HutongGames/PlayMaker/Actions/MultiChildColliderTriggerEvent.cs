@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 using HutongGames.PlayMaker;
 
 namespace HutongGames.PlayMaker.Actions

@@ -1,0 +1,20 @@
+using System;
+using StandIn;
+using UnityEngine;
+
+// Builds objects as a scene file would: the component is added to an inactive object, its
+// Inspector fields are set, then the object is activated (Awake, OnEnable).
+static class Scene
+{
+    public static T Add<T>(Action<T> setup = null, string name = null) where T : Component
+    {
+        var go = new GameObject(name ?? typeof(T).Name);
+        go.SetActive(false);
+        var c = go.AddComponent<T>();
+        setup?.Invoke(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    public static void Set(object target, string field, object value) => Host.Set(target, field, value);
+}
