@@ -1,0 +1,77 @@
+// Stand-in for the Unity engine's colliders (Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider): world bounds from shape and transform; contacts are found in the fixed step (see PhysicsContacts).
+namespace UnityEngine
+{
+    public class Collider : Component
+    {
+        bool on = true;
+
+        public bool enabled
+        {
+            get => on;
+            set { if (on == value) return; on = value; if (!value) PhysicsContacts.Drop(this); }
+        }
+        public bool isTrigger { get; set; }
+
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+
+        // The shape's box in the collider's own space.
+        internal virtual Bounds LocalBox => new Bounds(Vector3.zero, Vector3.zero);
+        internal virtual Bounds WorldBounds => BoundsUtil.ToWorld(transform, LocalBox);
+
+        public Bounds bounds => on && gameObject.activeInHierarchy ? WorldBounds : new Bounds(Vector3.zero, Vector3.zero);
+
+        // Plain: the closest point on the world bounds (the point itself when inside).
+        public Vector3 ClosestPoint(Vector3 position) => WorldBounds.ClosestPoint(position);
+
+        internal bool Live => this != null && on && gameObject.activeInHierarchy;
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+        internal override Bounds LocalBox => new Bounds(center, size);
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        internal override Bounds LocalBox => new Bounds(center, Vector3.one * (radius * 2f));
+
+        // A sphere stays round under rotation: the largest scale axis sets its world radius.
+        internal override Bounds WorldBounds
+        {
+            get
+            {
+                Vector3 s = transform.lossyScale;
+                float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
+                return new Bounds(transform.TransformPoint(center), Vector3.one * (r * 2f));
+            }
+        }
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2f;
+        public int direction { get; set; } = 1;
+
+        internal override Bounds LocalBox
+        {
+            get
+            {
+                var size = Vector3.one * (radius * 2f);
+                size[direction] = Mathf.Max(height, radius * 2f);
+                return new Bounds(center, size);
+            }
+        }
+    }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        internal override Bounds LocalBox => sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for the Unity engine's AsyncOperation: a scene load that completes on a later frame; a coroutine can yield it.
+using System;
+
+namespace UnityEngine
+{
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone { get; private set; }
+        public float progress { get; internal set; }
+        public bool allowSceneActivation { get; set; } = true;
+
+        public event Action<AsyncOperation> completed
+        {
+            add { if (isDone) value?.Invoke(this); else done += value; }
+            remove => done -= value;
+        }
+        Action<AsyncOperation> done;
+
+        internal override bool HostKeepWaiting() => !isDone;
+
+        internal void Complete()
+        {
+            isDone = true;
+            progress = 1f;
+            done?.Invoke(this);
+        }
+    }
+}
