@@ -5,11 +5,8 @@ namespace UnityEngine
     {
         bool on = true;
 
-        public bool enabled
-        {
-            get => on;
-            set { if (on == value) return; on = value; if (!value) PhysicsContacts.Drop(this); }
-        }
+        // A collider turned off leaves its contacts at the next fixed step (Exit messages).
+        public bool enabled { get => on; set => on = value; }
         public bool isTrigger { get; set; }
 
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();

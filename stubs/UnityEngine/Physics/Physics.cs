@@ -54,9 +54,6 @@ namespace UnityEngine
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Fill(OverlapSphere(position, radius, layerMask, queryTriggerInteraction), results);
 
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
-
         // The oriented box is taken by its world bounds.
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
@@ -82,14 +79,8 @@ namespace UnityEngine
             return n;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
-
+        // Nearest collider whose world bounds the ray enters within maxDistance.
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => SphereCast(origin, 0f, direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-
-        // Nearest collider whose bounds, grown by the radius, the ray enters within maxDistance.
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             hitInfo = default;
             if (direction.sqrMagnitude < 1e-12f) return false;
@@ -97,12 +88,10 @@ namespace UnityEngine
             float best = float.PositiveInfinity;
             foreach (var c in Candidates(layerMask, queryTriggerInteraction))
             {
-                var b = c.bounds;
-                b.Expand(radius * 2f);
-                float t = BoundsUtil.RayEnter(b, origin, dir, out var n);
+                float t = BoundsUtil.RayEnter(c.bounds, origin, dir, out var n);
                 if (t < 0f || t > maxDistance || t >= best) continue;
                 best = t;
-                hitInfo = new RaycastHit { hitCollider = c, distance = t, normal = n, point = origin + dir * t - n * radius };
+                hitInfo = new RaycastHit { hitCollider = c, distance = t, normal = n, point = origin + dir * t };
             }
             return hitInfo.collider != null;
         }

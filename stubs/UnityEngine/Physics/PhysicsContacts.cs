@@ -64,20 +64,6 @@ namespace UnityEngine
             foreach (var c in stay) Report(c, "Stay");
         }
 
-        // A collider turned off leaves its contacts at once (OnTriggerExit/OnCollisionExit).
-        internal static void Drop(Collider col)
-        {
-            var gone = new List<(int, int)>();
-            foreach (var kv in current)
-                if (kv.Value.a == (object)col || kv.Value.b == (object)col) gone.Add(kv.Key);
-            foreach (var k in gone)
-            {
-                var c = current[k];
-                current.Remove(k);
-                Report(c, "Exit");
-            }
-        }
-
         static void Report(Contact c, string phase)
         {
             if (c.trigger)
@@ -87,27 +73,9 @@ namespace UnityEngine
             }
             else
             {
-                var points = phase == "Exit" ? new ContactPoint[0] : Points(c.a, c.b);
-                Send(c.a, "OnCollision" + phase, new Collision(c.a, c.b, points));
-                Send(c.b, "OnCollision" + phase, new Collision(c.b, c.a, Flip(points)));
+                Send(c.a, "OnCollision" + phase, new Collision(c.b));
+                Send(c.b, "OnCollision" + phase, new Collision(c.a));
             }
-        }
-
-        // One contact at the middle of the overlap, its normal pointing from the other side to this one.
-        static ContactPoint[] Points(Collider self, Collider other)
-        {
-            Bounds a = self.bounds, b = other.bounds;
-            var min = Vector3.Max(a.min, b.min);
-            var max = Vector3.Min(a.max, b.max);
-            var n = a.center - b.center;
-            return new[] { new ContactPoint { p = (min + max) * 0.5f, n = n.sqrMagnitude > 0f ? n.normalized : Vector3.up, self = self, other = other } };
-        }
-
-        static ContactPoint[] Flip(ContactPoint[] pts)
-        {
-            var r = new ContactPoint[pts.Length];
-            for (int i = 0; i < pts.Length; i++) r[i] = new ContactPoint { p = pts[i].p, n = -pts[i].n, self = pts[i].other, other = pts[i].self };
-            return r;
         }
 
         // To the collider's object, and to its Rigidbody's object when that is a parent.

@@ -8,10 +8,9 @@ namespace UnityEngine
     {
         Vector3 vel, angVel;
         Vector3? com;
-        bool sleeping;
 
-        public Vector3 velocity { get => vel; set { vel = value; sleeping = false; } }
-        public Vector3 angularVelocity { get => angVel; set { angVel = value; sleeping = false; } }
+        public Vector3 velocity { get => vel; set { vel = value; } }
+        public Vector3 angularVelocity { get => angVel; set { angVel = value; } }
         public bool isKinematic { get; set; }
         public bool useGravity { get; set; } = true;
         public float mass { get; set; } = 1f;
@@ -24,8 +23,8 @@ namespace UnityEngine
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
-        public void MovePosition(Vector3 position) { transform.position = position; sleeping = false; }
-        public void MoveRotation(Quaternion rot) { transform.rotation = rot; sleeping = false; }
+        public void MovePosition(Vector3 position) { transform.position = position; }
+        public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
 
         // Unless set, the centre of the attached colliders' bounds, in local space.
         public Vector3 centerOfMass
@@ -49,8 +48,6 @@ namespace UnityEngine
         public Vector3 GetPointVelocity(Vector3 worldPoint) => vel + Vector3.Cross(angVel, worldPoint - worldCenterOfMass);
 
         // Like PhysX, a body put to sleep stops.
-        public void Sleep() { sleeping = true; vel = Vector3.zero; angVel = Vector3.zero; }
-        public void WakeUp() => sleeping = false;
-        public bool IsSleeping() => sleeping;
+        public void Sleep() { vel = Vector3.zero; angVel = Vector3.zero; }
     }
 }

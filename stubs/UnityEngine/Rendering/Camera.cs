@@ -2,7 +2,6 @@
 namespace UnityEngine
 {
     public enum StereoTargetEyeMask { None = 0, Left = 1, Right = 2, Both = 3 }
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
 
     public class Camera : Behaviour
     {
@@ -18,8 +17,6 @@ namespace UnityEngine
 
         public float fieldOfView { get; set; } = 60f;
         public bool orthographic { get; set; }
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public RenderTexture targetTexture { get; set; }
         public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;
 
@@ -29,9 +26,6 @@ namespace UnityEngine
 
     public class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
         public float intensity { get; set; } = 1f;
-        public Color color { get; set; } = Color.white;
-        public float range { get; set; } = 10f;
     }
 }

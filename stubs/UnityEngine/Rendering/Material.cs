@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's Material: stores floats, ints, colors, vectors, textures and keywords by name or property id. Nothing draws.
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -28,9 +27,6 @@ namespace UnityEngine
 
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public bool HasProperty(int nameID) => store.Has(nameID) || (shader != null && shader.HasPropertyName(Shader.NameOfID(nameID)));
-        public bool HasFloat(string name) => HasProperty(name);
-        public bool HasColor(string name) => HasProperty(name);
-        public bool HasTexture(string name) => HasProperty(name);
 
         public float GetFloat(string name) => store.GetFloat(Shader.PropertyToID(name));
         public float GetFloat(int nameID) => store.GetFloat(nameID);
@@ -40,44 +36,26 @@ namespace UnityEngine
         public int GetInt(int nameID) => store.GetInt(nameID);
         public void SetInt(string name, int value) => store.SetInt(Shader.PropertyToID(name), value);
         public void SetInt(int nameID, int value) => store.SetInt(nameID, value);
-        public int GetInteger(string name) => GetInt(name);
-        public int GetInteger(int nameID) => GetInt(nameID);
-        public void SetInteger(string name, int value) => SetInt(name, value);
-        public void SetInteger(int nameID, int value) => SetInt(nameID, value);
         public Color GetColor(string name) => store.GetColor(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => store.GetColor(nameID);
         public void SetColor(string name, Color value) => store.SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => store.SetColor(nameID, value);
-        public Vector4 GetVector(string name) => store.GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => store.GetVector(nameID);
-        public void SetVector(string name, Vector4 value) => store.SetVector(Shader.PropertyToID(name), value);
-        public void SetVector(int nameID, Vector4 value) => store.SetVector(nameID, value);
         public Texture GetTexture(string name) => store.GetTexture(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => store.GetTexture(nameID);
         public void SetTexture(string name, Texture value) => store.SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => store.SetTexture(nameID, value);
 
-        public string[] shaderKeywords { get => keywords.ToArray(); set { keywords.Clear(); if (value != null) keywords.AddRange(value.Distinct()); } }
         public void EnableKeyword(string keyword) { if (!keywords.Contains(keyword)) keywords.Add(keyword); }
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
-        public void CopyPropertiesFromMaterial(Material mat)
-        {
-            store.CopyFrom(mat.store);
-            keywords.Clear();
-            keywords.AddRange(mat.keywords);
-        }
     }
 
     public sealed class MaterialPropertyBlock
     {
         internal readonly PropertyStore store = new PropertyStore();
 
-        public bool isEmpty => store.IsEmpty;
         public void Clear() => store.Clear();
-        public bool HasProperty(string name) => store.Has(Shader.PropertyToID(name));
-        public bool HasProperty(int nameID) => store.Has(nameID);
         public float GetFloat(string name) => store.GetFloat(Shader.PropertyToID(name));
         public float GetFloat(int nameID) => store.GetFloat(nameID);
         public void SetFloat(string name, float value) => store.SetFloat(Shader.PropertyToID(name), value);
@@ -90,10 +68,6 @@ namespace UnityEngine
         public Color GetColor(int nameID) => store.GetColor(nameID);
         public void SetColor(string name, Color value) => store.SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => store.SetColor(nameID, value);
-        public Vector4 GetVector(string name) => store.GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => store.GetVector(nameID);
-        public void SetVector(string name, Vector4 value) => store.SetVector(Shader.PropertyToID(name), value);
-        public void SetVector(int nameID, Vector4 value) => store.SetVector(nameID, value);
         public Texture GetTexture(string name) => store.GetTexture(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => store.GetTexture(nameID);
         public void SetTexture(string name, Texture value) => store.SetTexture(Shader.PropertyToID(name), value);

@@ -11,7 +11,6 @@ namespace UnityEngine
 
         public bool enabled { get; set; } = true;
         public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public int sortingOrder { get; set; }
 
         // Bounds in the renderer's own space; MeshRenderer takes them from its MeshFilter's mesh.
@@ -44,12 +43,6 @@ namespace UnityEngine
         {
             get => shared.Length > 0 ? Instance(0) : null;
             set { sharedMaterial = value; if (value != null) instances.Add(value); }
-        }
-
-        public Material[] materials
-        {
-            get { for (int i = 0; i < shared.Length; i++) Instance(i); return (Material[])shared.Clone(); }
-            set { sharedMaterials = value; if (value != null) foreach (var m in value) if (m != null) instances.Add(m); }
         }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)

@@ -12,8 +12,8 @@ namespace UnityEngine
         internal Color[] pixels = new Color[0];
         internal int w, h;
 
-        public virtual int width { get => w; set { w = value; pixels = new Color[Math.Max(0, w * h)]; } }
-        public virtual int height { get => h; set { h = value; pixels = new Color[Math.Max(0, w * h)]; } }
+        public int width => w;
+        public int height => h;
         public virtual int mipmapCount => 1;
 
         internal virtual int BytesPerPixel => 4;
@@ -65,8 +65,6 @@ namespace UnityEngine
             _ => 4
         };
 
-        public Color GetPixel(int x, int y) => x >= 0 && y >= 0 && x < w && y < h ? pixels[y * w + x] : default;
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = color;
@@ -93,11 +91,9 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        bool created;
-
         public static RenderTexture active { get; set; }
 
-        public int depth { get; set; }
+        readonly int depth;
         public RenderTextureFormat format { get; set; }
 
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
@@ -119,9 +115,9 @@ namespace UnityEngine
             _ => 4
         } + depth / 8;
 
-        public bool Create() { created = true; return true; }
-        public bool IsCreated() => created;
-        public void Release() { created = false; Array.Clear(pixels, 0, pixels.Length); }
+        // Release frees the pixel buffer; Create makes a fresh (cleared) one.
+        public bool Create() { if (pixels.Length != w * h) pixels = new Color[w * h]; return true; }
+        public void Release() => pixels = new Color[0];
 
         [StandIn.HostHook(StandIn.HostPhase.Reset)]
         static void HostReset() => active = null;
@@ -129,15 +125,10 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, name = texture != null ? texture.name : "" };
     }
 
     public sealed class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
     }
 

@@ -139,6 +139,7 @@ namespace UnityEngine.SceneManagement
                 active = scene;
             }
             loaded.Add(scene);
+            if (mode == LoadSceneMode.Single) Time.levelLoadTime = Time.time;
             e.builder?.Invoke();
             sceneLoaded?.Invoke(scene, mode);
         }
