@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Material: stores floats, ints, colors, vectors, textures and keywords by name or property id. Nothing draws.
+// Stand-in for the Unity engine's Material: stores floats, ints, colors, textures and keywords by name or property id. Nothing draws.
 using System.Collections.Generic;
 
 namespace UnityEngine

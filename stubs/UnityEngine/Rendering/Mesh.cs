@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Mesh: vertices, normals, triangles, bounds and blend shape names as set (AddBlendShapeFrame). Nothing draws.
+// Stand-in for the Unity engine's Mesh: vertices, normals, bounds and blend shape names as set (AddBlendShapeFrame). Nothing draws.
 using System;
 using System.Collections.Generic;
 
