@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 
 [ExecuteAlways] // 編集中でも動作
 public class TiltedBillboardText : MonoBehaviour
