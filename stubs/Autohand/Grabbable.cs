@@ -1,4 +1,4 @@
-// Stand-in for Autohand's Grabbable: keeps the hands that hold it and raises its grab and release events with (hand, grabbable).
+// Stand-in for Autohand's Grabbable (with HandType, HandGrabEvent, UnityHandGrabEvent): keeps the hands that hold it and raises its grab and release events with (hand, grabbable).
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
