@@ -147,7 +147,7 @@ public class AnalogBandInputSystem : MonoBehaviour
 
         // 発火モードの決定
         var emit = overrideEmitMode ? emitModeOverride : p.emitMode;
-        bool doChannels = (emit == AnalogBandInputPreset.EmitMode.ChannelsOnly) || (emit == AnalogBandInputPreset.EmitMode.Both);
+        bool doChannels = (emit == AnalogBandInputPreset.EmitMode.IndependentOnly) || (emit == AnalogBandInputPreset.EmitMode.Both);
         // An EmitMode value other than these three turns off both the channel gains and the
         // combined pass. That can happen through the int cast in SetEmitMode.
         bool doCombined = (emit == AnalogBandInputPreset.EmitMode.CombinedOnly) || (emit == AnalogBandInputPreset.EmitMode.Both);
