@@ -53,6 +53,11 @@ namespace UnityEngine
             _oneShots.Clear();
         }
 
+        // playOnAwake plays when the source is enabled; disabling it stops it.
+        void OnEnable() { if (playOnAwake) Play(); }
+
+        void OnDisable() => Stop();
+
         public void Pause() => _paused = true;
 
         public void UnPause() => _paused = false;

@@ -100,6 +100,13 @@ namespace UnityEngine
             }
         }
 
+        // Deactivating stops and clears the system; playOnAwake applies again on the next activation.
+        void OnDisable()
+        {
+            _playing = _paused = _emitting = _awoken = false;
+            ClearOwn();
+        }
+
         protected internal override void HostAdvance(float dt)
         {
             // playOnAwake: the system starts on its first frame unless it was told otherwise before.
