@@ -233,6 +233,9 @@ namespace UnityEngine
             _layers.Clear();
         }
 
+        // Disabling the animator resets it to the controller's defaults unless told to keep its state.
+        void OnDisable() { if (!keepAnimatorStateOnDisable) Rebind(); }
+
         // Advances the animator by deltaTime seconds at once (as the engine's manual update).
         public void Update(float deltaTime) => Advance(deltaTime);
 
