@@ -29,11 +29,21 @@ namespace UnityEngine
     }
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
-        float until;
+        float until = -1f;
         public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < until - 1e-6f;
-        public override void Reset() => until = Time.realtimeSinceStartup + waitTime;
+        public WaitForSecondsRealtime(float time) { waitTime = time; }
+        // The wait starts when first checked and re-arms once over, so one instance can be yielded again.
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (until < 0f) until = Time.realtimeSinceStartup + waitTime;
+                bool wait = Time.realtimeSinceStartup < until - 1e-6f;
+                if (!wait) until = -1f;
+                return wait;
+            }
+        }
+        public override void Reset() => until = -1f;
     }
     public sealed class WaitUntil : CustomYieldInstruction
     {
