@@ -217,4 +217,28 @@ public class B3_CameraTests
         Host.Step();
         Assert.True(mat == null);
     }
+    [Fact]
+    public void LightIntensityController_applies_on_start_then_smooths_to_new_intensity()
+    {
+        Host.Reset();
+        var c = Scene.Add<LightIntensityController>(x =>
+        {
+            Scene.Set(x, "_applyOnStart", true);
+            Scene.Set(x, "_defaultSettings", new LightIntensityController.IntensitySettings { intensity = 3f });
+        });
+        var light = c.GetComponent<Light>();
+        Assert.Equal(1f, light.intensity);
+        Host.Step();
+        Assert.Equal(3f, light.intensity);
+        c.ApplyIntensity(new LightIntensityController.IntensitySettings { intensity = 8f, duration = 0.2f });
+        Host.Step();
+        Assert.InRange(light.intensity, 3.01f, 7.9f);
+        Host.Run(2f);
+        Assert.True(System.Math.Abs(8f - light.intensity) < 0.01f, $"{light.intensity}");
+        c.ApplyIntensity(new LightIntensityController.IntensitySettings { intensity = 0f, duration = 0.5f });
+        Host.Step();
+        c.SetIntensityImmediate(2f);
+        Host.Run(0.5f);
+        Assert.Equal(2f, light.intensity);
+    }
 }

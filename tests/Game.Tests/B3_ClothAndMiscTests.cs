@@ -254,4 +254,37 @@ public class B3_ClothAndMiscTests
         Assert.Equal((1f, 0f, 1f), (other.weight, other.min, other.max));
         Assert.Equal(1f, new WrinkleRuleSet(null, "brow_raise").weight);
     }
+    [Fact]
+    public void ProximityEventTrigger_fires_B_then_A_once_per_arrival()
+    {
+        Host.Reset();
+        var a = new GameObject("A").transform;
+        var b = new GameObject("B").transform;
+        b.position = new Vector3(1, 0, 0);
+        var hand = new GameObject("Hand").transform;
+        hand.position = new Vector3(0.3f, 0.5f, 0);
+        var log = new List<string>();
+        var t = Scene.Add<ProximityEventTrigger>(x =>
+        {
+            Scene.Set(x, "_pointA", a); Scene.Set(x, "_pointB", b); Scene.Set(x, "_targetTransform", hand);
+            x.OnReachedA.AddListener(() => log.Add("A"));
+            x.OnReachedB.AddListener(() => log.Add("B"));
+        });
+        Host.Step();
+        hand.position = new Vector3(0.95f, -1, 0);
+        Host.Step();
+        hand.position = new Vector3(2f, 0, 0);
+        Host.Step();
+        hand.position = new Vector3(0.5f, 0, 0);
+        Host.Step();
+        Assert.Equal(new[] { "B" }, log);
+        hand.position = new Vector3(-1f, 0, 0);
+        Host.Step();
+        Host.Step();
+        hand.position = new Vector3(0.9f, 0, 0);
+        Host.Step();
+        Assert.Equal(new[] { "B", "A", "B" }, log);
+
+        Assert.False(Scene.Add<ProximityEventTrigger>().enabled);
+    }
 }
