@@ -1,4 +1,4 @@
-// Placeholder (pending the owner of Gradient): the Unity engine's Gradient with its colour and alpha keys, as ParticleFader/ParticleLauncher set them.
+// Stand-in for the Unity engine's Gradient: stores its colour and alpha keys as the code sets them.
 namespace UnityEngine
 {
     public class Gradient
