@@ -268,7 +268,7 @@ public class TouchAnimatorFloatByAccumulatorWithTagsAndPulse : MonoBehaviour
         var cfgs = (accumulator != null) ? accumulator.tagConfigs : null;
         if (cfgs != null)
         {
-            for (int i = 0; i < cfgs.Count; i++)
+            for (int i = 0; i < cfgs.Length; i++)
             {
                 var cfg = cfgs[i];
                 if (cfg == null) continue;

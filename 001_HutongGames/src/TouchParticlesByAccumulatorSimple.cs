@@ -145,7 +145,7 @@ public class TouchParticlesByAccumulatorSimple : MonoBehaviour
         if (accumulator.IsPaused()) return false;
 
         var cfgs = accumulator.tagConfigs;
-        for (int i = 0; i < cfgs.Count; i++)
+        for (int i = 0; i < cfgs.Length; i++)
         {
             var cfg = cfgs[i];
             if (cfg == null) continue;
