@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's Shader: a named property list the host registers; PropertyToID gives stable ids. Nothing compiles or draws.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -10,6 +11,9 @@ namespace UnityEngine
         static readonly Dictionary<string, Shader> registered = new Dictionary<string, Shader>();
 
         internal readonly HashSet<string> properties = new HashSet<string>();
+
+        public int GetPropertyCount() => properties.Count;
+        public string GetPropertyName(int propertyIndex) => properties.ElementAt(propertyIndex);
 
         public static int PropertyToID(string name)
         {
