@@ -1,0 +1,28 @@
+// Stand-in for the Unity engine's Collision and RaycastHit: what the fixed step and the queries found, seen from one side.
+namespace UnityEngine
+{
+    public class Collision
+    {
+        internal Collision(Collider other)
+        {
+            collider = other;
+            rigidbody = other != null ? other.attachedRigidbody : null;
+        }
+
+        public Collider collider { get; }
+        public Rigidbody rigidbody { get; }
+        public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
+        public Transform transform => rigidbody != null ? rigidbody.transform : collider.transform;
+    }
+
+    public struct RaycastHit
+    {
+        internal Collider hitCollider;
+        public Collider collider => hitCollider;
+        public Rigidbody rigidbody => hitCollider != null ? hitCollider.attachedRigidbody : null;
+        public Transform transform => hitCollider != null ? hitCollider.transform : null;
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+    }
+}
