@@ -125,6 +125,9 @@ namespace UnityEngine
         public void SetBool(int id, bool value) => SetBool(id, value, id.ToString());
         void SetBool(int id, bool value, string label) { var p = Find(id, AnimatorControllerParameterType.Bool, label); if (p != null) p.b = value; }
 
+        public bool GetBool(string name) => Find(StringToHash(name), AnimatorControllerParameterType.Bool, name)?.b ?? false;
+        public bool GetBool(int id) => Find(id, AnimatorControllerParameterType.Bool, id.ToString())?.b ?? false;
+
         public void SetTrigger(string name) => SetBool(StringToHash(name), true, name);
         public void SetTrigger(int id) => SetBool(id, true, id.ToString());
 
