@@ -39,7 +39,15 @@ namespace UnityEngine
             if (depth > 7) return;
             foreach (var f in SerializedFields(obj.GetType()))
             {
-                if (f.GetValue(obj) != null) { if (IsSerializableClass(f.FieldType) && depth < 7) Fill(f.GetValue(obj), depth + 1); continue; }
+                var current = f.GetValue(obj);
+                if (current != null)
+                {
+                    if (depth >= 7) continue;
+                    if (IsSerializableClass(f.FieldType)) Fill(current, depth + 1);
+                    else if (current is IList items && !(current is string))
+                        foreach (var item in items) if (item != null && IsSerializableClass(item.GetType())) Fill(item, depth + 1);
+                    continue;
+                }
                 var v = DefaultFor(f.FieldType, depth);
                 if (v != null) f.SetValue(obj, v);
             }
