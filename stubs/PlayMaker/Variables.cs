@@ -14,7 +14,6 @@ namespace HutongGames.PlayMaker
         public string Name { get; set; }
         public bool UseVariable { get; set; }
         public bool IsNone => UseVariable && string.IsNullOrEmpty(Name);
-        public abstract VariableType VariableType { get; }
     }
 
     [Serializable]
@@ -23,7 +22,6 @@ namespace HutongGames.PlayMaker
         public float Value { get; set; }
         public FsmFloat() { }
         public FsmFloat(string name) { Name = name; UseVariable = true; }
-        public override VariableType VariableType => VariableType.Float;
         public static implicit operator FsmFloat(float value) => new FsmFloat { Value = value };
     }
 
@@ -33,7 +31,6 @@ namespace HutongGames.PlayMaker
         public int Value { get; set; }
         public FsmInt() { }
         public FsmInt(string name) { Name = name; UseVariable = true; }
-        public override VariableType VariableType => VariableType.Int;
         public static implicit operator FsmInt(int value) => new FsmInt { Value = value };
     }
 
@@ -43,7 +40,6 @@ namespace HutongGames.PlayMaker
         public bool Value { get; set; }
         public FsmBool() { }
         public FsmBool(string name) { Name = name; UseVariable = true; }
-        public override VariableType VariableType => VariableType.Bool;
         public static implicit operator FsmBool(bool value) => new FsmBool { Value = value };
     }
 
@@ -53,7 +49,6 @@ namespace HutongGames.PlayMaker
         public string Value { get; set; } = "";
         public FsmString() { }
         public FsmString(string name) { Name = name; UseVariable = true; }
-        public override VariableType VariableType => VariableType.String;
         public static implicit operator FsmString(string value) => new FsmString { Value = value };
     }
 
@@ -63,7 +58,6 @@ namespace HutongGames.PlayMaker
         public Vector3 Value { get; set; }
         public FsmVector3() { }
         public FsmVector3(string name) { Name = name; UseVariable = true; }
-        public override VariableType VariableType => VariableType.Vector3;
         public static implicit operator FsmVector3(Vector3 value) => new FsmVector3 { Value = value };
     }
 
@@ -73,7 +67,6 @@ namespace HutongGames.PlayMaker
         public GameObject Value { get; set; }
         public FsmGameObject() { }
         public FsmGameObject(string name) { Name = name; UseVariable = true; }
-        public override VariableType VariableType => VariableType.GameObject;
         public static implicit operator FsmGameObject(GameObject value) => new FsmGameObject { Value = value };
     }
 
@@ -83,7 +76,6 @@ namespace HutongGames.PlayMaker
         public UnityEngine.Object Value { get; set; }
         public FsmObject() { }
         public FsmObject(string name) { Name = name; UseVariable = true; }
-        public override VariableType VariableType => VariableType.Object;
         public static implicit operator FsmObject(UnityEngine.Object value) => new FsmObject { Value = value };
     }
 
@@ -93,7 +85,6 @@ namespace HutongGames.PlayMaker
         public Material Value { get; set; }
         public FsmMaterial() { }
         public FsmMaterial(string name) { Name = name; UseVariable = true; }
-        public override VariableType VariableType => VariableType.Material;
         public static implicit operator FsmMaterial(Material value) => new FsmMaterial { Value = value };
     }
 
@@ -103,7 +94,6 @@ namespace HutongGames.PlayMaker
         public Texture Value { get; set; }
         public FsmTexture() { }
         public FsmTexture(string name) { Name = name; UseVariable = true; }
-        public override VariableType VariableType => VariableType.Texture;
         public static implicit operator FsmTexture(Texture value) => new FsmTexture { Value = value };
     }
 
