@@ -49,4 +49,33 @@ public class PlayMakerTests
         Assert.Equal("Done", pm.ActiveStateName);
         Assert.Same(hand, action.storeCollider.Value);
     }
+
+    [Fact]
+    public void AnimatorPlayWithFinishEvent_plays_its_state_and_moves_the_FSM_by_its_event_when_the_clip_ends()
+    {
+        StandIn.Host.Reset();
+        var controller = new RuntimeAnimatorController();
+        controller.AddState("Idle", loop: true);
+        controller.AddState("Wave", length: 0.5f);
+        var npc = new GameObject("Npc");
+        npc.SetActive(false);
+        var animator = npc.AddComponent<Animator>();
+        animator.runtimeAnimatorController = controller;
+        var action = new AnimatorPlayWithFinishEvent();
+        action.Reset();
+        action.stateName = "Wave";
+        action.finishEvent = new FsmEvent("WAVED");
+        var pm = Fsm(npc, action, "WAVED");
+        npc.SetActive(true);
+
+        StandIn.Host.Step(0.1f); // Start: the state is entered and Wave plays
+        Assert.Equal("Watching", pm.ActiveStateName);
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Wave"));
+
+        StandIn.Host.Run(0.2f); // updates while the clip runs
+        Assert.Equal("Watching", pm.ActiveStateName);
+
+        StandIn.Host.Run(0.4f); // past the clip's end
+        Assert.Equal("Done", pm.ActiveStateName);
+    }
 }
