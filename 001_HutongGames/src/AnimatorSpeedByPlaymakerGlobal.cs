@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using HutongGames.PlayMaker;
+using TooltipAttribute = HutongGames.PlayMaker.TooltipAttribute;
 
 /// <summary>
 /// Playmakerグローバル変数の値から、Animatorの再生速度を周期的に更新する。

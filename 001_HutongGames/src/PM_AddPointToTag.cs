@@ -1,5 +1,6 @@
 using UnityEngine;
 using HutongGames.PlayMaker;
+using TooltipAttribute = HutongGames.PlayMaker.TooltipAttribute;
 
 [ActionCategory("Custom/PointSystem")]
 [Tooltip("MultiTagOverlapPointAccumulator にポイントを即時加算します")]

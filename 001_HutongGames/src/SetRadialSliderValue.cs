@@ -2,6 +2,7 @@ using HutongGames.PlayMaker;
 using UnityEngine;
 // Michsky Modern UI Pack
 using Michsky.MUIP;
+using TooltipAttribute = HutongGames.PlayMaker.TooltipAttribute;
 
 [ActionCategory("UI")]
 [Tooltip("Sets the value of a RadialSlider.")]

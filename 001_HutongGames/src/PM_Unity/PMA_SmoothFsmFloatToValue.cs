@@ -1,6 +1,7 @@
 #pragma warning disable 649
 using HutongGames.PlayMaker;
 using UnityEngine;
+using TooltipAttribute = HutongGames.PlayMaker.TooltipAttribute;
 
 namespace PM_Unity
 {

@@ -2,6 +2,7 @@
 using HutongGames.PlayMaker;
 using System.Reflection;
 using UnityEngine;
+using TooltipAttribute = HutongGames.PlayMaker.TooltipAttribute;
 
 namespace PlayMakerAutoHandActions
 {
