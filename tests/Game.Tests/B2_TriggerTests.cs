@@ -1,0 +1,466 @@
+using System;
+using System.Collections.Generic;
+using StandIn;
+using UnityEngine;
+using UnityEngine.Events;
+using Xunit;
+
+// Box colliders placed along x; a move steps long enough for a fixed step.
+static class B2
+{
+    public static GameObject Box(string name, float x = 0f, bool trigger = false, bool body = true, string tag = null, int layer = 0)
+    {
+        var go = new GameObject(name) { layer = layer };
+        go.transform.position = new Vector3(x, 0f, 0f);
+        go.AddComponent<BoxCollider>().isTrigger = trigger;
+        if (body) go.AddComponent<Rigidbody>().isKinematic = true;
+        if (tag != null) go.tag = tag;
+        return go;
+    }
+
+    public static T On<T>(GameObject go, Action<T> setup = null) where T : Component
+    {
+        go.SetActive(false);
+        var c = go.AddComponent<T>();
+        setup?.Invoke(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    public static void Move(GameObject go, float x)
+    {
+        go.transform.position = new Vector3(x, 0f, 0f);
+        Host.Run(0.05f);
+    }
+
+    public static UnityEvent Count(List<string> log, string name)
+    {
+        var e = new UnityEvent();
+        e.AddListener(() => log.Add(name));
+        return e;
+    }
+}
+
+public class B2_TriggerTests
+{
+    [Fact]
+    public void BonusPointTriggerArea_takes_its_collider_as_trigger_and_logs_target_contacts()
+    {
+        Host.Reset();
+        var target = B2.Box("Target", 5f);
+        var area = B2.On<BonusPointTriggerArea>(B2.Box("Area", body: false), a => a.targetCollider = target.GetComponent<Collider>());
+        Assert.True(area.triggerCollider.isTrigger);
+        B2.On<BonusPointTriggerArea>(new GameObject("Broken"));
+        Assert.Contains(Host.LogEntries, e => e.type == LogType.Error && e.text.Contains("BonusPointTriggerArea"));
+        B2.Move(target, 0.5f);
+        Assert.Contains(Host.Log, l => l.Contains("targetCollider.gameObject : True"));
+        B2.Move(target, 5f);
+        Assert.Contains(Host.Log, l => l.Contains("OnTriggerExit") && l.Contains("Target"));
+    }
+
+    [Fact]
+    public void ColliderTriggerRelay_forwards_enter_and_exit_with_its_collider()
+    {
+        Host.Reset();
+        var relay = B2.On<ColliderTriggerRelay>(B2.Box("Src", trigger: true, body: false));
+        var other = B2.Box("Other", 5f);
+        var seen = new List<string>();
+        relay.OnTriggerEvent += (s, o, enter) => seen.Add(s.name + o.name + enter);
+        B2.Move(other, 0f);
+        B2.Move(other, 5f);
+        Assert.Equal(new[] { "SrcOtherTrue", "SrcOtherFalse" }, seen);
+    }
+
+    [Fact]
+    public void MultiColliderPointAccumulator_adds_points_after_the_delay_while_a_tagged_target_overlaps()
+    {
+        Host.Reset();
+        var src = B2.Box("Src", trigger: true, body: false);
+        var target = B2.Box("T", 5f, tag: "Target");
+        var stranger = B2.Box("S", 5f);
+        var acc = B2.On<MultiColliderPointAccumulator>(new GameObject("Acc"), a =>
+        {
+            Scene.Set(a, "sourceColliders", new[] { src.GetComponent<Collider>() });
+            Scene.Set(a, "targetColliders", new[] { target.GetComponent<Collider>() });
+            Scene.Set(a, "delayBeforeAdding", 0.5f);
+        });
+        B2.Move(stranger, 0f);
+        Assert.Contains(Host.Log, l => l.Contains("無視"));
+        B2.Move(target, 0f);
+        Host.Run(0.45f);
+        Assert.Equal(0f, acc.GetCurrentPoint());
+        Host.Run(1f);
+        Assert.InRange(acc.GetCurrentPoint(), 9f, 11f);
+        B2.Move(target, 5f);
+        float p = acc.GetCurrentPoint();
+        Host.Run(0.5f);
+        Assert.Equal(p, acc.GetCurrentPoint());
+    }
+
+    [Fact]
+    public void GaugeTriggerZone_fires_on_first_enter_and_after_the_delay_on_last_exit()
+    {
+        Host.Reset();
+        GameObject a = B2.Box("A", 5f), b = B2.Box("B", 5f), c = B2.Box("C", 5f);
+        var log = new List<string>();
+        var zone = B2.On<GaugeTriggerZone>(B2.Box("Zone", trigger: true, body: false), z =>
+        {
+            Scene.Set(z, "targetColliders", new List<Collider> { a.GetComponent<Collider>(), b.GetComponent<Collider>() });
+            z.OnEnterFirst.AddListener(() => log.Add("in"));
+            z.OnExitLast.AddListener(() => log.Add("out"));
+        });
+        B2.Move(c, 0f);
+        Assert.Empty(log);
+        B2.Move(a, 0f);
+        B2.Move(b, 0f);
+        B2.Move(a, 5f);
+        Assert.Equal(new[] { "in" }, log);
+        B2.Move(b, 5f);
+        B2.Move(b, 0f); // back within the delay: no exit
+        Host.Run(0.3f);
+        Assert.DoesNotContain("out", log);
+        B2.Move(b, 5f);
+        Host.Run(0.2f);
+        Assert.Equal("out", log[^1]);
+        B2.Move(a, 0f);
+        zone.enabled = false;
+        Assert.Equal(new[] { "in", "out" }, log.GetRange(log.Count - 2, 2));
+        Assert.False(zone.IsAnyInside());
+    }
+
+    [Fact]
+    public void HeadKissTriggerReliabilityBridge_forwards_contact_only_inside_the_armed_window()
+    {
+        Host.Reset();
+        var log = new List<string>();
+        var zoneGo = B2.Box("Zone", trigger: true, body: false);
+        zoneGo.SetActive(false);
+        var tue = zoneGo.AddComponent<TriggerUnityEvent>();
+        tue.checkInterval = 100f;
+        tue.OnTriggerEnterEvents = new[] { B2.Count(log, "enter") };
+        tue.OnTriggerExitEvents = new[] { B2.Count(log, "exit") };
+        var head = B2.Box("Head", 5f);
+        var bridge = B2.On<HeadKissTriggerReliabilityBridge>(zoneGo, br => Scene.Set(br, "targetCollider", head));
+        bridge.ArmForOneContactWindow();
+        Host.Run(2.1f); // the window runs out
+        B2.Move(head, 0f);
+        Assert.Empty(log);
+        bridge.ArmForOneContactWindow(); // already overlapping: Stay counts
+        Host.Run(0.05f);
+        Assert.Equal(new[] { "enter" }, log);
+        B2.Move(head, 5f);
+        Assert.Equal(new[] { "enter", "exit" }, log);
+    }
+
+    [Fact]
+    public void TriggerUnityEvent_reports_listed_colliders_at_its_interval()
+    {
+        Host.Reset();
+        var log = new List<string>();
+        GameObject a = B2.Box("A", 5f), b = B2.Box("B", 5f);
+        var tue = B2.On<TriggerUnityEvent>(B2.Box("Zone", trigger: true, body: false), t =>
+        {
+            t.targetColliders = new List<GameObject> { a };
+            t.OnTriggerEnterEvents = new[] { B2.Count(log, "in1"), null, B2.Count(log, "in2") };
+            t.OnTriggerExitEvents = new[] { B2.Count(log, "out") };
+        });
+        B2.Move(b, 0f);
+        Host.Run(0.5f);
+        Assert.Empty(log);
+        B2.Move(a, 0f);
+        Host.Run(0.5f);
+        Assert.True(tue.IsInside);
+        Assert.Equal(new[] { "in1", "in2" }, log);
+        B2.Move(a, 5f);
+        Host.Run(0.5f);
+        Assert.Equal(new[] { "in1", "in2", "out" }, log);
+    }
+
+    [Fact]
+    public void TriggerEventLinker_forces_enter_and_exit_for_listed_objects()
+    {
+        Host.Reset();
+        var log = new List<string>();
+        GameObject a = B2.Box("A", 5f), b = B2.Box("B", 5f), bare = new GameObject("Bare");
+        var go = new GameObject("Zone");
+        go.SetActive(false);
+        var tue = go.AddComponent<TriggerUnityEvent>();
+        tue.targetColliders = new List<GameObject> { a, bare };
+        tue.OnTriggerEnterEvents = new[] { B2.Count(log, "in") };
+        tue.OnTriggerExitEvents = new[] { B2.Count(log, "out") };
+        var linker = B2.On<TriggerEventLinker>(go);
+        linker.onForceEntered.AddListener(g => log.Add("E" + g.name));
+        linker.onForceExited.AddListener(g => log.Add("X" + g.name));
+        linker.ForceTriggerEnter(b);
+        linker.ForceTriggerEnter(bare);
+        Assert.Contains(Host.LogEntries, e => e.type == LogType.Warning && e.text.Contains("Bare"));
+        linker.ForceTriggerEnter(a);
+        Assert.True(tue.IsInside);
+        linker.ForceTriggerExit(a);
+        Assert.Equal(new[] { "EBare", "EA", "in", "XA", "out" }, log);
+    }
+
+    [Fact]
+    public void LayerTriggerDispatcher_fires_once_for_the_target_layer_until_reset()
+    {
+        Host.Reset();
+        int n = 0;
+        var d = B2.On<LayerTriggerDispatcher>(B2.Box("D", body: false), x =>
+        {
+            Scene.Set(x, "settings", new LayerTriggerDispatcher.TriggerSettings { targetLayer = 1 << 8, triggerOnce = true });
+            Host.Get<UnityEvent>(x, "onTriggerEntered").AddListener(() => n++);
+        });
+        Assert.True(d.GetComponent<Collider>().isTrigger);
+        GameObject other = B2.Box("Other", 5f), hand = B2.Box("Hand", 5f, layer: 8);
+        B2.Move(other, 0f);
+        Assert.Equal(0, n);
+        B2.Move(hand, 0f);
+        B2.Move(hand, 5f);
+        B2.Move(hand, 0f);
+        Assert.Equal(1, n);
+        d.ResetTriggerState();
+        d.ExecuteAction();
+        d.ExecuteAction();
+        Assert.Equal(2, n);
+    }
+
+    [Fact]
+    public void MultiColliderEventTrigger_fires_on_collision_or_trigger_from_the_layer()
+    {
+        Host.Reset();
+        int n = 0;
+        B2.On<MultiColliderEventTrigger>(B2.Box("Wall", body: false), t =>
+        {
+            Scene.Set(t, "targetLayerMask", (LayerMask)(1 << 9));
+            t.OnDetected.AddListener(() => n++);
+        });
+        var ball = B2.Box("Ball", 5f, layer: 9);
+        ball.GetComponent<Rigidbody>().isKinematic = false;
+        var other = B2.Box("Other", 5f);
+        other.GetComponent<Rigidbody>().isKinematic = false;
+        B2.Move(other, 0f);
+        Assert.Equal(0, n);
+        B2.Move(ball, 0f);
+        Assert.Equal(1, n);
+        var ghost = B2.Box("Ghost", 5f, trigger: true, layer: 9);
+        B2.Move(ghost, 0f);
+        Assert.Equal(2, n);
+        B2.On<MultiColliderEventTrigger>(new GameObject("Empty"));
+        Assert.Contains(Host.LogEntries, e => e.type == LogType.Warning && e.text.Contains("Empty"));
+    }
+
+    [Fact]
+    public void MultiTagAreaEventTriggerAdvanced_fires_every_pair_matching_tag_and_object()
+    {
+        Host.Reset();
+        var log = new List<string>();
+        var hand = B2.Box("Hand", 5f, tag: "Hand");
+        var foot = B2.Box("Foot", 5f, tag: "Foot");
+        MultiTagAreaEventTriggerAdvanced.TagEventPair Pair(string tag, GameObject obj, string name) =>
+            new MultiTagAreaEventTriggerAdvanced.TagEventPair { tagName = tag, targetObject = obj, onTriggerEnter = B2.Count(log, name) };
+        B2.On<MultiTagAreaEventTriggerAdvanced>(B2.Box("Area", trigger: true, body: false), t =>
+            Scene.Set(t, "tagEventPairs", new[] { Pair("Hand", null, "anyHand"), Pair("", hand, "thisHand"), null, Pair("Hand", foot, "never") }));
+        B2.Move(hand, 0f);
+        Assert.Equal(new[] { "anyHand", "thisHand" }, log);
+        B2.Move(foot, 0f);
+        Assert.Equal(2, log.Count);
+    }
+
+    [Fact]
+    public void ObjectTriggerDispatcher_fires_for_its_target_once_until_reset()
+    {
+        Host.Reset();
+        int n = 0;
+        GameObject target = B2.Box("T", 5f), other = B2.Box("O", 5f);
+        var d = B2.On<ObjectTriggerDispatcher>(B2.Box("D", body: false), x =>
+        {
+            Scene.Set(x, "settings", new ObjectTriggerDispatcher.TriggerSettings { targetObject = target, triggerOnce = true });
+            Host.Get<UnityEvent>(x, "onTargetTriggerEntered").AddListener(() => n++);
+        });
+        B2.Move(other, 0f);
+        B2.Move(target, 0f);
+        B2.Move(target, 5f);
+        B2.Move(target, 0f);
+        Assert.Equal(1, n);
+        d.ResetTriggerState();
+        B2.Move(target, 5f);
+        B2.Move(target, 0f);
+        Assert.Equal(2, n);
+        var lost = B2.On<ObjectTriggerDispatcher>(B2.Box("Lost", body: false));
+        Assert.False(lost.enabled);
+    }
+
+    [Fact]
+    public void ParticleDensityMultiZoneTrigger_switches_particles_by_zone_tag()
+    {
+        Host.Reset();
+        GameObject high = new GameObject("High"), low = new GameObject("Low");
+        var sw = B2.On<ParticleDensitySwitcher>(new GameObject("Sw"), s =>
+        {
+            Scene.Set(s, "highDensityParticle", high);
+            Scene.Set(s, "lowDensityParticle", low);
+        });
+        var player = B2.Box("Player", 10f);
+        B2.On<ParticleDensityMultiZoneTrigger>(player, t => Scene.Set(t, "densitySwitcher", sw));
+        B2.Box("ZH", 0f, trigger: true, body: false, tag: "HighDensityZone");
+        B2.Box("ZL", 5f, trigger: true, body: false, tag: "LowDensityZone");
+        B2.Box("ZX", 20f, trigger: true, body: false, tag: "Other");
+        Host.Step();
+        Assert.False(high.activeSelf || low.activeSelf);
+        B2.Move(player, 0f);
+        Assert.True(high.activeSelf && !low.activeSelf);
+        B2.Move(player, 5f);
+        Assert.True(low.activeSelf && !high.activeSelf);
+        B2.Move(player, 20f);
+        Assert.False(high.activeSelf || low.activeSelf);
+    }
+
+    [Fact]
+    public void SpecificTriggerEventDispatcher_locks_after_firing_until_a_reset_zone_is_entered()
+    {
+        Host.Reset();
+        int n = 0;
+        var target = new GameObject("Target");
+        var part = B2.Box("Part", 5f, body: false);
+        part.transform.SetParent(target.transform, true);
+        var go = B2.Box("Grab", 0f);
+        var d = B2.On<SpecificTriggerEventDispatcher>(go, x =>
+        {
+            Scene.Set(x, "targetObject", target);
+            Host.Get<UnityEvent>(x, "onTriggerActivated").AddListener(() => n++);
+        });
+        Assert.True(go.GetComponent<Collider>().isTrigger);
+        B2.On<TriggerResetZone>(B2.Box("Reset", 20f, body: false), z => Scene.Set(z, "targetDispatchers", new[] { null, d }));
+        B2.Move(part, 0f);
+        B2.Move(part, 5f);
+        Host.Run(0.5f); // cooldown over, still waiting for the reset zone
+        B2.Move(part, 0f);
+        Assert.Equal(1, n);
+        B2.Move(go, 20f);
+        B2.Move(part, 20f);
+        Assert.Equal(2, n);
+    }
+
+    [Fact]
+    public void SpeedBasedTriggerHandler_picks_the_event_by_body_speed_with_a_cooldown()
+    {
+        Host.Reset();
+        var log = new List<string>();
+        var target = B2.Box("Target", 5f, body: false);
+        var root = new GameObject("Hand");
+        var rb = root.AddComponent<Rigidbody>();
+        rb.isKinematic = true;
+        var tip = B2.Box("Tip", 0f, trigger: true, body: false);
+        tip.transform.SetParent(root.transform, true);
+        B2.On<SpeedBasedTriggerHandler>(tip, h =>
+        {
+            Scene.Set(h, "targetObject", target);
+            h.onHighSpeedTrigger.AddListener(() => log.Add("high"));
+            h.onMediumSpeedTrigger.AddListener(() => log.Add("mid"));
+            h.onLowSpeedTrigger.AddListener(() => log.Add("low"));
+        });
+        rb.velocity = new Vector3(6f, 0f, 0f);
+        B2.Move(target, 0f);
+        B2.Move(target, 5f);
+        rb.velocity = new Vector3(0f, 3f, 0f);
+        B2.Move(target, 0f); // within the cooldown
+        Assert.Equal(new[] { "high" }, log);
+        B2.Move(target, 5f);
+        Host.Run(1f);
+        B2.Move(target, 0f);
+        B2.Move(target, 5f);
+        Host.Run(1f);
+        rb.velocity = Vector3.zero;
+        B2.Move(target, 0f);
+        Assert.Equal(new[] { "high", "mid", "low" }, log);
+    }
+
+    [Fact]
+    public void StageAreaEventTrigger_runs_stages_in_turn_for_a_matching_hand_inside()
+    {
+        Host.Reset();
+        var log = new List<string>();
+        var area = B2.On<StageAreaEventTrigger>(B2.Box("Area", trigger: true, body: false), a =>
+        {
+            a.targetHands = StageAreaEventTrigger.HandFilter.Right;
+            a.stages = new List<StageAreaEventTrigger.StageEvents>
+            {
+                new StageAreaEventTrigger.StageEvents { events = B2.Count(log, "s0") },
+                new StageAreaEventTrigger.StageEvents { events = B2.Count(log, "s1") },
+            };
+        });
+        var right = B2.Box("R", 5f, tag: "Hand_Trigger");
+        right.AddComponent<HandIdentity>().handType = HandIdentity.HandType.Right;
+        var left = B2.Box("L", 5f, tag: "Hand_Trigger");
+        left.AddComponent<HandIdentity>().handType = HandIdentity.HandType.Left;
+        area.PerformStageAction(HandIdentity.HandType.Right);
+        B2.Move(right, 0f);
+        B2.Move(left, 0f);
+        area.PerformStageAction(HandIdentity.HandType.Left);
+        area.PerformStageAction(HandIdentity.HandType.Right);
+        area.PerformStageAction(HandIdentity.HandType.Right); // still toggling
+        Host.Run(0.1f);
+        area.PerformStageAction(HandIdentity.HandType.Right);
+        Host.Run(0.1f);
+        area.PerformStageAction(HandIdentity.HandType.Right);
+        Assert.Equal(new[] { "s0", "s1", "s0" }, log);
+        B2.Move(right, 5f);
+        Assert.False(area.IsHandInside(HandIdentity.HandType.Right));
+    }
+
+    [Fact]
+    public void VRMassageTouchDetector_fills_a_tag_gauge_after_its_delay_and_feeds_the_awake_gauge()
+    {
+        Host.Reset();
+        var gauge = Scene.Add<AwakeGaugeManager>();
+        int max = 0;
+        var cfg = new VRMassageTouchDetector.TagPointConfig { targetTag = "Back", pointIncreaseRate = 100f, delayBeforeAdding = 0.5f, onMaxPointReached = new UnityEvent() };
+        cfg.onMaxPointReached.AddListener(() => max++);
+        var det = Scene.Add<VRMassageTouchDetector>(d =>
+        {
+            Scene.Set(d, "targetLayer", (LayerMask)(1 << 8));
+            Scene.Set(d, "tagConfigs", new List<VRMassageTouchDetector.TagPointConfig> { cfg });
+        });
+        B2.Box("Back", 0f, body: false, tag: "Back", layer: 0);
+        Host.Run(1f);
+        Assert.Equal(0f, det.GetSensitivity("Back")); // wrong layer
+        B2.Box("Back2", 0f, body: false, tag: "Back", layer: 8);
+        Host.Run(0.5f);
+        Assert.Equal(0f, det.GetSensitivity("Back"));
+        Host.Run(1.5f);
+        Assert.Equal(100f, det.GetSensitivity("Back"));
+        Assert.Equal(1, max);
+        Assert.InRange(Host.Get<float>(gauge, "value"), 9f, 11f);
+        det.ResetSensitivity("Back");
+        Assert.Equal(0f, det.GetSensitivity("Back"));
+    }
+
+    [Fact]
+    public void MultiTagOverlapPointAccumulatorSimple_adds_tag_points_and_levels_up_by_the_peak_total()
+    {
+        Host.Reset();
+        var levels = new List<int>();
+        int max = 0;
+        var cfg = new MultiTagOverlapPointAccumulatorSimple.TagPointConfig { targetTag = "Arm", pointIncreaseRate = 100f, maxPoint = 100f, onMaxPointReached = new UnityEvent() };
+        cfg.onMaxPointReached.AddListener(() => max++);
+        var acc = Scene.Add<MultiTagOverlapPointAccumulatorSimple>(a =>
+        {
+            Scene.Set(a, "targetLayer", (LayerMask)(1 << 8));
+            Scene.Set(a, "sensitivityLevelStep", 40);
+            a.tagConfigs = new[] { cfg, null, new MultiTagOverlapPointAccumulatorSimple.TagPointConfig { targetTag = "Leg" } };
+            Host.Get<UnityEvent<int>>(a, "onLevelUp").AddListener(levels.Add);
+        });
+        B2.Box("Arm", 0f, body: false, tag: "Arm", layer: 8);
+        Host.Run(1.5f);
+        Assert.Equal(100f, acc.GetCurrentPoint("Arm"));
+        Assert.Equal(0f, acc.GetCurrentPoint("Leg"));
+        Assert.Equal(1, max);
+        Assert.Equal(new[] { 2, 3 }, levels);
+        Assert.Equal(3, acc.GetCurrentSensitivityLevel());
+        acc.SetPaused(true);
+        acc.ResetPoints("Arm");
+        Host.Run(0.5f);
+        Assert.Equal(0f, acc.GetCurrentPoint("Arm"));
+        Assert.Equal(3, acc.GetCurrentSensitivityLevel());
+    }
+}
