@@ -1,0 +1,176 @@
+using System.Collections.Generic;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+public class B2_CollisionFilterTests
+{
+    static Collider Col(GameObject go) => go.GetComponent<Collider>();
+    static bool Ignored(GameObject a, GameObject b) => Physics.GetIgnoreCollision(Col(a), Col(b));
+
+    static GameObject Solid(string name, float x, int layer = 0)
+    {
+        var go = B2.Box(name, x, layer: layer);
+        go.GetComponent<Rigidbody>().isKinematic = false;
+        return go;
+    }
+
+    [Fact]
+    public void CollisionFilter_ignores_contacts_from_non_targets_once_they_touch()
+    {
+        Host.Reset();
+        GameObject t = Solid("T", 5f), l = Solid("L", 5f, 8), s = Solid("S", 5f);
+        var self = B2.Box("Self", body: false);
+        var f = B2.On<CollisionFilter>(self);
+        Physics.IgnoreCollision(Col(self), Col(t));
+        f.ApplyFilter(new CollisionFilter.FilterSettings { TargetObjects = new[] { null, t }, TargetLayer = 1 << 8, IgnoreOthersPhysically = true });
+        Assert.False(Ignored(self, t));
+        foreach (var go in new[] { t, l, s }) B2.Move(go, 0f);
+        Assert.True(Ignored(self, s));
+        Assert.False(Ignored(self, t) || Ignored(self, l));
+        B2.On<CollisionFilter>(new GameObject("NoCol"));
+        Assert.Contains(Host.LogEntries, e => e.type == LogType.Error && e.text.Contains("NoCol"));
+    }
+
+    [Fact]
+    public void CollisionFilterGroup_ignores_every_collider_but_its_list_then_reopens_a_new_list()
+    {
+        Host.Reset();
+        GameObject a = B2.Box("A", 3f), b = B2.Box("B", 6f);
+        var self = B2.Box("Self", body: false);
+        var g = B2.On<CollisionFilterGroup>(self, x =>
+            Scene.Set(x, "settings", new CollisionFilterGroup.FilterSettings { targetColliders = new List<Collider> { Col(a) }, ignoreAllOthers = true }));
+        Host.Step();
+        Assert.True(Ignored(self, b));
+        Assert.False(Ignored(self, a));
+        var late = B2.Box("Late", 9f);
+        g.UpdateTargetList(new CollisionFilterGroup.FilterSettings { targetColliders = new List<Collider> { Col(b) } });
+        Assert.False(Ignored(self, b));
+        Assert.False(Ignored(self, late));
+    }
+
+    [Fact]
+    public void FlexibleColliderFilter_allows_descendants_of_its_parents_only()
+    {
+        Host.Reset();
+        Transform p = new GameObject("P").transform, q = new GameObject("Q").transform;
+        var mid = new GameObject("Mid").transform;
+        mid.SetParent(q);
+        GameObject kid = B2.Box("Kid", 5f), deep = B2.Box("Deep", 5f), stranger = B2.Box("Stranger", 5f);
+        kid.transform.SetParent(p, true);
+        deep.transform.SetParent(mid, true);
+        B2.On<FlexibleColliderFilter>(B2.Box("F", trigger: true, body: false), f =>
+        {
+            f.commonParent = p;
+            f.additionalAllowedParents = new[] { null, q };
+        });
+        foreach (var go in new[] { kid, deep, stranger }) B2.Move(go, 0f);
+        Assert.Contains("[FlexibleFilter] 許可: Kid", Host.Log);
+        Assert.Contains("[FlexibleFilter] 許可: Deep", Host.Log);
+        Assert.Contains("[FlexibleFilter] 無視: Stranger", Host.Log);
+    }
+
+    [Fact]
+    public void SpecificGroupColliderFilter_tells_group_members_from_others_on_collision()
+    {
+        Host.Reset();
+        Transform a = new GameObject("GA").transform, b = new GameObject("GB").transform;
+        GameObject inA = Solid("InA", 5f), inB = Solid("InB", 5f), other = Solid("Other", 5f);
+        inA.transform.SetParent(a, true);
+        inB.transform.SetParent(b, true);
+        B2.On<SpecificGroupColliderFilter>(B2.Box("F", body: false), f => { f.groupA = a; f.groupB = b; });
+        foreach (var go in new[] { inA, inB, other }) B2.Move(go, 0f);
+        Assert.Contains("[Filter] 許可: InA", Host.Log);
+        Assert.Contains("[Filter] 許可: InB", Host.Log);
+        Assert.Contains("[Filter] 無視: Other", Host.Log);
+    }
+
+    [Fact]
+    public void GrabbableCollisionExcluder_ignores_its_target_while_enabled()
+    {
+        Host.Reset();
+        var hand = B2.Box("Hand", 3f);
+        var self = B2.Box("Item", body: false);
+        var ex = B2.On<GrabbableCollisionExcluder>(self, x => Scene.Set(x, "targetCollider", Col(hand)));
+        Assert.True(Ignored(self, hand));
+        ex.enabled = false;
+        Assert.False(Ignored(self, hand));
+        var bad = B2.On<GrabbableCollisionExcluder>(B2.Box("Bad", body: false));
+        Assert.False(bad.enabled);
+        Assert.Contains(Host.LogEntries, e => e.type == LogType.Error && e.text.Contains("Bad"));
+    }
+
+    [Fact]
+    public void GrabbableHandCollisionExcluder_toggles_ignoring_for_every_hand()
+    {
+        Host.Reset();
+        GameObject l = B2.Box("L", 3f), r = B2.Box("R", 6f);
+        var self = B2.Box("Item", body: false);
+        var ex = B2.On<GrabbableHandCollisionExcluder>(self, x => Scene.Set(x, "targetColliders", new[] { Col(l), null, Col(r) }));
+        ex.ToggleCollision(true);
+        Assert.True(Ignored(self, l) && Ignored(self, r));
+        ex.ToggleCollision(false);
+        Assert.False(Ignored(self, l) || Ignored(self, r));
+        B2.On<GrabbableHandCollisionExcluder>(B2.Box("Empty", body: false)).ToggleCollision(true);
+        Assert.Contains(Host.LogEntries, e => e.type == LogType.Warning && e.text.Contains("Empty"));
+    }
+
+    [Fact]
+    public void IgnoreCollisionBetweenObjects_ignores_every_cross_pair_and_same_group_pairs()
+    {
+        Host.Reset();
+        GameObject a1 = B2.Box("A1"), a2 = B2.Box("A2"), b1 = B2.Box("B1"), b2 = B2.Box("B2");
+        int applied = 0;
+        var ig = B2.On<IgnoreCollisionBetweenObjects>(new GameObject("Ig"), x =>
+        {
+            Scene.Set(x, "groupA", new[] { Col(a1), null, Col(a2) });
+            Scene.Set(x, "groupB", new[] { Col(b1), Col(b2) });
+            Scene.Set(x, "ignoreSameGroupCollision", true);
+            x.OnApplyIgnoreCollision.AddListener(() => applied++);
+        });
+        Host.Step();
+        Assert.True(Ignored(a1, b1) && Ignored(a1, b2) && Ignored(a2, b1) && Ignored(a2, b2));
+        Assert.True(Ignored(a1, a2) && Ignored(b1, b2));
+        Assert.Equal(1, applied);
+        Scene.Set(ig, "groupB", null);
+        ig.ApplyIgnoreCollision();
+        Assert.Equal(1, applied);
+    }
+
+    [Fact]
+    public void IgnoreCollisionWithinList_ignores_all_collider_pairs_across_listed_objects()
+    {
+        Host.Reset();
+        GameObject x = B2.Box("X"), xChild = B2.Box("XC", body: false), y = B2.Box("Y");
+        xChild.transform.SetParent(x.transform);
+        B2.On<IgnoreCollisionWithinList>(new GameObject("List"), l => l.objectsToIgnore = new List<GameObject> { x, y });
+        Host.Step();
+        Assert.True(Ignored(x, y) && Ignored(xChild, y));
+        Assert.False(Ignored(x, xChild));
+        B2.On<IgnoreCollisionWithinList>(new GameObject("One"), l => l.objectsToIgnore = new List<GameObject> { x });
+        Host.Step();
+        Assert.Contains(Host.LogEntries, e => e.type == LogType.Warning);
+    }
+
+    [Fact]
+    public void SelectiveColliderCollisionEnabler_reenables_listed_pairs_and_reports_their_contacts()
+    {
+        Host.Reset();
+        GameObject a = Solid("A", 5f), b = B2.Box("B", body: false), c = Solid("C", -5f);
+        Physics.IgnoreCollision(Col(a), Col(b));
+        var log = new List<string>();
+        B2.On<SelectiveColliderCollisionEnabler>(new GameObject("En"), e =>
+        {
+            e.targetObjects = new[] { a, null, b, new GameObject("NoCol") };
+            e.onCollisionEnterEvent.AddListener(() => log.Add("in"));
+            e.onCollisionExitEvent.AddListener(() => log.Add("out"));
+        });
+        Assert.False(Ignored(a, b));
+        Assert.True(b.GetComponent<Rigidbody>().isKinematic);
+        B2.Move(c, 0f);
+        Assert.Empty(log);
+        B2.Move(a, 0f);
+        B2.Move(a, 5f);
+        Assert.Equal(new[] { "in", "in", "out", "out" }, log);
+    }
+}
