@@ -64,12 +64,12 @@ public static class PlayMakerUtils_Extensions
 
     public static int LastIndexOf(ArrayList target, object value)
     {
-        return LastIndexOf(target, value, target.Count - 1, target.Count);
+        return LastIndexOf(target, value, 0, target.Count);
     }
 
     public static int LastIndexOf(ArrayList target, object value, int startIndex)
     {
-        return LastIndexOf(target, value, startIndex, startIndex + 1);
+        return LastIndexOf(target, value, 0, startIndex + 1);
     }
 
     public static int LastIndexOf(ArrayList target, object value, int startIndex, int count)

@@ -79,6 +79,7 @@ namespace HutongGames.PlayMaker.Actions
                 if (Mathf.Abs(current - newValue) > 0.0001f)
                 {
                     targetVariable.Value = newValue;
+                    lastExternalValue = newValue;
                 }
             }
         }
