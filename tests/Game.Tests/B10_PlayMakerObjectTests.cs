@@ -37,8 +37,10 @@ public class B10_PlayMakerObjectTests
         var pulser = single.AddComponent<HandHapticSingle>();
         single.AddComponent<HandHapticLoop>();
         var bare = new GameObject("Bare");
+        var real = new GameObject("RealHand");
+        real.AddComponent<Autohand.HandHapticLoop>();
         var pm = new GameObject("Fsm").AddComponent<PlayMakerFSM>();
-        string[] names = { "Start", "Pulse", "Pulse2", "Stop", "Missing" };
+        string[] names = { "Start", "Pulse", "Pulse2", "Stop", "Missing", "Real" };
         FsmStateAction[] acts =
         {
             B10Fsm.A<HandHapticLoopStartAction>(a => a.gameObject = On(hand)),
@@ -46,6 +48,7 @@ public class B10_PlayMakerObjectTests
             B10Fsm.A<HandHapticTriggerAction>(a => a.gameObject = On(hand)),
             B10Fsm.A<HandHapticLoopStopAction>(a => a.gameObject = On(hand)),
             B10Fsm.A<HandHapticTriggerAction>(a => a.gameObject = On(bare)),
+            B10Fsm.A<HandHapticLoopStartAction>(a => a.gameObject = On(real)),
         };
         for (int i = 0; i < names.Length; i++) pm.Fsm.AddState(names[i], acts[i]);
         pm.Fsm.AddState("Done");
@@ -56,6 +59,7 @@ public class B10_PlayMakerObjectTests
         Assert.Equal(1, pulser.pulses);
         Assert.Contains("[HandHapticLoopStartAction] StartHapticLoop 呼び出し成功", Host.Log);
         Assert.Contains(Host.LogEntries, e => e.type == LogType.Warning && e.text.StartsWith("[HandHapticTriggerAction] HandHapticSingle または"));
+        Assert.Contains("[HandHapticLoopStartAction] StartHapticLoop メソッドが見つかりませんでした。", Host.Log);
     }
 
     [Fact]
