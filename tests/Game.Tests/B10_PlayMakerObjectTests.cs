@@ -10,56 +10,39 @@ using Xunit;
 
 public class B10_PlayMakerObjectTests
 {
-    // Receivers found by type name, as the haptic actions look them up.
-    public class HandHapticLoop : MonoBehaviour
-    {
-        public List<string> calls = new List<string>();
-        public void StartHapticLoop() => calls.Add("start");
-        public void StopHapticLoop() => calls.Add("stop");
-        public void TriggerSingleHaptic() => calls.Add("loop-pulse");
-    }
-
-    public class HandHapticSingle : MonoBehaviour
-    {
-        public int pulses;
-        public void TriggerSingleHaptic() => pulses++;
-    }
-
     static FsmOwnerDefault On(GameObject go) => new FsmOwnerDefault { OwnerOption = OwnerDefaultOption.SpecifyGameObject, GameObject = go };
 
     [Fact]
-    public void Haptic_actions_start_pulse_and_stop_the_hand_components_by_name_and_warn_when_missing()
+    public void Haptic_actions_start_pulse_and_stop_the_hand_controller_by_name_and_warn_when_missing()
     {
         Host.Reset();
-        var hand = new GameObject("Hand");
-        var loop = hand.AddComponent<HandHapticLoop>();
-        var single = new GameObject("Other");
-        var pulser = single.AddComponent<HandHapticSingle>();
-        single.AddComponent<HandHapticLoop>();
+        var handGo = new GameObject("Hand");
+        var ctrl = handGo.AddComponent<Autohand.HandHapticController>();
+        ctrl.loopHapticStrength = 0.2f;
+        var hand = handGo.GetComponent<Autohand.Hand>();
         var bare = new GameObject("Bare");
-        var real = new GameObject("RealHand");
-        real.AddComponent<Autohand.HandHapticLoop>();
         var pm = new GameObject("Fsm").AddComponent<PlayMakerFSM>();
-        string[] names = { "Start", "Pulse", "Pulse2", "Stop", "Missing", "Real" };
+        string[] names = { "Start", "Pulse", "Pulse2", "Stop", "Missing" };
         FsmStateAction[] acts =
         {
-            B10Fsm.A<HandHapticLoopStartAction>(a => a.gameObject = On(hand)),
-            B10Fsm.A<HandHapticSingleTriggerAction>(a => a.gameObject = On(single)),
-            B10Fsm.A<HandHapticTriggerAction>(a => a.gameObject = On(hand)),
-            B10Fsm.A<HandHapticLoopStopAction>(a => a.gameObject = On(hand)),
+            B10Fsm.A<HandHapticLoopStartAction>(a => a.gameObject = On(handGo)),
+            B10Fsm.A<HandHapticSingleTriggerAction>(a => a.gameObject = On(handGo)),
+            B10Fsm.A<HandHapticTriggerAction>(a => a.gameObject = On(handGo)),
+            B10Fsm.A<HandHapticLoopStopAction>(a => a.gameObject = On(handGo)),
             B10Fsm.A<HandHapticTriggerAction>(a => a.gameObject = On(bare)),
-            B10Fsm.A<HandHapticLoopStartAction>(a => a.gameObject = On(real)),
         };
         for (int i = 0; i < names.Length; i++) pm.Fsm.AddState(names[i], acts[i]);
         pm.Fsm.AddState("Done");
         for (int i = 0; i < names.Length; i++) pm.Fsm.AddTransition(names[i], "FINISHED", i + 1 < names.Length ? names[i + 1] : "Done");
         Host.Step();
         Assert.Equal("Done", pm.ActiveStateName);
-        Assert.Equal(new[] { "start", "loop-pulse", "stop" }, loop.calls);
-        Assert.Equal(1, pulser.pulses);
+        Assert.Equal(2, hand.HostHaptics.FindAll(h => h.duration == ctrl.singleHapticDuration && h.strength == ctrl.singleHapticStrength).Count);
+        Assert.False(Host.Get<bool>(ctrl, "isLooping"));
+        int loopPulses = hand.HostHaptics.Count;
+        Host.Run(0.2f);
+        Assert.Equal(loopPulses, hand.HostHaptics.Count);
         Assert.Contains("[HandHapticLoopStartAction] StartHapticLoop 呼び出し成功", Host.Log);
-        Assert.Contains(Host.LogEntries, e => e.type == LogType.Warning && e.text.StartsWith("[HandHapticTriggerAction] HandHapticSingle または"));
-        Assert.Contains("[HandHapticLoopStartAction] StartHapticLoop メソッドが見つかりませんでした。", Host.Log);
+        Assert.Contains(Host.LogEntries, e => e.type == LogType.Warning && e.text.StartsWith("[HandHapticTriggerAction]"));
     }
 
     [Fact]

@@ -8,7 +8,7 @@ namespace PlayMakerAutoHandActions
 {
     /// <summary>
     /// Looks up the component by its type name and calls the method by reflection. These actions
-    /// therefore compile without a direct reference to HandHapticLoop.
+    /// therefore compile without a direct reference to HandHapticController.
     /// </summary>
     [ActionCategory("AutoHand")]
     [Tooltip("HandHapticLoop の StartHapticLoop メソッドを呼び出します")]
@@ -32,7 +32,7 @@ namespace PlayMakerAutoHandActions
             {
                 // The string lookup matches the component type name exactly. Renaming the type
                 // makes this return null and log a warning instead of failing to compile.
-                hapticComponent = go.GetComponent("HandHapticLoop");
+                hapticComponent = go.GetComponent("HandHapticController");
                 if (hapticComponent != null)
                 {
                     // GetMethod with only a name finds public methods. It throws if several
@@ -68,7 +68,7 @@ namespace PlayMakerAutoHandActions
     }
 
     /// <summary>
-    /// Mirrors the start action. It only calls StopHapticLoop on the first HandHapticLoop found on
+    /// Mirrors the start action. It only calls StopHapticLoop on the first HandHapticController found on
     /// the object.
     /// </summary>
     [ActionCategory("AutoHand")]
@@ -91,9 +91,9 @@ namespace PlayMakerAutoHandActions
             GameObject go = Fsm.GetOwnerDefaultTarget(gameObject);
             if (go != null)
             {
-                // If the object has several HandHapticLoop components, only the first one returned
+                // If the object has several HandHapticController components, only the first one returned
                 // is stopped.
-                hapticComponent = go.GetComponent("HandHapticLoop");
+                hapticComponent = go.GetComponent("HandHapticController");
                 if (hapticComponent != null)
                 {
                     MethodInfo method = hapticComponent.GetType().GetMethod("StopHapticLoop");
@@ -144,13 +144,10 @@ namespace PlayMakerAutoHandActions
             GameObject go = Fsm.GetOwnerDefaultTarget(gameObject);
             if (go != null)
             {
-                // HandHapticSingle is preferred when both are present. Unity's overloaded null
-                // check is not used by ??, but GetComponent by name returns a true null when
-                // nothing matches.
-                hapticComponent = go.GetComponent("HandHapticSingle") ?? go.GetComponent("HandHapticLoop");
+                hapticComponent = go.GetComponent("HandHapticController");
                 if (hapticComponent != null)
                 {
-                    MethodInfo method = hapticComponent.GetType().GetMethod("TriggerSingleHaptic");
+                    MethodInfo method = hapticComponent.GetType().GetMethod("PlaySingleHaptic");
                     if (method != null)
                     {
                         method.Invoke(hapticComponent, null);
@@ -198,10 +195,10 @@ namespace PlayMakerAutoHandActions
             GameObject go = Fsm.GetOwnerDefaultTarget(gameObject);
             if (go != null)
             {
-                hapticComponent = go.GetComponent("HandHapticSingle") ?? go.GetComponent("HandHapticLoop");
+                hapticComponent = go.GetComponent("HandHapticController");
                 if (hapticComponent != null)
                 {
-                    MethodInfo method = hapticComponent.GetType().GetMethod("TriggerSingleHaptic");
+                    MethodInfo method = hapticComponent.GetType().GetMethod("PlaySingleHaptic");
                     if (method != null)
                     {
                         // No log on success, so frequent pulses do not add entries to the console.
