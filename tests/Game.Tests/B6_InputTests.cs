@@ -291,4 +291,124 @@ public class B6_InputTests
         Assert.Equal(100f, slider.value);
         Assert.False(Scene.Add<GaugeInputTrigger>().enabled);
     }
+
+    [Fact]
+    public void InputActionGroupEventRouter_routes_phases_with_cooldown_and_once()
+    {
+        Host.Reset();
+        var r1 = B6.Ref(out var a1);
+        var r2 = B6.Ref(out var a2);
+        var g0 = new InputActionGroupEventRouter.ActionGroup { groupName = "G0", inputActions = new[] { r1, r1, r2 }, cooldownSeconds = 1f };
+        var g1 = new InputActionGroupEventRouter.ActionGroup { groupName = "G1", inputActions = new[] { r2, null }, triggerPhase = InputActionGroupEventRouter.TriggerPhase.Canceled, triggerOnce = true };
+        var log = new List<string>();
+        g0.onGroupTriggered.AddListener(() => log.Add("G0"));
+        g1.onGroupTriggered.AddListener(() => log.Add("G1"));
+        var rt = Scene.Add<InputActionGroupEventRouter>(c => Scene.Set(c, "groups", new[] { g0, g1 }));
+        a1.HostPress(); a1.HostRelease();
+        a2.HostPress(); a2.HostRelease();
+        Assert.Equal(new[] { "G0", "G1" }, log);
+        Assert.InRange(rt.GetRemainingCooldownByName("G0"), 0.9f, 1f);
+        Host.Run(1.1f);
+        a2.HostPress(); a2.HostRelease();
+        rt.ResetGroupByName("G1");
+        rt.TriggerGroupByName("nope");
+        a2.HostPress(); a2.HostRelease();
+        Assert.Equal(new[] { "G0", "G1", "G0", "G1" }, log);
+        rt.enabled = false;
+        rt.ResetAllGroups();
+        a1.HostPress();
+        Assert.Equal(4, log.Count);
+    }
+
+    [Fact]
+    public void GrabPhotoInputListener_takes_photos_only_while_held()
+    {
+        Host.Reset();
+        var r = B6.Ref(out var a);
+        var cam = new GameObject("PhotoCam").AddComponent<Camera>();
+        VRPhotoCaptureManager m = null;
+        var l = Scene.Add<GrabPhotoInputListener>(c =>
+        {
+            m = c.gameObject.AddComponent<VRPhotoCaptureManager>();
+            m.photoCamera = cam; m.photoWidth = 2; m.photoHeight = 2; m.photoLimit = 1;
+            c.photoInputAction = r;
+        });
+        Assert.False(a.enabled);
+        l.OnGrab();
+        a.HostPress(); a.HostRelease();
+        Assert.Single(m.photoList);
+        a.HostPress(); a.HostRelease();
+        Assert.Single(m.photoList);
+        m.ClearAllPhotos();
+        l.OnRelease();
+        Assert.False(a.enabled);
+        a.Enable(); a.HostPress();
+        Assert.Empty(m.photoList);
+    }
+
+    [Fact]
+    public void AutoHandMultiInputEventRelay_relays_each_action_after_delay_once()
+    {
+        Host.Reset();
+        var r1 = B6.Ref(out var a1);
+        var r2 = B6.Ref(out var a2);
+        var log = new List<int>();
+        var cfgs = new List<AutoHandMultiInputEventRelay.InputEventConfig>();
+        foreach (var (r, k) in new[] { (r1, 1), (r2, 2) })
+        {
+            var cfg = new AutoHandMultiInputEventRelay.InputEventConfig { inputAction = r, onPerformed = new UnityEvent() };
+            cfg.onPerformed.AddListener(() => log.Add(k));
+            cfgs.Add(cfg);
+        }
+        var x = Scene.Add<AutoHandMultiInputEventRelay>(c => { Scene.Set(c, "inputEvents", cfgs); Scene.Set(c, "oneShot", true); Scene.Set(c, "enableDelay", 0.5f); });
+        a1.HostPress(); a1.HostRelease();
+        Assert.False(x.IsInputEnabled());
+        Host.Run(0.6f);
+        a2.HostPress(); a2.HostRelease();
+        a1.HostPress(); a1.HostRelease();
+        x.EnableInput();
+        a1.HostPress(); a1.HostRelease();
+        x.DisableInput();
+        a2.HostPress(); a2.HostRelease();
+        Assert.Equal(new[] { 2, 1 }, log);
+        x.enabled = false;
+        Assert.False(a1.enabled);
+    }
+
+    [Fact]
+    public void BlendShapeIncrementOnInput_raises_weight_toward_target_and_fires_events()
+    {
+        Host.Reset();
+        var r = B6.Ref(out var a);
+        var mesh = new Mesh();
+        mesh.AddBlendShapeFrame("A", 100, null, null, null);
+        mesh.AddBlendShapeFrame("B", 100, null, null, null);
+        var smr = new GameObject("Face").AddComponent<SkinnedMeshRenderer>();
+        smr.sharedMesh = mesh;
+        smr.SetBlendShapeWeight(1, 10f);
+        int th = 0, max = 0;
+        var b = Scene.Add<BlendShapeIncrementOnInput>(c =>
+        {
+            c.incrementActionRef = r; c.targetSmr = smr; c.blendShapeName = "B";
+            c.addPerTrigger = 30f; c.increaseSpeedPerSec = 100f;
+            c.OnThresholdReached.AddListener(() => th++); c.OnMaxReached.AddListener(() => max++);
+        });
+        a.HostPress(); a.HostRelease(); a.HostPress(); a.HostRelease();
+        Host.Run(0.3f);
+        Assert.InRange(smr.GetBlendShapeWeight(1), 35f, 45f);
+        Assert.Equal(0, th);
+        Host.Run(0.5f);
+        Assert.Equal(70f, smr.GetBlendShapeWeight(1));
+        Assert.Equal(0f, smr.GetBlendShapeWeight(0));
+        a.HostPress(); a.HostRelease(); a.HostPress(); a.HostRelease();
+        Host.Run(0.5f);
+        Assert.Equal(100f, smr.GetBlendShapeWeight(1));
+        b.SetWeightImmediate(20f);
+        b.ResetEventArms();
+        b.AddAmount(40f);
+        Host.Run(0.5f);
+        Assert.Equal((2, 1), (th, max));
+        b.enabled = false;
+        Assert.False(a.enabled);
+    }
 }
