@@ -8,7 +8,7 @@ using Cfg = JalvevelGaugePreset.GaugeConfig;
 
 public class B6_JalvevelTests
 {
-    static JalvevelGaugeSystem Gauge(System.Action<JalvevelGaugeSystem> more = null)
+    internal static JalvevelGaugeSystem Gauge(System.Action<JalvevelGaugeSystem> more = null)
     {
         var p = ScriptableObject.CreateInstance<JalvevelGaugePreset>();
         p.sensitivity = new Cfg { maxValue = 100, riseSpeedPerSecond = 50, decayPerSecond = 10, maxEventFireOnce = true,
