@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using StandIn;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class B6_UiTests
@@ -55,5 +56,73 @@ public class B6_UiTests
         Assert.Contains(Host.LogEntries, e => e.type == LogType.Warning && e.text.Contains("Nope"));
         m.SetRotationZ(30f);
         Assert.Equal(30f, rt.localEulerAngles.z, 2);
+    }
+}
+
+public class B6_ToggleTests
+{
+    [Fact]
+    public void VR_SimpleToggleManager_toggles_areas_holding_the_pressing_hand()
+    {
+        Host.Reset();
+        GameObject objL = new GameObject("L"), objR = new GameObject("R");
+        HandAreaSimpleToggle Area(HandAreaSimpleToggle.HandFilter f, GameObject target, float x) => Scene.Add<HandAreaSimpleToggle>(c =>
+        {
+            c.transform.position = new Vector3(x, 0, 0);
+            c.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+            c.targetHands = f; c.targetObjects = new[] { target }; c.useRendererToggle = false;
+        });
+        var aL = Area(HandAreaSimpleToggle.HandFilter.Left, objL, 0);
+        var aR = Area(HandAreaSimpleToggle.HandFilter.Right, objR, 5);
+        var hand = new GameObject("LeftHand") { tag = "Hand_Trigger" };
+        hand.AddComponent<HandIdentity>().handType = HandIdentity.HandType.Left;
+        hand.AddComponent<SphereCollider>();
+        hand.AddComponent<Rigidbody>().isKinematic = true;
+        var rl = B6.Ref(out var left);
+        var rr = B6.Ref(out var right);
+        Scene.Add<VR_SimpleToggleManager>(c => { c.simpleToggles = new[] { aL, null, aR }; c.leftToggleAction = rl; c.rightToggleAction = rr; });
+        Host.Step(); Host.Step();
+        Assert.True(aL.IsHandInside(HandIdentity.HandType.Left));
+        left.HostPress(); left.HostRelease();
+        Assert.False(objL.activeSelf);
+        left.HostPress(); left.HostRelease();
+        Assert.False(objL.activeSelf);
+        Host.Run(0.2f);
+        right.HostPress(); right.HostRelease();
+        Host.Run(0.2f);
+        left.HostPress(); left.HostRelease();
+        Assert.True(objL.activeSelf);
+        Assert.True(objR.activeSelf);
+    }
+
+    [Fact]
+    public void CanvasAppearanceToggler_hides_and_restores_graphics_and_renderers()
+    {
+        Host.Reset();
+        var r = B6.Ref(out var a);
+        Image img = null; MeshRenderer mr = null;
+        int shown = 0, hidden = 0;
+        var t = Scene.Add<CanvasAppearanceToggler>(c =>
+        {
+            c.gameObject.AddComponent<Canvas>();
+            img = new GameObject("Img").AddComponent<Image>();
+            img.transform.SetParent(c.transform);
+            img.canvasRenderer.SetAlpha(0.8f);
+            mr = new GameObject("Mesh").AddComponent<MeshRenderer>();
+            mr.transform.SetParent(c.transform);
+            Scene.Set(c, "toggleAction", r); Scene.Set(c, "startHidden", true);
+            c.onShown.AddListener(() => shown++); c.onHidden.AddListener(() => hidden++);
+        });
+        Assert.Equal(0f, img.canvasRenderer.GetAlpha());
+        Assert.False(mr.enabled);
+        a.HostPress(); a.HostRelease();
+        Assert.Equal(0.8f, img.canvasRenderer.GetAlpha());
+        Assert.True(mr.enabled);
+        Host.Set(t, "useGraphicEnabledInstead", true);
+        t.Hide(); t.Hide();
+        Assert.False(img.enabled);
+        t.Show();
+        Assert.True(img.enabled && mr.enabled);
+        Assert.Equal((2, 3), (shown, hidden));
     }
 }
