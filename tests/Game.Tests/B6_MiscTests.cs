@@ -95,3 +95,65 @@ public class B6_MiscTests
         Assert.True((t.transform.forward - Vector3.left).magnitude < 1e-3f);
     }
 }
+
+public class B6_FollowAndGateTests
+{
+    static void Near(Vector3 want, Vector3 got, float tol = 1e-3f) => Assert.True((want - got).magnitude < tol, $"{want} vs {got}");
+
+    [Fact]
+    public void VRLagBillboardFollower_snaps_then_lags_behind_the_camera()
+    {
+        Host.Reset();
+        var cam = new GameObject("Cam") { tag = "MainCamera" }.AddComponent<Camera>();
+        var f = Scene.Add<VRLagBillboardFollower>(c => c.localOffset = new Vector3(0, 0, 2));
+        Host.Step();
+        Near(new Vector3(0, 0, 2), f.transform.position);
+        Near(Vector3.back, f.transform.forward);
+        cam.transform.position = new Vector3(1, 0, 0);
+        Host.Step();
+        Assert.InRange(f.transform.position.x, 0.01f, 0.2f);
+        Host.Run(2f);
+        Near(new Vector3(1, 0, 2), f.transform.position);
+        f.SetFollowEnabled(false);
+        cam.transform.position = new Vector3(5, 0, 0);
+        Host.Step();
+        Near(new Vector3(1, 0, 2), f.transform.position);
+        f.SetFollowEnabled(true);
+        f.SetPositionLag(0f);
+        f.SetFaceCamera(false);
+        Host.Step();
+        Near(new Vector3(5, 0, 2), f.transform.position);
+    }
+
+    [Fact]
+    public void AH_ColliderContactModeGate_cycles_mode_only_while_in_contact()
+    {
+        Host.Reset();
+        var r = B6.Ref(out var a);
+        var log = new List<string>();
+        AH_ModeCycler.Mode M(string n) { var m = new AH_ModeCycler.Mode { name = n, onEnter = new UnityEngine.Events.UnityEvent(), onExit = new UnityEngine.Events.UnityEvent() }; m.onEnter.AddListener(() => log.Add(n)); return m; }
+        AH_ColliderContactModeGate g = null;
+        Scene.Add<AH_ModeCycler>(c =>
+        {
+            c.modes = new[] { M("OFF"), M("ON"), M("HIGH") };
+            c.gameObject.AddComponent<AH_HandExclusiveInputGate>();
+            g = c.gameObject.AddComponent<AH_ColliderContactModeGate>();
+            Scene.Set(g, "inputAction", r);
+        });
+        Host.Step();
+        a.HostPress(); a.HostRelease();
+        g.OnContactEnter();
+        a.HostPress(); a.HostRelease();
+        a.HostPress(); a.HostRelease();
+        g.OnContactExit();
+        a.HostPress(); a.HostRelease();
+        g.OnContactEnter();
+        g.enabled = false; g.enabled = true;
+        a.HostPress(); a.HostRelease();
+        Assert.Equal(new[] { "OFF", "ON", "HIGH" }, log);
+        var lone = Scene.Add<AH_ColliderContactModeGate>(c => Scene.Set(c, "inputAction", r));
+        lone.OnContactEnter();
+        a.HostPress(); a.HostRelease();
+        Assert.Equal(3, log.Count);
+    }
+}
