@@ -411,4 +411,38 @@ public class B6_InputTests
         b.enabled = false;
         Assert.False(a.enabled);
     }
+
+    [Fact]
+    public void GrabTriggerActionGroup_fires_selected_group_on_trigger_edge_while_grabbing()
+    {
+        Host.Reset();
+        var rg = B6.Ref(out var grab, InputActionType.Value);
+        var rt = B6.Ref(out var trig, InputActionType.Value);
+        grab.Enable(); trig.Enable();
+        var log = new List<string>();
+        GrabTriggerActionGroup.TriggerGroup G(string n, params string[] evs)
+        {
+            var g = new GrabTriggerActionGroup.TriggerGroup { groupName = n };
+            foreach (var e in evs) { var ev = new UnityEvent(); ev.AddListener(() => log.Add(e)); g.events.Add(ev); }
+            return g;
+        }
+        var x = Scene.Add<GrabTriggerActionGroup>(c =>
+        {
+            c.grabAction = rg; c.triggerAction = rt;
+            c.triggerGroups.Add(G("A", "a")); c.triggerGroups.Add(G("B", "b1", "b2"));
+            c.onTriggered.AddListener(() => log.Add("any"));
+        });
+        trig.HostSetValue(0.9f); Host.Run(0.1f);
+        grab.HostSetValue(0.9f); trig.HostSetValue(0.1f); Host.Run(0.1f);
+        trig.HostSetValue(0.9f); Host.Run(0.3f);
+        Assert.Equal(new[] { "any", "a" }, log);
+        trig.HostSetValue(0.2f); Host.Run(0.6f);
+        x.SelectGroupByName("B");
+        x.SelectGroupByName("Z");
+        trig.HostSetValue(0.9f); Host.Run(0.1f);
+        grab.HostSetValue(0f); trig.HostSetValue(0.2f); Host.Run(0.7f);
+        grab.HostSetValue(0.9f); trig.HostSetValue(0.9f); Host.Run(0.3f);
+        Assert.Equal(new[] { "any", "a", "any", "b1", "b2" }, log);
+        Assert.Equal("B", x.GetCurrentGroupName());
+    }
 }
