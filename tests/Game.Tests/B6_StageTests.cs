@@ -42,18 +42,40 @@ public class B6_StageTests
         m.LoadSpecificStage(0);
         Host.Step(); Host.Step();
         Assert.Equal("S1", Active);
-        int local = 0;
-        var done = Scene.Add<StageCompletionTrigger>(c => Host.Get<UnityEvent>(c, "_onCompleteLocal").AddListener(() => local++));
-        done.CompleteStage();
-        done.CompleteStage();
-        Assert.Equal((1, 1, true), (local, m.GetCurrentIndex(), m.IsNewClearTriggered));
+        var prop = new GameObject("InStage");
+        m.CompleteStageAndReturn(0);
+        m.CompleteStageAndReturn(0);
+        Assert.Equal((1, true), (m.GetCurrentIndex(), m.IsNewClearTriggered));
         Assert.Equal(1, PlayerPrefs.GetInt(key));
         Host.Step(); Host.Step();
         Assert.Equal("Room", Active);
-        Assert.True(done == null && m != null);
+        Assert.True(prop == null && m != null);
         for (int i = 0; i < 10; i++) { secret.HostPress(); secret.HostRelease(); }
         Assert.Equal(3, m.GetCurrentIndex());
         Assert.True(m.HasSeenOpening());
+    }
+
+    [Fact]
+    public void StageCompletionTrigger_plays_local_feedback_and_reports_once()
+    {
+        Host.Reset();
+        var key = Rooms();
+        int local = 0;
+        StageCompletionTrigger T(bool once) => Scene.Add<StageCompletionTrigger>(c =>
+        {
+            Scene.Set(c, "_oneShot", once);
+            Host.Get<UnityEvent>(c, "_onCompleteLocal").AddListener(() => local++);
+        });
+        var free = T(false);
+        free.CompleteStage(); free.CompleteStage();
+        Assert.Equal(2, local);
+        Assert.True(B6.Errored());
+        var m = Mgr(key);
+        var done = T(true);
+        done.CompleteStage(); done.CompleteStage();
+        Assert.Equal((3, 1), (local, m.GetCurrentIndex()));
+        Host.Step(); Host.Step();
+        Assert.True(done == null);
     }
 
     [Fact]
