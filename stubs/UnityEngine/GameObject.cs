@@ -32,7 +32,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => !destroyed && activeSelfValue && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public bool isStatic { get; set; }
         public string tag { get => tagValue; set => tagValue = value ?? "Untagged"; }
         public bool CompareTag(string tag) => tagValue == tag;
 
@@ -42,7 +41,6 @@ namespace UnityEngine
             activeSelfValue = value;
             HostSyncTree();
         }
-        [Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
 
         // Brings every component of this object and its children to the state its activation asks for (Awake, OnEnable, OnDisable).
         internal void HostSyncTree()
@@ -144,10 +142,6 @@ namespace UnityEngine
         {
             foreach (var g in SelfAndDescendants(false).ToList()) g.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
         }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var g in SelfAndAncestors(false).ToList()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
 
         // ---- find ----
         static IEnumerable<GameObject> All => HostLiveObjects.OfType<GameObject>();
@@ -167,8 +161,6 @@ namespace UnityEngine
         }
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag) => All.FirstOrDefault(g => g.activeInHierarchy && g.tagValue == tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => All.Where(g => g.activeInHierarchy && g.tagValue == tag).ToArray();
-        public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
 
         // ---- destruction ----
         internal override void DestroyNow()
@@ -224,6 +216,4 @@ namespace UnityEngine
             clone.HostSyncTree();
         }
     }
-
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 }

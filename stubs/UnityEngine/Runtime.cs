@@ -15,14 +15,10 @@ namespace UnityEngine
         public static float unscaledDeltaTime => unscaledDelta;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime { get; internal set; }
-        public static float fixedUnscaledTime => fixedTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
-        public static double realtimeSinceStartupAsDouble => realtimeSinceStartup;
-        public static double timeAsDouble => time;
         public static float timeSinceLevelLoad => time - levelLoadTime;
-        public static float smoothDeltaTime => deltaValue;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         internal static float levelLoadTime;
 
@@ -46,8 +42,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
-        public static bool developerConsoleVisible { get; set; }
 
         static void Write(LogType type, object message)
         {
@@ -71,39 +65,20 @@ namespace UnityEngine
         public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
         public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
-        public static void LogAssertion(object message) => Write(LogType.Assert, message);
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-        public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, message); }
         // Drawing is the renderer's part: nothing is drawn.
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f, bool depthTest = true) { }
-        public static void Break() { }
     }
-
-    public enum RuntimePlatform { WindowsPlayer = 2, WindowsEditor = 7, Android = 11, LinuxPlayer = 13 }
 
     public static partial class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
-        public static event Action quitting;
-        public static event Action<bool> focusChanged;
 
         public static bool isPlaying => true;
         public static bool isEditor => false;
         public static bool isFocused { get; internal set; } = true;
-        public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static string dataPath => System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-data");
-        public static string persistentDataPath => System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-persistent");
-        public static string streamingAssetsPath => System.IO.Path.Combine(dataPath, "StreamingAssets");
-        public static string productName { get; internal set; } = "Game";
-        public static string version { get; internal set; } = "1.0";
-        public static string unityVersion => "6000.0";
-        public static bool HostQuitRequested { get; private set; }
         public static readonly List<string> HostOpenedUrls = new List<string>();
 
         public static void OpenURL(string url)
@@ -111,25 +86,21 @@ namespace UnityEngine
             HostOpenedUrls.Add(url);
             Debug.Log("Application.OpenURL: " + url);
         }
-        public static void Quit() { HostQuitRequested = true; quitting?.Invoke(); }
-        public static void Quit(int exitCode) => Quit();
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             logMessageReceived?.Invoke(condition, stackTrace, type);
-            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
         }
         // The host's part: the player window gains or loses focus.
         public static void HostSetFocus(bool focused)
         {
             isFocused = focused;
-            focusChanged?.Invoke(focused);
             foreach (var mb in Object.FindObjectsOfType<MonoBehaviour>()) Messages.Send(mb, "OnApplicationFocus", focused);
         }
         internal static void HostReset()
         {
-            logMessageReceived = null; logMessageReceivedThreaded = null; quitting = null; focusChanged = null;
-            isFocused = true; targetFrameRate = -1; HostQuitRequested = false; HostOpenedUrls.Clear();
+            logMessageReceived = null;
+            isFocused = true; targetFrameRate = -1; HostOpenedUrls.Clear();
         }
     }
 
@@ -149,7 +120,6 @@ namespace UnityEngine
     }
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-    public struct Resolution { public int width; public int height; public int refreshRate; }
 
     public static partial class Screen
     {
@@ -157,18 +127,8 @@ namespace UnityEngine
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static float dpi => 96f;
-        public static int sleepTimeout { get; set; }
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
         public static void SetResolution(int width, int height, FullScreenMode mode) { Screen.width = width; Screen.height = height; fullScreenMode = mode; }
-    }
-
-    public enum CursorLockMode { None, Locked, Confined }
-    public static class Cursor
-    {
-        public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
     }
 
     // Legacy input: keys, mouse buttons and axes that the host presses, releases and sets.
@@ -176,7 +136,6 @@ namespace UnityEngine
     {
         static readonly Dictionary<KeyCode, (bool held, int down, int up)> keys = new Dictionary<KeyCode, (bool, int, int)>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-        public static Vector3 mousePosition { get; set; }
 
         public static void HostPress(KeyCode key)
         {
@@ -189,7 +148,7 @@ namespace UnityEngine
             if (k.held) keys[key] = (false, k.down, Time.frameCount + 1);
         }
         public static void HostSetAxis(string axis, float value) => axes[axis] = value;
-        internal static void HostReset() { keys.Clear(); axes.Clear(); mousePosition = Vector3.zero; }
+        internal static void HostReset() { keys.Clear(); axes.Clear(); }
 
         public static bool GetKey(KeyCode key) => keys.TryGetValue(key, out var k) && (k.held || k.up == Time.frameCount && k.down == Time.frameCount);
         public static bool GetKeyDown(KeyCode key) => keys.TryGetValue(key, out var k) && k.down == Time.frameCount;
@@ -202,9 +161,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static bool GetButton(string name) => axes.TryGetValue(name, out var v) && v != 0f;
         public static float GetAxis(string name) => axes.TryGetValue(name, out var v) ? v : 0f;
-        public static float GetAxisRaw(string name) => Mathf.Sign(GetAxis(name)) * (GetAxis(name) == 0f ? 0f : 1f);
-        public static bool anyKey => keys.Values.Any(k => k.held);
-        public static bool anyKeyDown => keys.Values.Any(k => k.down == Time.frameCount);
 
         static KeyCode KeyFromName(string name)
         {
