@@ -51,16 +51,6 @@ namespace Fungus
             OnExit();
         }
 
-        public virtual void StopParentBlock()
-        {
-            if (IsExecuting)
-            {
-                IsExecuting = false;
-                OnExit();
-            }
-            if (ParentBlock != null) ParentBlock.Stop();
-        }
-
         public virtual void OnEnter() { }
         public virtual void OnExit() { }
         public virtual void OnReset() { }

@@ -84,12 +84,6 @@ namespace Fungus
             return false;
         }
 
-        public virtual void StopBlock(string blockName)
-        {
-            Block block = FindBlock(blockName);
-            if (block != null) block.Stop();
-        }
-
         public virtual void StopAllBlocks()
         {
             foreach (Block block in GetComponents<Block>()) block.Stop();

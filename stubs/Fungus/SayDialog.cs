@@ -32,9 +32,6 @@ namespace Fungus
             activeSayDialog = null;
         }
 
-        public virtual Character SpeakingCharacter { get { return speakingCharacter; } }
-        public virtual Sprite CharacterImage { get { return characterImage; } }
-
         public virtual Writer GetWriter()
         {
             Writer writer = GetComponent<Writer>();

@@ -52,9 +52,6 @@ namespace HutongGames.PlayMaker
         // Host: the transition of state 'from' on event 'eventName'.
         public void AddTransition(string from, string eventName, string to) => GetState(from).transitions[eventName] = to;
 
-        // Host: a transition taken on 'eventName' from any state.
-        public void AddGlobalTransition(string eventName, string to) => globalTransitions[eventName] = to;
-
         public FsmState GetState(string name) => states.Find(s => s.Name == name);
 
         public GameObject GetOwnerDefaultTarget(FsmOwnerDefault ownerDefault)

@@ -30,7 +30,6 @@ namespace HutongGames.PlayMaker
     {
         public int Value { get; set; }
         public FsmInt() { }
-        public FsmInt(string name) { Name = name; UseVariable = true; }
         public static implicit operator FsmInt(int value) => new FsmInt { Value = value };
     }
 
@@ -39,7 +38,6 @@ namespace HutongGames.PlayMaker
     {
         public bool Value { get; set; }
         public FsmBool() { }
-        public FsmBool(string name) { Name = name; UseVariable = true; }
         public static implicit operator FsmBool(bool value) => new FsmBool { Value = value };
     }
 
@@ -48,7 +46,6 @@ namespace HutongGames.PlayMaker
     {
         public string Value { get; set; } = "";
         public FsmString() { }
-        public FsmString(string name) { Name = name; UseVariable = true; }
         public static implicit operator FsmString(string value) => new FsmString { Value = value };
     }
 
@@ -57,7 +54,6 @@ namespace HutongGames.PlayMaker
     {
         public Vector3 Value { get; set; }
         public FsmVector3() { }
-        public FsmVector3(string name) { Name = name; UseVariable = true; }
         public static implicit operator FsmVector3(Vector3 value) => new FsmVector3 { Value = value };
     }
 
@@ -66,7 +62,6 @@ namespace HutongGames.PlayMaker
     {
         public GameObject Value { get; set; }
         public FsmGameObject() { }
-        public FsmGameObject(string name) { Name = name; UseVariable = true; }
         public static implicit operator FsmGameObject(GameObject value) => new FsmGameObject { Value = value };
     }
 
@@ -75,7 +70,6 @@ namespace HutongGames.PlayMaker
     {
         public UnityEngine.Object Value { get; set; }
         public FsmObject() { }
-        public FsmObject(string name) { Name = name; UseVariable = true; }
         public static implicit operator FsmObject(UnityEngine.Object value) => new FsmObject { Value = value };
     }
 
@@ -84,7 +78,6 @@ namespace HutongGames.PlayMaker
     {
         public Material Value { get; set; }
         public FsmMaterial() { }
-        public FsmMaterial(string name) { Name = name; UseVariable = true; }
         public static implicit operator FsmMaterial(Material value) => new FsmMaterial { Value = value };
     }
 
@@ -93,7 +86,6 @@ namespace HutongGames.PlayMaker
     {
         public Texture Value { get; set; }
         public FsmTexture() { }
-        public FsmTexture(string name) { Name = name; UseVariable = true; }
         public static implicit operator FsmTexture(Texture value) => new FsmTexture { Value = value };
     }
 

@@ -20,8 +20,6 @@ namespace UnityEngine
             set { _events.Clear(); if (value != null) _events.AddRange(value); }
         }
 
-        public void AddEvent(AnimationEvent evt) => _events.Add(evt);
-
         // Host: the clip's length in seconds (Unity computes it from the curves).
         public void HostSetLength(float seconds) => _length = seconds;
     }

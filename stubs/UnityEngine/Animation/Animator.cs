@@ -116,20 +116,15 @@ namespace UnityEngine
         public float GetFloat(int id) => Find(id, AnimatorControllerParameterType.Float, id.ToString())?.f ?? 0f;
 
         public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value, name);
-        public void SetInteger(int id, int value) => SetInteger(id, value, id.ToString());
         void SetInteger(int id, int value, string label) { var p = Find(id, AnimatorControllerParameterType.Int, label); if (p != null) p.i = value; }
         public int GetInteger(string name) => Find(StringToHash(name), AnimatorControllerParameterType.Int, name)?.i ?? 0;
-        public int GetInteger(int id) => Find(id, AnimatorControllerParameterType.Int, id.ToString())?.i ?? 0;
 
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value, name);
-        public void SetBool(int id, bool value) => SetBool(id, value, id.ToString());
         void SetBool(int id, bool value, string label) { var p = Find(id, AnimatorControllerParameterType.Bool, label); if (p != null) p.b = value; }
 
         public bool GetBool(string name) => Find(StringToHash(name), AnimatorControllerParameterType.Bool, name)?.b ?? false;
-        public bool GetBool(int id) => Find(id, AnimatorControllerParameterType.Bool, id.ToString())?.b ?? false;
 
         public void SetTrigger(string name) => SetBool(StringToHash(name), true, name);
-        public void SetTrigger(int id) => SetBool(id, true, id.ToString());
 
         // ---- layers ----
 

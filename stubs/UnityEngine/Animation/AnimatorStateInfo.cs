@@ -9,7 +9,6 @@ namespace UnityEngine
 
         public int fullPathHash => _fullPathHash;
         public int shortNameHash => _shortNameHash;
-        public int tagHash => _tagHash;
         public float normalizedTime => _normalizedTime;
         public bool loop => _loop;
 
@@ -18,8 +17,6 @@ namespace UnityEngine
             int h = Animator.StringToHash(name);
             return h == _fullPathHash || h == _shortNameHash;
         }
-
-        public bool IsTag(string tag) => Animator.StringToHash(tag) == _tagHash;
     }
 
     public struct AnimatorTransitionInfo

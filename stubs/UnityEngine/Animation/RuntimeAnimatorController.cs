@@ -25,8 +25,6 @@ namespace UnityEngine
         internal readonly List<HostState> states = new List<HostState>();
         readonly List<AnimationClip> _clips = new List<AnimationClip>();
 
-        public AnimationClip[] animationClips => _clips.ToArray();
-
         // Host: adds a layer after the base layer; returns its index.
         public int AddLayer(string layerName, float defaultWeight = 0f)
         {

@@ -6,9 +6,6 @@ namespace UnityEngine
         float[] _data = new float[0];
         int _samples, _channels = 1, _frequency;
 
-        public int samples => _samples;
-        public int channels => _channels;
-        public int frequency => _frequency;
         public float length => _frequency > 0 ? (float)_samples / _frequency : 0f;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
@@ -16,20 +13,6 @@ namespace UnityEngine
             var c = new AudioClip { name = name, _samples = lengthSamples, _channels = channels, _frequency = frequency };
             c._data = new float[lengthSamples * channels];
             return c;
-        }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            int start = offsetSamples * _channels;
-            for (int i = 0; i < data.Length && start + i < _data.Length; i++) data[i] = _data[start + i];
-            return true;
-        }
-
-        public bool SetData(float[] data, int offsetSamples)
-        {
-            int start = offsetSamples * _channels;
-            for (int i = 0; i < data.Length && start + i < _data.Length; i++) _data[start + i] = data[i];
-            return true;
         }
     }
 }

@@ -27,14 +27,8 @@ namespace UnityEngine.InputSystem
             }
 
             public InputAction action => m_Action;
-            public InputActionPhase phase => m_Phase;
-            public InputControl control => m_Control;
             public bool started => m_Phase == InputActionPhase.Started;
-            public bool performed => m_Phase == InputActionPhase.Performed;
-            public bool canceled => m_Phase == InputActionPhase.Canceled;
             public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(m_Value, m_Action?.name);
-            public object ReadValueAsObject() => m_Value;
-            public bool ReadValueAsButton() => Magnitude(m_Value) >= DefaultPressPoint;
         }
 
         internal const float DefaultPressPoint = 0.5f;
@@ -84,13 +78,7 @@ namespace UnityEngine.InputSystem
         }
 
         public TValue ReadValue<TValue>() where TValue : struct => m_Enabled ? Convert<TValue>(m_Value, name) : default;
-        public object ReadValueAsObject() => m_Enabled ? m_Value : null;
         public bool IsPressed() => m_Enabled && Magnitude(m_Value) >= DefaultPressPoint;
-        public bool IsInProgress() => phase == InputActionPhase.Started || phase == InputActionPhase.Performed;
-        public bool WasPressedThisFrame() => m_Enabled && m_PressedUpdate == InputState.updateCount;
-        public bool WasReleasedThisFrame() => m_Enabled && m_ReleasedUpdate == InputState.updateCount;
-        public bool WasPerformedThisFrame() => m_Enabled && m_PerformedUpdate == InputState.updateCount;
-        public bool triggered => WasPerformedThisFrame();
 
         public override string ToString() => actionMap != null ? actionMap.name + "/" + name : name;
 

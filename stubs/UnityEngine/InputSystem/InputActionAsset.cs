@@ -14,11 +14,7 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public InputActionAsset asset { get; internal set; }
-        public ReadOnlyArray<InputAction> actions => new ReadOnlyArray<InputAction>(m_Actions.ToArray());
         public bool enabled => m_Actions.Count > 0 && m_Actions.TrueForAll(a => a.enabled);
-
-        public InputAction this[string actionNameOrId] =>
-            FindAction(actionNameOrId) ?? throw new KeyNotFoundException($"Cannot find action '{actionNameOrId}' in map '{name}'");
 
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
         {
@@ -29,7 +25,6 @@ namespace UnityEngine.InputSystem
         }
 
         public void Enable() { foreach (var a in m_Actions) a.Enable(); }
-        public void Disable() { foreach (var a in m_Actions) a.Disable(); }
 
         // Adds a new action to the map (the host builds maps this way).
         public InputAction AddAction(string name, InputActionType type = InputActionType.Value)
@@ -43,12 +38,6 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset : ScriptableObject
     {
         readonly List<InputActionMap> m_Maps = new List<InputActionMap>();
-
-        public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(m_Maps.ToArray());
-        public bool enabled => m_Maps.Count > 0 && m_Maps.TrueForAll(m => m.enabled);
-
-        public InputAction this[string actionNameOrId] =>
-            FindAction(actionNameOrId) ?? throw new KeyNotFoundException($"Cannot find action '{actionNameOrId}' in '{name}'");
 
         public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false)
         {
@@ -74,7 +63,6 @@ namespace UnityEngine.InputSystem
         }
 
         public void Enable() { foreach (var m in m_Maps) m.Enable(); }
-        public void Disable() { foreach (var m in m_Maps) m.Disable(); }
 
         // Adds a new, empty map to the asset (the host builds assets this way).
         public InputActionMap AddActionMap(string name)
@@ -125,9 +113,7 @@ namespace UnityEngine.InputSystem
         readonly InputActionReference m_Reference;
 
         public InputActionProperty(InputAction action) { m_Action = action; m_Reference = null; }
-        public InputActionProperty(InputActionReference reference) { m_Action = null; m_Reference = reference; }
 
         public InputAction action => m_Reference != null ? m_Reference.action : m_Action;
-        public InputActionReference reference => m_Reference;
     }
 }

@@ -30,9 +30,7 @@ namespace UnityEngine.InputSystem
         protected InputControl(string path) { this.path = path ?? ""; }
 
         public string path { get; }
-        public string name => path.Substring(path.LastIndexOf('/') + 1);
         public InputDevice device { get; internal set; }
-        public object ReadValueAsObject() => m_Value;
 
         // The host's part (and InputState.Change): sets the control's value and feeds bound actions.
         public virtual void HostSetValue(object value)
@@ -90,7 +88,6 @@ namespace UnityEngine.InputSystem.Controls
         public float pressPoint { get; set; } = InputAction.DefaultPressPoint;
         public bool isPressed => InputAction.Magnitude(m_Value) >= pressPoint;
         public bool wasPressedThisFrame => m_PressedUpdate == InputState.updateCount;
-        public bool wasReleasedThisFrame => m_ReleasedUpdate == InputState.updateCount;
 
         public override void HostSetValue(object value)
         {

@@ -31,7 +31,6 @@ namespace UnityEngine
         readonly List<float> _lifetimes = new List<float>();
 
         public bool isPlaying => _playing && !_paused;
-        public bool isEmitting => _emitting && !_paused;
         public int particleCount => _ages.Count;
 
         public MainModule main => new MainModule(this);
@@ -69,13 +68,6 @@ namespace UnityEngine
                 ps._emitting = false;
                 if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) ps.ClearOwn();
             }
-        }
-
-        public void Pause() => Pause(true);
-
-        public void Pause(bool withChildren)
-        {
-            foreach (var ps in Targets(withChildren)) { ps._awoken = true; ps._paused = true; }
         }
 
         public void Clear() => Clear(true);

@@ -14,15 +14,4 @@ namespace UnityEngine
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider.gameObject;
         public Transform transform => rigidbody != null ? rigidbody.transform : collider.transform;
     }
-
-    public struct RaycastHit
-    {
-        internal Collider hitCollider;
-        public Collider collider => hitCollider;
-        public Rigidbody rigidbody => hitCollider != null ? hitCollider.attachedRigidbody : null;
-        public Transform transform => hitCollider != null ? hitCollider.transform : null;
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
-    }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = ~(1 << 2);
         public const int AllLayers = ~0;
 
         static readonly HashSet<(int, int)> ignoredPairs = new HashSet<(int, int)>();
@@ -28,11 +27,6 @@ namespace UnityEngine
         }
         public static bool GetIgnoreCollision(Collider collider1, Collider collider2) => ignoredPairs.Contains(Key(collider1, collider2));
 
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
-        {
-            ignoredLayers[layer1, layer2] = ignore;
-            ignoredLayers[layer2, layer1] = ignore;
-        }
         public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignoredLayers[layer1, layer2];
 
         // Colliders on active objects, enabled, in the mask, and triggers only when the query takes them.
@@ -77,23 +71,6 @@ namespace UnityEngine
             int n = System.Math.Min(found.Length, results.Length);
             System.Array.Copy(found, results, n);
             return n;
-        }
-
-        // Nearest collider whose world bounds the ray enters within maxDistance.
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            hitInfo = default;
-            if (direction.sqrMagnitude < 1e-12f) return false;
-            var dir = direction.normalized;
-            float best = float.PositiveInfinity;
-            foreach (var c in Candidates(layerMask, queryTriggerInteraction))
-            {
-                float t = BoundsUtil.RayEnter(c.bounds, origin, dir, out var n);
-                if (t < 0f || t > maxDistance || t >= best) continue;
-                best = t;
-                hitInfo = new RaycastHit { hitCollider = c, distance = t, normal = n, point = origin + dir * t };
-            }
-            return hitInfo.collider != null;
         }
 
         [StandIn.HostHook(StandIn.HostPhase.Reset)]

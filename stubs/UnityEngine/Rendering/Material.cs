@@ -22,7 +22,6 @@ namespace UnityEngine
             keywords.AddRange(source.keywords);
         }
 
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
@@ -33,17 +32,13 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => store.SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => store.SetFloat(nameID, value);
         public int GetInt(string name) => store.GetInt(Shader.PropertyToID(name));
-        public int GetInt(int nameID) => store.GetInt(nameID);
         public void SetInt(string name, int value) => store.SetInt(Shader.PropertyToID(name), value);
-        public void SetInt(int nameID, int value) => store.SetInt(nameID, value);
         public Color GetColor(string name) => store.GetColor(Shader.PropertyToID(name));
         public Color GetColor(int nameID) => store.GetColor(nameID);
         public void SetColor(string name, Color value) => store.SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => store.SetColor(nameID, value);
         public Texture GetTexture(string name) => store.GetTexture(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => store.GetTexture(nameID);
         public void SetTexture(string name, Texture value) => store.SetTexture(Shader.PropertyToID(name), value);
-        public void SetTexture(int nameID, Texture value) => store.SetTexture(nameID, value);
 
         public void EnableKeyword(string keyword) { if (!keywords.Contains(keyword)) keywords.Add(keyword); }
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
@@ -57,20 +52,11 @@ namespace UnityEngine
 
         public void Clear() => store.Clear();
         public float GetFloat(string name) => store.GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => store.GetFloat(nameID);
         public void SetFloat(string name, float value) => store.SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => store.SetFloat(nameID, value);
-        public int GetInt(string name) => store.GetInt(Shader.PropertyToID(name));
-        public int GetInt(int nameID) => store.GetInt(nameID);
-        public void SetInt(string name, int value) => store.SetInt(Shader.PropertyToID(name), value);
-        public void SetInt(int nameID, int value) => store.SetInt(nameID, value);
         public Color GetColor(string name) => store.GetColor(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => store.GetColor(nameID);
-        public void SetColor(string name, Color value) => store.SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => store.SetColor(nameID, value);
         public Texture GetTexture(string name) => store.GetTexture(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => store.GetTexture(nameID);
-        public void SetTexture(string name, Texture value) => store.SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => store.SetTexture(nameID, value);
     }
 }

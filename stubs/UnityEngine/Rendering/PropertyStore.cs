@@ -12,7 +12,6 @@ namespace UnityEngine
         internal readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
 
         internal bool Has(int id) => floats.ContainsKey(id) || ints.ContainsKey(id) || colors.ContainsKey(id) || vectors.ContainsKey(id) || textures.ContainsKey(id);
-        internal bool IsEmpty => floats.Count + ints.Count + colors.Count + vectors.Count + textures.Count == 0;
 
         internal void Clear() { floats.Clear(); ints.Clear(); colors.Clear(); vectors.Clear(); textures.Clear(); }
 
@@ -32,9 +31,7 @@ namespace UnityEngine
         internal void SetFloat(int id, float v) { ints.Remove(id); floats[id] = v; }
         internal void SetInt(int id, int v) { floats.Remove(id); ints[id] = v; }
         internal Color GetColor(int id) => colors.TryGetValue(id, out var c) ? c : vectors.TryGetValue(id, out var v) ? new Color(v.x, v.y, v.z, v.w) : default;
-        internal Vector4 GetVector(int id) => vectors.TryGetValue(id, out var v) ? v : colors.TryGetValue(id, out var c) ? new Vector4(c.r, c.g, c.b, c.a) : default;
         internal void SetColor(int id, Color c) { vectors.Remove(id); colors[id] = c; }
-        internal void SetVector(int id, Vector4 v) { colors.Remove(id); vectors[id] = v; }
         internal Texture GetTexture(int id) => textures.TryGetValue(id, out var t) ? t : null;
         internal void SetTexture(int id, Texture t) { textures[id] = t; }
     }

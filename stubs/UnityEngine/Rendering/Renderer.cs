@@ -49,9 +49,7 @@ namespace UnityEngine
         {
             if (properties == null) block.Clear(); else block.store.CopyFrom(properties.store);
         }
-        public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) => SetPropertyBlock(properties);
         public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.store.CopyFrom(block.store);
-        public void GetPropertyBlock(MaterialPropertyBlock dest, int materialIndex) => GetPropertyBlock(dest);
     }
 
     public class MeshRenderer : Renderer
@@ -98,7 +96,6 @@ namespace UnityEngine
         {
             if (sharedMesh != null) sharedMesh.CopyTo(mesh); else mesh.Clear();
         }
-        public void BakeMesh(Mesh mesh, bool useScale) => BakeMesh(mesh);
     }
 
     public class LineRenderer : Renderer

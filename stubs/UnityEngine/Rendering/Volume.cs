@@ -32,8 +32,6 @@ namespace UnityEngine.Rendering
             return c;
         }
 
-        public bool Has<T>() where T : VolumeComponent => TryGet<T>(out _);
-
         public bool TryGet<T>(out T component) where T : VolumeComponent
         {
             foreach (var c in components)

@@ -17,9 +17,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => sceneName ?? "";
         public int buildIndex => handle == 0 ? -1 : index;
-        public bool isLoaded => handle != 0 && SceneManager.IsLoaded(handle);
-        public bool IsValid() => handle != 0;
-        public GameObject[] GetRootGameObjects() => SceneManager.RootsOf(this);
 
         public bool Equals(Scene other) => handle == other.handle;
         public override bool Equals(object obj) => obj is Scene s && Equals(s);
@@ -54,9 +51,7 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName, LoadSceneMode mode) => Queue(Find(sceneName, -1), mode, null, sceneName);
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Queue(Find(null, sceneBuildIndex), mode, null, "#" + sceneBuildIndex);
 
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => QueueAsync(Find(sceneName, -1), mode, sceneName);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => QueueAsync(Find(null, sceneBuildIndex), mode, "#" + sceneBuildIndex);
 
         // Host: registers a scene; builder (optional) creates the scene's objects when it loads.
@@ -97,21 +92,6 @@ namespace UnityEngine.SceneManagement
         {
             var op = new AsyncOperation();
             return Queue(e, mode, op, asked) ? op : null;
-        }
-
-        internal static bool IsLoaded(int handle)
-        {
-            if (handle == DontDestroyOnLoadScene.handle) return true;
-            foreach (var s in loaded) if (s.handle == handle) return true;
-            return false;
-        }
-
-        internal static GameObject[] RootsOf(Scene scene)
-        {
-            var list = new List<GameObject>();
-            foreach (var go in SceneObjects.AllRoots())
-                if (SceneObjects.SceneOf(go) == scene) list.Add(go);
-            return list.ToArray();
         }
 
         // Start of each frame: loads queued last frame (async ones once allowed).

@@ -15,17 +15,9 @@ namespace TMPro
         public virtual string text { get => m_text; set => m_text = value ?? ""; }
 
         public void SetText(string sourceText, bool syncTextInputBox = true) => text = sourceText;
-
-        public float alpha
-        {
-            get => color.a;
-            set { var c = color; c.a = value; color = c; }
-        }
     }
 
     public class TextMeshProUGUI : TMP_Text { }
-
-    public class TextMeshPro : TMP_Text { }
 
     public class TMP_Dropdown : Selectable
     {
@@ -47,11 +39,9 @@ namespace TMPro
 
         public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
         public List<OptionData> options { get => m_Options; set => m_Options = value; }
-        public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         // -1 (nothing chosen) is allowed only when there is a placeholder.
         public int value { get => m_Value; set => Set(value, true); }
-        public void SetValueWithoutNotify(int input) => Set(input, false);
 
         void Set(int input, bool sendCallback)
         {
