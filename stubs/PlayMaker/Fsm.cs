@@ -138,7 +138,6 @@ namespace HutongGames.PlayMaker
         public string Name { get; set; }
         public Fsm Fsm { get; internal set; }
         public FsmState State { get; internal set; }
-        public GameObject Owner => Fsm?.GameObject;
         public bool Finished { get; internal set; }
         public bool Active { get; internal set; }
 

@@ -27,7 +27,6 @@ namespace UnityEngine.InputSystem
             }
 
             public InputAction action => m_Action;
-            public bool started => m_Phase == InputActionPhase.Started;
             public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(m_Value, m_Action?.name);
         }
 

@@ -62,8 +62,6 @@ namespace UnityEngine.InputSystem
             return found;
         }
 
-        public void Enable() { foreach (var m in m_Maps) m.Enable(); }
-
         // Adds a new, empty map to the asset (the host builds assets this way).
         public InputActionMap AddActionMap(string name)
         {

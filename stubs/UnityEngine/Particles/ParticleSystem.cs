@@ -141,7 +141,6 @@ namespace UnityEngine
 
             public bool loop { get => _ps._loop; set => _ps._loop = value; }
             public bool playOnAwake { get => _ps._playOnAwake; set => _ps._playOnAwake = value; }
-            public float duration { get => _ps._duration; set => _ps._duration = value; }
             public MinMaxCurve startLifetime { get => _ps._startLifetime; set => _ps._startLifetime = value; }
         }
 

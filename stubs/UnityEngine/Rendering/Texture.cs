@@ -86,7 +86,6 @@ namespace UnityEngine
 
         // Pixels are kept as set; there is no GPU copy to upload.
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
     }
 
     public class RenderTexture : Texture

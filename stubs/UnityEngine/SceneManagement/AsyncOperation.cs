@@ -9,11 +9,6 @@ namespace UnityEngine
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
 
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value?.Invoke(this); else done += value; }
-            remove => done -= value;
-        }
         Action<AsyncOperation> done;
 
         internal override bool HostKeepWaiting() => !isDone;

@@ -27,7 +27,6 @@ namespace TMPro
             [SerializeField] string m_Text;
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
-            public string text { get => m_Text; set => m_Text = value; }
         }
 
         [Serializable] public class DropdownEvent : UnityEvent<int> { }
