@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Time, Debug, Application, PlayerPrefs, Screen, Cursor and legacy Input: values the host's frame advances and the code sets.
+// Stand-in for the Unity engine's Time, Debug, Application, PlayerPrefs, Screen and legacy Input: values the host's frame advances and the code sets.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Matrix4x4: a 4x4 float matrix (mRowColumn), column vectors, TRS and inverse.
+// Stand-in for the Unity engine's Matrix4x4: a 4x4 float matrix (mRowColumn), column vectors and TRS.
 using System;
 using System.Globalization;
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's ParticleSystem: draws nothing; Play/Stop/Pause/Clear/Emit drive isPlaying, isEmitting and
+// Stand-in for the Unity engine's ParticleSystem: draws nothing; Play/Stop/Clear/Emit drive isPlaying and
 // particleCount, particles live for main.startLifetime seconds and emission adds rateOverTime a second, in the host's frame.
 // The module structs write through to their system.
 using System.Collections.Generic;

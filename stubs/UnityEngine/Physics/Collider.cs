@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's colliders (Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider): world bounds from shape and transform; contacts are found in the fixed step (see PhysicsContacts).
+// Stand-in for the Unity engine's colliders (Collider, BoxCollider, SphereCollider, MeshCollider): world bounds from shape and transform; contacts are found in the fixed step (see PhysicsContacts).
 namespace UnityEngine
 {
     public class Collider : Component

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Collision and RaycastHit: what the fixed step and the queries found, seen from one side.
+// Stand-in for the Unity engine's Collision: what the fixed step found, seen from one side.
 namespace UnityEngine
 {
     public class Collision

@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine's AsyncOperation: a scene load that completes on a later frame; a coroutine can yield it.
-using System;
-
 namespace UnityEngine
 {
     public class AsyncOperation : YieldInstruction
@@ -9,15 +7,12 @@ namespace UnityEngine
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
 
-        Action<AsyncOperation> done;
-
         internal override bool HostKeepWaiting() => !isDone;
 
         internal void Complete()
         {
             isDone = true;
             progress = 1f;
-            done?.Invoke(this);
         }
     }
 }

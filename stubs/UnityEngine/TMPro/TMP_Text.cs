@@ -1,4 +1,4 @@
-// Stand-in for TextMeshPro's text components and TMP_Dropdown: text, color and alpha are stored;
+// Stand-in for TextMeshPro's text components and TMP_Dropdown: text and color are stored;
 // the dropdown keeps its options and a value clamped to them. Nothing is laid out or drawn.
 using System;
 using System.Collections.Generic;

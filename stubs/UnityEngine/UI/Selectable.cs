@@ -1,4 +1,4 @@
-// Stand-in for Unity UI's Selectable, Button, Toggle and Slider: values are stored, clamped and
+// Stand-in for Unity UI's Selectable, Button and Slider: values are stored, clamped and
 // reported through their UnityEvents as in Unity; HostClick stands in for a pointer click.
 using System;
 using UnityEngine.EventSystems;
