@@ -29,7 +29,6 @@ namespace HutongGames.PlayMaker
     public class FsmInt : NamedVariable
     {
         public int Value { get; set; }
-        public FsmInt() { }
         public static implicit operator FsmInt(int value) => new FsmInt { Value = value };
     }
 
@@ -37,7 +36,6 @@ namespace HutongGames.PlayMaker
     public class FsmBool : NamedVariable
     {
         public bool Value { get; set; }
-        public FsmBool() { }
         public static implicit operator FsmBool(bool value) => new FsmBool { Value = value };
     }
 
@@ -45,7 +43,6 @@ namespace HutongGames.PlayMaker
     public class FsmString : NamedVariable
     {
         public string Value { get; set; } = "";
-        public FsmString() { }
         public static implicit operator FsmString(string value) => new FsmString { Value = value };
     }
 
@@ -53,7 +50,6 @@ namespace HutongGames.PlayMaker
     public class FsmVector3 : NamedVariable
     {
         public Vector3 Value { get; set; }
-        public FsmVector3() { }
         public static implicit operator FsmVector3(Vector3 value) => new FsmVector3 { Value = value };
     }
 
@@ -61,7 +57,6 @@ namespace HutongGames.PlayMaker
     public class FsmGameObject : NamedVariable
     {
         public GameObject Value { get; set; }
-        public FsmGameObject() { }
         public static implicit operator FsmGameObject(GameObject value) => new FsmGameObject { Value = value };
     }
 
@@ -69,7 +64,6 @@ namespace HutongGames.PlayMaker
     public class FsmObject : NamedVariable
     {
         public UnityEngine.Object Value { get; set; }
-        public FsmObject() { }
         public static implicit operator FsmObject(UnityEngine.Object value) => new FsmObject { Value = value };
     }
 
@@ -77,7 +71,6 @@ namespace HutongGames.PlayMaker
     public class FsmMaterial : NamedVariable
     {
         public Material Value { get; set; }
-        public FsmMaterial() { }
         public static implicit operator FsmMaterial(Material value) => new FsmMaterial { Value = value };
     }
 
@@ -85,7 +78,6 @@ namespace HutongGames.PlayMaker
     public class FsmTexture : NamedVariable
     {
         public Texture Value { get; set; }
-        public FsmTexture() { }
         public static implicit operator FsmTexture(Texture value) => new FsmTexture { Value = value };
     }
 
