@@ -55,7 +55,7 @@ public class B2_AlignmentTests
         var go = new GameObject("Ball");
         var sphere = go.AddComponent<SphereCollider>();
         var pose = go.AddComponent<GrabbablePose>();
-        var t = B2.On<AutoHandSphereGrabTuner>(go, x =>
+        var t = Scene.On<AutoHandSphereGrabTuner>(go, x =>
         {
             Scene.Set(x, "_targetRadius", 0.2f);
             Scene.Set(x, "_targetCenter", new Vector3(0f, 0.1f, 0f));

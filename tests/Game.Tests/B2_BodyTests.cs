@@ -28,7 +28,7 @@ public class B2_BodyTests
         var go = new GameObject("Prop");
         go.transform.position = new Vector3(1f, 2f, 3f);
         var rb = go.AddComponent<Rigidbody>();
-        var r = B2.On<ExternalRigidbodyTransformReset>(go);
+        var r = Scene.On<ExternalRigidbodyTransformReset>(go);
         go.transform.position = new Vector3(5f, 0f, 0f);
         go.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
         rb.velocity = Vector3.one;
@@ -72,7 +72,7 @@ public class B2_BodyTests
         var j = go.AddComponent<ConfigurableJoint>();
         j.breakForce = 100f;
         j.breakTorque = 50f;
-        B2.On<JointLimitStabilizer>(go, s => Scene.Set(s, "_limitDamper", 20f));
+        Scene.On<JointLimitStabilizer>(go, s => Scene.Set(s, "_limitDamper", 20f));
         Assert.Equal(JointProjectionMode.PositionAndRotation, j.projectionMode);
         Assert.Equal(0.001f, j.projectionDistance);
         Assert.Equal(0.001f, j.projectionAngle);
@@ -91,7 +91,7 @@ public class B2_BodyTests
         var hand = B2.Box("Hand", 5f);
         var rb = hand.GetComponent<Rigidbody>();
         rb.isKinematic = false;
-        B2.On<HandJointBehavior>(hand, h => Scene.Set(h, "_controller", ctrl.transform));
+        Scene.On<HandJointBehavior>(hand, h => Scene.Set(h, "_controller", ctrl.transform));
         Host.Run(0.1f);
         Assert.Equal(Vector3.zero, hand.transform.position);
         Assert.Same(rb, joint.connectedBody);
@@ -146,7 +146,7 @@ public class B2_BodyTests
         var go = new GameObject("Ball");
         go.transform.position = new Vector3(0f, 1f, 0f);
         var rb = go.AddComponent<Rigidbody>();
-        B2.On<RestrictYMovement>(go);
+        Scene.On<RestrictYMovement>(go);
         Host.Step();
         rb.velocity = new Vector3(1f, -2f, 0f);
         rb.position = new Vector3(2f, 0.5f, 0f);
@@ -158,7 +158,7 @@ public class B2_BodyTests
         Host.Run(0.05f);
         Assert.Equal(new Vector3(0f, 3f, 0f), rb.velocity);
         Assert.Equal(4f, rb.position.y);
-        B2.On<RestrictYMovement>(new GameObject("NoBody"));
+        Scene.On<RestrictYMovement>(new GameObject("NoBody"));
         Host.Step();
         Assert.True(ErrorAbout("NoBody"));
     }
@@ -170,7 +170,7 @@ public class B2_BodyTests
         var target = new GameObject("Target").transform;
         var go = new GameObject("Follower");
         var rb = go.AddComponent<Rigidbody>();
-        var f = B2.On<SimplePositionFollower>(go, x => Scene.Set(x, "_target", target));
+        var f = Scene.On<SimplePositionFollower>(go, x => Scene.Set(x, "_target", target));
         Assert.True(rb.isKinematic);
         target.position = new Vector3(1f, 2f, 3f);
         target.rotation = Quaternion.Euler(0f, 45f, 0f);

@@ -21,14 +21,14 @@ public class B2_CollisionFilterTests
         Host.Reset();
         GameObject t = Solid("T", 5f), l = Solid("L", 5f, 8), s = Solid("S", 5f);
         var self = B2.Box("Self", body: false);
-        var f = B2.On<CollisionFilter>(self);
+        var f = Scene.On<CollisionFilter>(self);
         Physics.IgnoreCollision(Col(self), Col(t));
         f.ApplyFilter(new CollisionFilter.FilterSettings { TargetObjects = new[] { null, t }, TargetLayer = 1 << 8, IgnoreOthersPhysically = true });
         Assert.False(Ignored(self, t));
         foreach (var go in new[] { t, l, s }) B2.Move(go, 0f);
         Assert.True(Ignored(self, s));
         Assert.False(Ignored(self, t) || Ignored(self, l));
-        B2.On<CollisionFilter>(new GameObject("NoCol"));
+        Scene.On<CollisionFilter>(new GameObject("NoCol"));
         Assert.Contains(Host.LogEntries, e => e.type == LogType.Error && e.text.Contains("NoCol"));
     }
 
@@ -38,7 +38,7 @@ public class B2_CollisionFilterTests
         Host.Reset();
         GameObject a = B2.Box("A", 3f), b = B2.Box("B", 6f);
         var self = B2.Box("Self", body: false);
-        var g = B2.On<CollisionFilterGroup>(self, x =>
+        var g = Scene.On<CollisionFilterGroup>(self, x =>
             Scene.Set(x, "settings", new CollisionFilterGroup.FilterSettings { targetColliders = new List<Collider> { Col(a) }, ignoreAllOthers = true }));
         Host.Step();
         Assert.True(Ignored(self, b));
@@ -59,7 +59,7 @@ public class B2_CollisionFilterTests
         GameObject kid = B2.Box("Kid", 5f), deep = B2.Box("Deep", 5f), stranger = B2.Box("Stranger", 5f);
         kid.transform.SetParent(p, true);
         deep.transform.SetParent(mid, true);
-        B2.On<FlexibleColliderFilter>(B2.Box("F", trigger: true, body: false), f =>
+        Scene.On<FlexibleColliderFilter>(B2.Box("F", trigger: true, body: false), f =>
         {
             f.commonParent = p;
             f.additionalAllowedParents = new[] { null, q };
@@ -78,7 +78,7 @@ public class B2_CollisionFilterTests
         GameObject inA = Solid("InA", 5f), inB = Solid("InB", 5f), other = Solid("Other", 5f);
         inA.transform.SetParent(a, true);
         inB.transform.SetParent(b, true);
-        B2.On<SpecificGroupColliderFilter>(B2.Box("F", body: false), f => { f.groupA = a; f.groupB = b; });
+        Scene.On<SpecificGroupColliderFilter>(B2.Box("F", body: false), f => { f.groupA = a; f.groupB = b; });
         foreach (var go in new[] { inA, inB, other }) B2.Move(go, 0f);
         Assert.Contains("[Filter] 許可: InA", Host.Log);
         Assert.Contains("[Filter] 許可: InB", Host.Log);
@@ -91,11 +91,11 @@ public class B2_CollisionFilterTests
         Host.Reset();
         var hand = B2.Box("Hand", 3f);
         var self = B2.Box("Item", body: false);
-        var ex = B2.On<GrabbableCollisionExcluder>(self, x => Scene.Set(x, "targetCollider", Col(hand)));
+        var ex = Scene.On<GrabbableCollisionExcluder>(self, x => Scene.Set(x, "targetCollider", Col(hand)));
         Assert.True(Ignored(self, hand));
         ex.enabled = false;
         Assert.False(Ignored(self, hand));
-        var bad = B2.On<GrabbableCollisionExcluder>(B2.Box("Bad", body: false));
+        var bad = Scene.On<GrabbableCollisionExcluder>(B2.Box("Bad", body: false));
         Assert.False(bad.enabled);
         Assert.Contains(Host.LogEntries, e => e.type == LogType.Error && e.text.Contains("Bad"));
     }
@@ -106,12 +106,12 @@ public class B2_CollisionFilterTests
         Host.Reset();
         GameObject l = B2.Box("L", 3f), r = B2.Box("R", 6f);
         var self = B2.Box("Item", body: false);
-        var ex = B2.On<GrabbableHandCollisionExcluder>(self, x => Scene.Set(x, "targetColliders", new[] { Col(l), null, Col(r) }));
+        var ex = Scene.On<GrabbableHandCollisionExcluder>(self, x => Scene.Set(x, "targetColliders", new[] { Col(l), null, Col(r) }));
         ex.ToggleCollision(true);
         Assert.True(Ignored(self, l) && Ignored(self, r));
         ex.ToggleCollision(false);
         Assert.False(Ignored(self, l) || Ignored(self, r));
-        B2.On<GrabbableHandCollisionExcluder>(B2.Box("Empty", body: false)).ToggleCollision(true);
+        Scene.On<GrabbableHandCollisionExcluder>(B2.Box("Empty", body: false)).ToggleCollision(true);
         Assert.Contains(Host.LogEntries, e => e.type == LogType.Warning && e.text.Contains("Empty"));
     }
 
@@ -121,7 +121,7 @@ public class B2_CollisionFilterTests
         Host.Reset();
         GameObject a1 = B2.Box("A1"), a2 = B2.Box("A2"), b1 = B2.Box("B1"), b2 = B2.Box("B2");
         int applied = 0;
-        var ig = B2.On<IgnoreCollisionBetweenObjects>(new GameObject("Ig"), x =>
+        var ig = Scene.On<IgnoreCollisionBetweenObjects>(new GameObject("Ig"), x =>
         {
             Scene.Set(x, "groupA", new[] { Col(a1), null, Col(a2) });
             Scene.Set(x, "groupB", new[] { Col(b1), Col(b2) });
@@ -143,11 +143,11 @@ public class B2_CollisionFilterTests
         Host.Reset();
         GameObject x = B2.Box("X"), xChild = B2.Box("XC", body: false), y = B2.Box("Y");
         xChild.transform.SetParent(x.transform);
-        B2.On<IgnoreCollisionWithinList>(new GameObject("List"), l => l.objectsToIgnore = new List<GameObject> { x, y });
+        Scene.On<IgnoreCollisionWithinList>(new GameObject("List"), l => l.objectsToIgnore = new List<GameObject> { x, y });
         Host.Step();
         Assert.True(Ignored(x, y) && Ignored(xChild, y));
         Assert.False(Ignored(x, xChild));
-        B2.On<IgnoreCollisionWithinList>(new GameObject("One"), l => l.objectsToIgnore = new List<GameObject> { x });
+        Scene.On<IgnoreCollisionWithinList>(new GameObject("One"), l => l.objectsToIgnore = new List<GameObject> { x });
         Host.Step();
         Assert.Contains(Host.LogEntries, e => e.type == LogType.Warning);
     }
@@ -159,7 +159,7 @@ public class B2_CollisionFilterTests
         GameObject a = Solid("A", 5f), b = B2.Box("B", body: false), c = Solid("C", -5f);
         Physics.IgnoreCollision(Col(a), Col(b));
         var log = new List<string>();
-        B2.On<SelectiveColliderCollisionEnabler>(new GameObject("En"), e =>
+        Scene.On<SelectiveColliderCollisionEnabler>(new GameObject("En"), e =>
         {
             e.targetObjects = new[] { a, null, b, new GameObject("NoCol") };
             e.onCollisionEnterEvent.AddListener(() => log.Add("in"));

@@ -49,7 +49,7 @@ public class B2_MotionTests
         var go = new GameObject("Prop");
         go.transform.SetParent(parent, false);
         var pose = new PosePointTeleporter.PoseData { label = "p", position = new Vector3(1f, 2f, 3f), eulerAngles = new Vector3(0f, 90f, 0f) };
-        var tp = B2.On<PosePointTeleporter>(go, t => Scene.Set(t, "_poseList", new List<PosePointTeleporter.PoseData> { pose }));
+        var tp = Scene.On<PosePointTeleporter>(go, t => Scene.Set(t, "_poseList", new List<PosePointTeleporter.PoseData> { pose }));
         tp.TeleportToPose(0);
         Assert.Equal(new Vector3(1f, 2f, 3f), go.transform.localPosition);
         Assert.Equal(new Vector3(11f, 2f, 3f), go.transform.position);
@@ -100,7 +100,7 @@ public class B2_MotionTests
         var go = new GameObject("Prop");
         go.transform.localPosition = new Vector3(1f, 0f, 0f);
         var rb = go.AddComponent<Rigidbody>();
-        var fix = B2.On<EmergencyTransformRepair>(go);
+        var fix = Scene.On<EmergencyTransformRepair>(go);
         go.transform.localPosition = new Vector3(2f, 0f, 0f);
         Host.Step();
         Assert.Equal(new Vector3(2f, 0f, 0f), go.transform.localPosition);

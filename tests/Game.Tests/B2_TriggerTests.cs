@@ -18,15 +18,6 @@ static class B2
         return go;
     }
 
-    public static T On<T>(GameObject go, Action<T> setup = null) where T : Component
-    {
-        go.SetActive(false);
-        var c = go.AddComponent<T>();
-        setup?.Invoke(c);
-        go.SetActive(true);
-        return c;
-    }
-
     public static void Move(GameObject go, float x)
     {
         go.transform.position = new Vector3(x, 0f, 0f);
@@ -48,9 +39,9 @@ public class B2_TriggerTests
     {
         Host.Reset();
         var target = B2.Box("Target", 5f);
-        var area = B2.On<BonusPointTriggerArea>(B2.Box("Area", body: false), a => a.targetCollider = target.GetComponent<Collider>());
+        var area = Scene.On<BonusPointTriggerArea>(B2.Box("Area", body: false), a => a.targetCollider = target.GetComponent<Collider>());
         Assert.True(area.triggerCollider.isTrigger);
-        B2.On<BonusPointTriggerArea>(new GameObject("Broken"));
+        Scene.On<BonusPointTriggerArea>(new GameObject("Broken"));
         Assert.Contains(Host.LogEntries, e => e.type == LogType.Error && e.text.Contains("BonusPointTriggerArea"));
         B2.Move(target, 0.5f);
         Assert.Contains(Host.Log, l => l.Contains("targetCollider.gameObject : True"));
@@ -62,7 +53,7 @@ public class B2_TriggerTests
     public void ColliderTriggerRelay_forwards_enter_and_exit_with_its_collider()
     {
         Host.Reset();
-        var relay = B2.On<ColliderTriggerRelay>(B2.Box("Src", trigger: true, body: false));
+        var relay = Scene.On<ColliderTriggerRelay>(B2.Box("Src", trigger: true, body: false));
         var other = B2.Box("Other", 5f);
         var seen = new List<string>();
         relay.OnTriggerEvent += (s, o, enter) => seen.Add(s.name + o.name + enter);
@@ -78,7 +69,7 @@ public class B2_TriggerTests
         var src = B2.Box("Src", trigger: true, body: false);
         var target = B2.Box("T", 5f, tag: "Target");
         var stranger = B2.Box("S", 5f);
-        var acc = B2.On<MultiColliderPointAccumulator>(new GameObject("Acc"), a =>
+        var acc = Scene.On<MultiColliderPointAccumulator>(new GameObject("Acc"), a =>
         {
             Scene.Set(a, "sourceColliders", new[] { src.GetComponent<Collider>() });
             Scene.Set(a, "targetColliders", new[] { target.GetComponent<Collider>() });
@@ -103,7 +94,7 @@ public class B2_TriggerTests
         Host.Reset();
         GameObject a = B2.Box("A", 5f), b = B2.Box("B", 5f), c = B2.Box("C", 5f);
         var log = new List<string>();
-        var zone = B2.On<GaugeTriggerZone>(B2.Box("Zone", trigger: true, body: false), z =>
+        var zone = Scene.On<GaugeTriggerZone>(B2.Box("Zone", trigger: true, body: false), z =>
         {
             Scene.Set(z, "targetColliders", new List<Collider> { a.GetComponent<Collider>(), b.GetComponent<Collider>() });
             z.OnEnterFirst.AddListener(() => log.Add("in"));
@@ -140,7 +131,7 @@ public class B2_TriggerTests
         tue.OnTriggerEnterEvents = new[] { B2.Count(log, "enter") };
         tue.OnTriggerExitEvents = new[] { B2.Count(log, "exit") };
         var head = B2.Box("Head", 5f);
-        var bridge = B2.On<HeadKissTriggerReliabilityBridge>(zoneGo, br => Scene.Set(br, "targetCollider", head));
+        var bridge = Scene.On<HeadKissTriggerReliabilityBridge>(zoneGo, br => Scene.Set(br, "targetCollider", head));
         bridge.ArmForOneContactWindow();
         Host.Run(2.1f); // the window runs out
         B2.Move(head, 0f);
@@ -158,7 +149,7 @@ public class B2_TriggerTests
         Host.Reset();
         var log = new List<string>();
         GameObject a = B2.Box("A", 5f), b = B2.Box("B", 5f);
-        var tue = B2.On<TriggerUnityEvent>(B2.Box("Zone", trigger: true, body: false), t =>
+        var tue = Scene.On<TriggerUnityEvent>(B2.Box("Zone", trigger: true, body: false), t =>
         {
             t.targetColliders = new List<GameObject> { a };
             t.OnTriggerEnterEvents = new[] { B2.Count(log, "in1"), null, B2.Count(log, "in2") };
@@ -188,7 +179,7 @@ public class B2_TriggerTests
         tue.targetColliders = new List<GameObject> { a, bare };
         tue.OnTriggerEnterEvents = new[] { B2.Count(log, "in") };
         tue.OnTriggerExitEvents = new[] { B2.Count(log, "out") };
-        var linker = B2.On<TriggerEventLinker>(go);
+        var linker = Scene.On<TriggerEventLinker>(go);
         linker.onForceEntered.AddListener(g => log.Add("E" + g.name));
         linker.onForceExited.AddListener(g => log.Add("X" + g.name));
         linker.ForceTriggerEnter(b);
@@ -205,7 +196,7 @@ public class B2_TriggerTests
     {
         Host.Reset();
         int n = 0;
-        var d = B2.On<LayerTriggerDispatcher>(B2.Box("D", body: false), x =>
+        var d = Scene.On<LayerTriggerDispatcher>(B2.Box("D", body: false), x =>
         {
             Scene.Set(x, "settings", new LayerTriggerDispatcher.TriggerSettings { targetLayer = 1 << 8, triggerOnce = true });
             Host.Get<UnityEvent>(x, "onTriggerEntered").AddListener(() => n++);
@@ -229,7 +220,7 @@ public class B2_TriggerTests
     {
         Host.Reset();
         int n = 0;
-        B2.On<MultiColliderEventTrigger>(B2.Box("Wall", body: false), t =>
+        Scene.On<MultiColliderEventTrigger>(B2.Box("Wall", body: false), t =>
         {
             Scene.Set(t, "targetLayerMask", (LayerMask)(1 << 9));
             t.OnDetected.AddListener(() => n++);
@@ -245,7 +236,7 @@ public class B2_TriggerTests
         var ghost = B2.Box("Ghost", 5f, trigger: true, layer: 9);
         B2.Move(ghost, 0f);
         Assert.Equal(2, n);
-        B2.On<MultiColliderEventTrigger>(new GameObject("Empty"));
+        Scene.On<MultiColliderEventTrigger>(new GameObject("Empty"));
         Assert.Contains(Host.LogEntries, e => e.type == LogType.Warning && e.text.Contains("Empty"));
     }
 
@@ -258,7 +249,7 @@ public class B2_TriggerTests
         var foot = B2.Box("Foot", 5f, tag: "Foot");
         MultiTagAreaEventTriggerAdvanced.TagEventPair Pair(string tag, GameObject obj, string name) =>
             new MultiTagAreaEventTriggerAdvanced.TagEventPair { tagName = tag, targetObject = obj, onTriggerEnter = B2.Count(log, name) };
-        B2.On<MultiTagAreaEventTriggerAdvanced>(B2.Box("Area", trigger: true, body: false), t =>
+        Scene.On<MultiTagAreaEventTriggerAdvanced>(B2.Box("Area", trigger: true, body: false), t =>
             Scene.Set(t, "tagEventPairs", new[] { Pair("Hand", null, "anyHand"), Pair("", hand, "thisHand"), null, Pair("Hand", foot, "never") }));
         B2.Move(hand, 0f);
         Assert.Equal(new[] { "anyHand", "thisHand" }, log);
@@ -272,7 +263,7 @@ public class B2_TriggerTests
         Host.Reset();
         int n = 0;
         GameObject target = B2.Box("T", 5f), other = B2.Box("O", 5f);
-        var d = B2.On<ObjectTriggerDispatcher>(B2.Box("D", body: false), x =>
+        var d = Scene.On<ObjectTriggerDispatcher>(B2.Box("D", body: false), x =>
         {
             Scene.Set(x, "settings", new ObjectTriggerDispatcher.TriggerSettings { targetObject = target, triggerOnce = true });
             Host.Get<UnityEvent>(x, "onTargetTriggerEntered").AddListener(() => n++);
@@ -286,7 +277,7 @@ public class B2_TriggerTests
         B2.Move(target, 5f);
         B2.Move(target, 0f);
         Assert.Equal(2, n);
-        var lost = B2.On<ObjectTriggerDispatcher>(B2.Box("Lost", body: false));
+        var lost = Scene.On<ObjectTriggerDispatcher>(B2.Box("Lost", body: false));
         Assert.False(lost.enabled);
     }
 
@@ -295,13 +286,13 @@ public class B2_TriggerTests
     {
         Host.Reset();
         GameObject high = new GameObject("High"), low = new GameObject("Low");
-        var sw = B2.On<ParticleDensitySwitcher>(new GameObject("Sw"), s =>
+        var sw = Scene.On<ParticleDensitySwitcher>(new GameObject("Sw"), s =>
         {
             Scene.Set(s, "highDensityParticle", high);
             Scene.Set(s, "lowDensityParticle", low);
         });
         var player = B2.Box("Player", 10f);
-        B2.On<ParticleDensityMultiZoneTrigger>(player, t => Scene.Set(t, "densitySwitcher", sw));
+        Scene.On<ParticleDensityMultiZoneTrigger>(player, t => Scene.Set(t, "densitySwitcher", sw));
         B2.Box("ZH", 0f, trigger: true, body: false, tag: "HighDensityZone");
         B2.Box("ZL", 5f, trigger: true, body: false, tag: "LowDensityZone");
         B2.Box("ZX", 20f, trigger: true, body: false, tag: "Other");
@@ -324,13 +315,13 @@ public class B2_TriggerTests
         var part = B2.Box("Part", 5f, body: false);
         part.transform.SetParent(target.transform, true);
         var go = B2.Box("Grab", 0f);
-        var d = B2.On<SpecificTriggerEventDispatcher>(go, x =>
+        var d = Scene.On<SpecificTriggerEventDispatcher>(go, x =>
         {
             Scene.Set(x, "targetObject", target);
             Host.Get<UnityEvent>(x, "onTriggerActivated").AddListener(() => n++);
         });
         Assert.True(go.GetComponent<Collider>().isTrigger);
-        B2.On<TriggerResetZone>(B2.Box("Reset", 20f, body: false), z => Scene.Set(z, "targetDispatchers", new[] { null, d }));
+        Scene.On<TriggerResetZone>(B2.Box("Reset", 20f, body: false), z => Scene.Set(z, "targetDispatchers", new[] { null, d }));
         B2.Move(part, 0f);
         B2.Move(part, 5f);
         Host.Run(0.5f); // cooldown over, still waiting for the reset zone
@@ -352,7 +343,7 @@ public class B2_TriggerTests
         rb.isKinematic = true;
         var tip = B2.Box("Tip", 0f, trigger: true, body: false);
         tip.transform.SetParent(root.transform, true);
-        B2.On<SpeedBasedTriggerHandler>(tip, h =>
+        Scene.On<SpeedBasedTriggerHandler>(tip, h =>
         {
             Scene.Set(h, "targetObject", target);
             h.onHighSpeedTrigger.AddListener(() => log.Add("high"));
@@ -380,7 +371,7 @@ public class B2_TriggerTests
     {
         Host.Reset();
         var log = new List<string>();
-        var area = B2.On<StageAreaEventTrigger>(B2.Box("Area", trigger: true, body: false), a =>
+        var area = Scene.On<StageAreaEventTrigger>(B2.Box("Area", trigger: true, body: false), a =>
         {
             a.targetHands = StageAreaEventTrigger.HandFilter.Right;
             a.stages = new List<StageAreaEventTrigger.StageEvents>

@@ -37,10 +37,7 @@ static class B5
         go.SetActive(false);
         a = go.AddComponent<Animator>();
         a.runtimeAnimatorController = Ctrl(floats);
-        var c = go.AddComponent<T>();
-        setup?.Invoke(c);
-        go.SetActive(true);
-        return c;
+        return Scene.On(go, setup);
     }
 }
 

@@ -6,9 +6,11 @@ using UnityEngine;
 // Inspector fields are set, then the object is activated (Awake, OnEnable).
 static class Scene
 {
-    public static T Add<T>(Action<T> setup = null, string name = null) where T : Component
+    public static T Add<T>(Action<T> setup = null, string name = null) where T : Component =>
+        On(new GameObject(name ?? typeof(T).Name), setup);
+
+    public static T On<T>(GameObject go, Action<T> setup = null) where T : Component
     {
-        var go = new GameObject(name ?? typeof(T).Name);
         go.SetActive(false);
         var c = go.AddComponent<T>();
         setup?.Invoke(c);
