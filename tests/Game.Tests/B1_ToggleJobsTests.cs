@@ -55,14 +55,7 @@ public class B1_ToggleJobsTests
         p.OnExternalTrigger();
         Assert.Equal(3, enables);
         Assert.True(player.gameObject.activeSelf);
-    }
-
-    [Fact]
-    public void AutoHandErrorPreventerWithoutTargetDisablesItself()
-    {
-        Host.Reset();
-        var p = Scene.Add<AutoHandErrorPreventer>();
-        Assert.False(p.enabled);
+        Assert.False(Scene.Add<AutoHandErrorPreventer>().enabled);
         Assert.Contains(Host.LogEntries, e => e.type == LogType.Error);
     }
 

@@ -55,14 +55,7 @@ public class B1_UnityEventJobsTests
         s.ResetFirstTimeFlag();
         s.Dispatch();
         Assert.Equal(new[] { "onFirstTime", "onSubsequent", "onSubsequent", "onFirstTime" }, log);
-    }
-
-    [Fact]
-    public void SubsequentUnityEventWithoutEventsDisablesItself()
-    {
-        Host.Reset();
-        var s = Scene.Add<SubsequentUnityEvent>(c => Scene.Set(c, "onSubsequent", null));
-        Assert.False(s.enabled);
+        Assert.False(Scene.Add<SubsequentUnityEvent>(c => Scene.Set(c, "onSubsequent", null)).enabled);
         Assert.Contains(Host.LogEntries, e => e.type == LogType.Error);
     }
 

@@ -247,6 +247,7 @@ public class B3_ClothAndMiscTests
     [Fact]
     public void WrinkleRuleSet_takes_weight_from_props_by_rule_name()
     {
+        Host.Reset();
         var props = new Dictionary<string, WrinkleProp> { ["brow_raise"] = new WrinkleProp { weight = 0.3f } };
         var set = new WrinkleRuleSet(props, "brow_raise", 0.1f, 0.9f);
         Assert.Equal(("brow_raise", 0.3f, 0.1f, 0.9f), (set.ruleName, set.weight, set.min, set.max));
