@@ -49,6 +49,9 @@ public class B8_GrabClothTests
         mgr.OnGrab(b);
         mgr.OnRelease(a);
         Assert.False(cloth.enabled);
+        mgr.OnRelease(b);
+        Assert.True(cloth.enabled);
+        mgr.OnGrab(b);
         mgr.enabled = false;
         Assert.True(cloth.enabled);
     }

@@ -67,8 +67,8 @@ public class UiInputTests
 
         slider.value = 0.5f;
         Assert.Equal(0, exceeded);
-        slider.value = 3f;            // clamped to the slider's maximum, 1
-        Assert.Equal(1f, slider.value);
+        slider.value = 0.85f;
+        slider.value = 1f;            // still above: no second event
         Assert.Equal(1, exceeded);
 
         slider.SetValueWithoutNotify(0.1f);   // no event, so the watcher misses the drop
