@@ -13,12 +13,9 @@ public class B7_SliderLogicTests
 {
     static T OnSlider<T>(Action<T> setup = null) where T : Component
     {
-        var go = new GameObject(typeof(T).Name); go.SetActive(false);
+        var go = new GameObject(typeof(T).Name);
         go.AddComponent<Slider>();
-        var c = go.AddComponent<T>();
-        setup?.Invoke(c);
-        go.SetActive(true);
-        return c;
+        return Scene.On(go, setup);
     }
 
     [Fact]
