@@ -23,7 +23,13 @@ namespace UnityEngine
         // Called once a frame after LateUpdate for a component on an active object (enabled, for a Behaviour).
         protected internal virtual void HostAdvance(float dt) { }
 
+        // Called once a frame between Update and LateUpdate (the engine's animation pass), as HostAdvance is.
+        protected internal virtual void HostAnimate(float dt) { }
+
         internal virtual bool HostWantsEnabled => true;
+
+        // Called on each component of an object once its activation pass (Awake, OnEnable) is done.
+        internal virtual void HostActivated() { }
 
         // Brings the component to the state its object's activation asks for: Awake once, then OnEnable/OnDisable.
         internal void HostSync()
@@ -141,12 +147,12 @@ namespace UnityEngine
             return cache[(type, name)] = list.ToArray();
         }
 
-        // A lifecycle message with no argument; returns whether the target has it.
-        internal static bool Call(object target, string name)
+        // A lifecycle message (with the engine's arguments, if any); returns whether the target has it.
+        internal static bool Call(object target, string name, params object[] args)
         {
-            var m = Find(target.GetType(), name).FirstOrDefault(x => x.GetParameters().Length == 0);
+            var m = Find(target.GetType(), name).FirstOrDefault(x => x.GetParameters().Length == args.Length);
             if (m == null) return false;
-            Run(target, m, Array.Empty<object>());
+            Run(target, m, args);
             return true;
         }
 

@@ -42,6 +42,7 @@ namespace UnityEngine
         {
             if (destroyed) return;
             foreach (var c in components.ToList()) c.HostSync();
+            foreach (var c in components.ToList()) c.HostActivated();
             foreach (var child in transform.children.ToList()) child.gameObject.HostSyncTree();
         }
 
@@ -64,6 +65,7 @@ namespace UnityEngine
                     if (r != null && GetComponent(r) == null) AddComponent(r);
             var c = HostCreate(type);
             c.HostSync();
+            c.HostActivated();
             return c;
         }
 

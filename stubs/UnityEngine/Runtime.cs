@@ -68,7 +68,8 @@ namespace UnityEngine
         public static bool isEditor => false;
         public static bool isFocused { get; internal set; } = true;
         public static int targetFrameRate { get; set; } = -1;
-        public static string dataPath => System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-data");
+        // The engine's data folder always exists: the host makes it when it is asked for.
+        public static string dataPath => System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-data")).FullName;
         public static readonly List<string> HostOpenedUrls = new List<string>();
 
         public static void OpenURL(string url)

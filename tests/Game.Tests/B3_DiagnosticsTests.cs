@@ -103,7 +103,6 @@ public class B3_DiagnosticsTests
 
     static string[] Export(MonoBehaviour reporter, string file)
     {
-        Directory.CreateDirectory(Application.dataPath);
         Scene.Set(reporter, "_fileName", file);
         Host.Call(reporter, "ExportToCSV");
         var path = reporter is TextureLeakReporter ? Path.Combine(Application.dataPath, "..", file) : Path.Combine(Application.dataPath, file);
@@ -136,7 +135,7 @@ public class B3_DiagnosticsTests
     public void TextureLeakReporterV3_exports_on_start()
     {
         Host.Reset();
-        Directory.CreateDirectory(Application.dataPath);
+        Directory.Delete(Application.dataPath, true);   // as on a clean machine
         new Texture2D(16, 16, TextureFormat.RGBA32, false) { name = "T" };
         Scene.Add<TextureLeakReporterV3>(r => Scene.Set(r, "_fileName", "b3_v3.csv"));
         Host.Step();

@@ -269,14 +269,17 @@ public class B4_AudioPlayerTests
         var handler = go.AddComponent<LipSyncBufferHandler>();
         var proxy = go.AddComponent<LipSyncAudioSourceProxy>();
         Scene.Set(proxy, "_handler", handler);
+        var clip = AudioClip.Create("v", 8, 2, 60, false);   // one stereo sample frame a 1/60 s frame
+        clip.SetData(new[] { 0.1f, -0.2f, 0.3f, -0.4f, 0.5f, -0.6f }, 0);
+        go.GetComponent<AudioSource>().clip = clip;
         go.SetActive(true);
-        var data = new[] { 0.1f, -0.2f, 0.3f, -0.4f };
-        Host.Call(proxy, "OnAudioFilterRead", data, 2);
+        Host.Step(); Host.Step();
         var lip = go.GetComponent<uLipSync.uLipSync>();
-        Assert.Equal(data, lip.HostReceivedData);
+        Assert.Equal(new[] { 0.3f, -0.4f }, lip.HostReceivedData);
         Assert.Equal(2, lip.HostReceivedChannels);
+        var data = lip.HostReceivedData;
         handler.enabled = false;
-        Host.Call(proxy, "OnAudioFilterRead", new[] { 1f, 1f }, 2);
+        Host.Step();
         Assert.Equal(data, lip.HostReceivedData);
     }
 }

@@ -105,6 +105,7 @@ public class B5_IKTests
         Host.Run(0.1f);
         Assert.False(ik.enabled);
         hips.rotation = Quaternion.Euler(30f, 0f, 0f);   // the pose lands during the wait
+        a.HostSetBone(HumanBodyBones.Hips, hips);
         Host.Run(0.15f);
         Assert.True(ik.enabled);
         Assert.Same(target, ik.solver.rightHandEffector.target);
@@ -197,13 +198,15 @@ public class B5_IKTests
         Assert.Contains(Host.Log, x => x.Contains("0.20秒後ログ"));
     }
 
-    static T Shaker<T>(HumanBodyBones bone, out Transform t, System.Action<T> setup = null) where T : Component
+    // An animated body writes its bones every frame; BoneRecoilShaker's body has no controller.
+    static T Shaker<T>(HumanBodyBones bone, out Transform t, System.Action<T> setup = null, bool animated = true) where T : Component
     {
         var go = new GameObject("Body");
         go.SetActive(false);
         var a = go.AddComponent<Animator>();
         t = new GameObject(bone.ToString()).transform;
         a.HostSetBone(bone, t);
+        if (animated) a.runtimeAnimatorController = B5.Ctrl();
         var c = go.AddComponent<T>();
         setup?.Invoke(c);
         go.SetActive(true);
@@ -214,7 +217,7 @@ public class B5_IKTests
     public void BoneRecoilShaker_AddsADecayingKickThenRestoresTheBone()
     {
         Host.Reset();
-        var s = Shaker<BoneRecoilShaker>(HumanBodyBones.Hips, out var hips);
+        var s = Shaker<BoneRecoilShaker>(HumanBodyBones.Hips, out var hips, animated: false);
         var none = Scene.Add<BoneRecoilShaker>();   // no humanoid bones
         Assert.False(none.enabled);
         s.TriggerShock();
@@ -232,18 +235,18 @@ public class B5_IKTests
     {
         Host.Reset();
         var s = Shaker<LowerBodyShockReactor>(HumanBodyBones.Hips, out var hips);
+        float peak = 0f;
+        void Watch(float seconds) { for (int i = 0; i < Mathf.RoundToInt(seconds * 60f); i++) { Host.Step(); peak = Mathf.Max(peak, Quaternion.Angle(Quaternion.identity, hips.localRotation)); } }
         s.TriggerShock();
-        Host.Run(0.2f);
+        Watch(0.2f);
         s.TriggerShock();             // restarts
-        Host.Run(0.15f);
+        Watch(0.15f);
         var before = hips.localRotation;
         Host.Step();
         Assert.True(Quaternion.Angle(before, hips.localRotation) > 0.1f);
-        Host.Run(0.4f);
-        before = hips.localRotation;
-        Host.Step();
-        Assert.Equal(before, hips.localRotation);
-        Assert.True(Quaternion.Angle(Quaternion.identity, hips.localRotation) > 1f);   // offsets are kept
+        Watch(0.4f);
+        Assert.InRange(peak, 1f, 10f);   // each frame's kick on top of the animated pose, never piled up
+        Assert.True(Quaternion.Angle(Quaternion.identity, hips.localRotation) < 0.01f);
     }
 
     [Fact]
@@ -268,6 +271,7 @@ public class B5_IKTests
         Assert.True(Moving());
         Host.Run(0.35f);
         Assert.False(Moving());
+        Assert.True(Quaternion.Angle(Quaternion.identity, spine.localRotation) < 0.01f);   // back on the animated pose
         s.TriggerShock(5);
         s.PlayOnce("Nope");
         Assert.Equal(2, Host.LogEntries.Count(e => e.type == LogType.Warning));

@@ -18,17 +18,16 @@ public class B5_ParticleTests
     public void LilToonParticleSystemFader_FadesColorAlphaThroughThePropertyBlock()
     {
         Host.Reset();
-        var go = new GameObject("Fx");
-        go.SetActive(false);
-        var ps = go.AddComponent<ParticleSystem>();
-        var r = go.AddComponent<ParticleSystemRenderer>();
-        r.sharedMaterial = new Material((Shader)null);
-        r.sharedMaterial.SetColor("_Color", new Color(1f, 0f, 0f, 0.8f));
-        var f = go.AddComponent<LilToonParticleSystemFader>();
-        Host.Set(f, "fadeDuration", 1f);
-        go.SetActive(true);
-        var bare = Scene.Add<LilToonParticleSystemFader>();   // no renderer
-        Assert.False(bare.enabled);
+        ParticleSystemRenderer r = null;
+        var f = Scene.Add<LilToonParticleSystemFader>(x =>
+        {
+            r = x.GetComponent<ParticleSystemRenderer>();
+            r.sharedMaterial = new Material((Shader)null);
+            r.sharedMaterial.SetColor("_Color", new Color(1f, 0f, 0f, 0.8f));
+            Host.Set(x, "fadeDuration", 1f);
+        });
+        var ps = f.GetComponent<ParticleSystem>();
+        Assert.True(f.enabled);
         var mpb = new MaterialPropertyBlock();
         float Alpha() { r.GetPropertyBlock(mpb); return mpb.GetColor("_Color").a; }
         f.PlayWithFade();
@@ -196,8 +195,7 @@ public class B5_ParticleTests
             Host.Set(x, "targetLayer", (LayerMask)(-1));
         });
         var ps = Fx();
-        Host.Step();
-        Assert.True(ps.isPlaying);    // play on awake
+        Assert.True(ps.isPlaying);    // play on awake, from activation
         var seen = new List<bool>();
         Scene.Add<TouchParticlesByAccumulatorSimple>(x =>
         {

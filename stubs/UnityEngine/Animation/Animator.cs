@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's Animator: parameters, layers and states come from the host-filled RuntimeAnimatorController;
-// state time advances by speed x dt / length in the host's frame, firing StateMachineBehaviours and AnimationEvents. Nothing is posed.
+// state time advances by speed x dt / length in the host's frame, between Update and LateUpdate, firing StateMachineBehaviours
+// and AnimationEvents. No clip is sampled: each bone the host mapped is written back to its pose at mapping, every frame.
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -40,6 +41,7 @@ namespace UnityEngine
         readonly Dictionary<int, float> _layerWeights = new Dictionary<int, float>();
         readonly List<LayerRun> _layers = new List<LayerRun>();
         readonly Dictionary<HumanBodyBones, Transform> _bones = new Dictionary<HumanBodyBones, Transform>();
+        readonly Dictionary<HumanBodyBones, (Vector3 position, Quaternion rotation)> _poses = new Dictionary<HumanBodyBones, (Vector3, Quaternion)>();
 
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
@@ -66,7 +68,11 @@ namespace UnityEngine
         // ---- host ----
 
         // Host: the Transform of a humanoid bone.
-        public void HostSetBone(HumanBodyBones bone, Transform t) => _bones[bone] = t;
+        public void HostSetBone(HumanBodyBones bone, Transform t)
+        {
+            _bones[bone] = t;
+            _poses[bone] = (t.localPosition, t.localRotation);
+        }
 
         public bool isHuman => _bones.Count > 0;
 
@@ -237,7 +243,14 @@ namespace UnityEngine
         // Advances the animator by deltaTime seconds at once (as the engine's manual update).
         public void Update(float deltaTime) => Advance(deltaTime);
 
-        protected internal override void HostAdvance(float dt) => Advance(dt);
+        // The animation pass: states move on, then each mapped bone is written back to the pose it had when mapped.
+        protected internal override void HostAnimate(float dt)
+        {
+            Advance(dt);
+            if (_controller == null) return;
+            foreach (var b in _bones)
+                if (b.Value != null) { b.Value.localPosition = _poses[b.Key].position; b.Value.localRotation = _poses[b.Key].rotation; }
+        }
 
         void Advance(float dt)
         {

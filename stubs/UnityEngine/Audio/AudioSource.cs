@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's AudioSource: plays nothing; its time advances by pitch x dt in the host's frame
 // and it stops at the clip's end unless looping. One-shots count as playing until their clip's length has passed.
+// While it plays, each frame it hands the clip's samples for that span to OnAudioFilterRead on its object's components.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -70,12 +71,24 @@ namespace UnityEngine
                 if ((_oneShots[i] -= Mathf.Abs(step)) <= 0f) _oneShots.RemoveAt(i);
             if (!_playing) return;
             float len = clip != null ? clip.length : 0f;
+            FilterRead(_time, _time + step);
             _time += step;
             if (_time >= len)
             {
                 if (loop && len > 0f) _time %= len;
                 else { _playing = false; _time = 0f; }
             }
+        }
+
+        void FilterRead(float from, float to)
+        {
+            if (clip == null || clip.HostFrames == 0) return;
+            int start = clip.HostFrameAt(from), end = clip.HostFrameAt(to);
+            if (!loop) end = Mathf.Min(end, clip.HostFrames);
+            if (end <= start) return;
+            var data = clip.HostRead(start, end, out int channels);
+            foreach (var c in gameObject.GetComponents<MonoBehaviour>())
+                if (c.enabledState) Messages.Call(c, "OnAudioFilterRead", data, channels);
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's ParticleSystem: draws nothing; Play/Stop/Clear/Emit drive isPlaying and
 // particleCount, particles live for main.startLifetime seconds and emission adds rateOverTime a second, in the host's frame.
-// The module structs write through to their system.
+// The module structs write through to their system. As in the engine, it always comes with its ParticleSystemRenderer.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,6 +11,7 @@ namespace UnityEngine
         StopEmitting = 1,
     }
 
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component
     {
         // main module values
@@ -25,7 +26,7 @@ namespace UnityEngine
         bool _colorEnabled;
         MinMaxGradient _color;
 
-        bool _playing, _paused, _emitting, _awoken;
+        bool _playing, _paused, _emitting, _activating;
         float _time, _emitCarry;
         readonly List<float> _ages = new List<float>();
         readonly List<float> _lifetimes = new List<float>();
@@ -46,7 +47,6 @@ namespace UnityEngine
         {
             foreach (var ps in Targets(withChildren))
             {
-                ps._awoken = true;
                 if (ps._paused) { ps._paused = false; continue; }
                 if (ps._playing) continue;
                 ps._playing = true;
@@ -62,7 +62,6 @@ namespace UnityEngine
         {
             foreach (var ps in Targets(withChildren))
             {
-                ps._awoken = true;
                 ps._playing = false;
                 ps._paused = false;
                 ps._emitting = false;
@@ -92,17 +91,24 @@ namespace UnityEngine
             }
         }
 
+        // playOnAwake: the system plays from its activation, once its object's Awakes have run.
+        void OnEnable() => _activating = true;
+
+        internal override void HostActivated()
+        {
+            if (_activating && _playOnAwake && enabledState) Play(false);
+            _activating = false;
+        }
+
         // Deactivating stops and clears the system; playOnAwake applies again on the next activation.
         void OnDisable()
         {
-            _playing = _paused = _emitting = _awoken = false;
+            _playing = _paused = _emitting = false;
             ClearOwn();
         }
 
         protected internal override void HostAdvance(float dt)
         {
-            // playOnAwake: the system starts on its first frame unless it was told otherwise before.
-            if (!_awoken) { _awoken = true; if (_playOnAwake) Play(false); }
             if (_paused) return;
             for (int i = _ages.Count - 1; i >= 0; i--)
             {
