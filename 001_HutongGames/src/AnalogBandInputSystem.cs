@@ -198,11 +198,9 @@ public class AnalogBandInputSystem : MonoBehaviour
             }
             else
             {
-                // Leaving the band also disarms a pending burst. A sweep that overshoots past the
-                // exit limit before reaching upperEnter therefore cannot fire.
                 if (curr < _lowerExit || curr > _upperExit)
                 {
-                    st.inside = false; st.burstArmed = false;
+                    st.inside = false;
                     if (onChannelExitBand != null && i < onChannelExitBand.Length && onChannelExitBand[i] != null) onChannelExitBand[i].Invoke();
                     Logf("[CH", i, "] EXIT band (", curr, ")");
                 }
@@ -329,7 +327,7 @@ public class AnalogBandInputSystem : MonoBehaviour
             }
             else if (st0.inside && (st0.curr < _lowerExit || st0.curr > _upperExit))
             {
-                st0.inside = false; st0.burstArmed = false; onCombinedExitBand?.Invoke(); Logf("[COMB] EXIT band (", st0.curr, ")");
+                st0.inside = false; onCombinedExitBand?.Invoke(); Logf("[COMB] EXIT band (", st0.curr, ")");
             }
 
             // 速度（信頼度）で持続加算

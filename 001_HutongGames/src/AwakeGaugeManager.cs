@@ -43,13 +43,6 @@ public class AwakeGaugeManager : MonoBehaviour
 
     private void Update()
     {
-        // 自動減少
-        if (enableAutoDecrease && value > minValue && decreasePerSecond > 0f)
-        {
-            float decreaseAmount = decreasePerSecond * Time.deltaTime;
-            value = Mathf.Clamp(value - decreaseAmount, minValue, maxValue);
-        }
-
         // UnityEvent の発火
         if (!hasTriggeredMaxEvent && value >= maxValue)
         {
@@ -62,6 +55,13 @@ public class AwakeGaugeManager : MonoBehaviour
         if (hasTriggeredMaxEvent && value < maxValue)
         {
             hasTriggeredMaxEvent = false;
+        }
+
+        // 自動減少
+        if (enableAutoDecrease && value > minValue && decreasePerSecond > 0f)
+        {
+            float decreaseAmount = decreasePerSecond * Time.deltaTime;
+            value = Mathf.Clamp(value - decreaseAmount, minValue, maxValue);
         }
     }
 

@@ -61,7 +61,7 @@ public class AwakenGaugeSliderBinder : MonoBehaviour
                 targetSlider.minValue = 0f;
                 targetSlider.maxValue = 1f;
                 // Whole numbers would leave a 0..1 slider only at 0 or 1.
-                if (percentageDecimalDigits <= 0 && targetSlider.wholeNumbers)
+                if (targetSlider.wholeNumbers)
                     targetSlider.wholeNumbers = false; // 0..1 では整数化は通常不向き
             }
         }

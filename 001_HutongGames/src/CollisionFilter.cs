@@ -83,7 +83,7 @@ public class CollisionFilter : MonoBehaviour
 
     private void ProcessCollision(GameObject otherGo, Collider otherCol)
     {
-        if (!IsTarget(otherGo))
+        if (_settings.IgnoreOthersPhysically && !IsTarget(otherGo))
         {
             // 物理的な反発は行わず、コライダー同士の干渉のみを無視
             Physics.IgnoreCollision(_myCollider, otherCol, true);

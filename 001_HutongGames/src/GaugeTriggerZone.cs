@@ -52,6 +52,7 @@ public class GaugeTriggerZone : MonoBehaviour
     {
         if (!IsTarget(other)) return;
 
+        bool wasEmpty = (insideCount == 0 && exitCoroutine == null);
         // 退出待ちをキャンセル（復帰判定）
         if (exitCoroutine != null)
         {
@@ -61,7 +62,6 @@ public class GaugeTriggerZone : MonoBehaviour
             exitCoroutine = null;
         }
 
-        bool wasEmpty = (insideCount == 0);
         insideCount++;
 
         if (wasEmpty)

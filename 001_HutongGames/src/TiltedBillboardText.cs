@@ -26,7 +26,7 @@ public class TiltedBillboardText : MonoBehaviour
         Quaternion lookRotation = Quaternion.LookRotation(transform.position - cam.transform.position);
 
         // Z軸傾け回転
-        Quaternion tiltRotation = Quaternion.AngleAxis(tiltAngleZ, transform.forward);
+        Quaternion tiltRotation = Quaternion.AngleAxis(tiltAngleZ, Vector3.forward);
 
         // 合成して最終回転
         transform.rotation = lookRotation * tiltRotation;

@@ -23,12 +23,10 @@ public class B1_GaugeJobsTests
         Host.Set(g, "enableAutoDecrease", true);
         Host.Run(1f);
         Assert.InRange(g.GetValue(), 89f, 91f);
-        g.DisableAutoDecrease();
         g.Add(-500f);
         Host.Run(0.5f);
         Assert.Equal(0f, g.GetValue());
-        g.Add(100f);
-        Host.Step();
+        for (int i = 0; i < 5; i++) { g.Add(40f); Host.Step(); } // reached while decreasing: once
         Assert.Equal(2, log.Count);
     }
 

@@ -28,6 +28,10 @@ public class B2_CollisionFilterTests
         foreach (var go in new[] { t, l, s }) B2.Move(go, 0f);
         Assert.True(Ignored(self, s));
         Assert.False(Ignored(self, t) || Ignored(self, l));
+        var s2 = Solid("S2", 5f);
+        f.ApplyFilter(new CollisionFilter.FilterSettings { TargetObjects = new[] { t } });
+        B2.Move(s2, 0f);
+        Assert.False(Ignored(self, s2));
         Scene.On<CollisionFilter>(new GameObject("NoCol"));
         Assert.Contains(Host.LogEntries, e => e.type == LogType.Error && e.text.Contains("NoCol"));
     }

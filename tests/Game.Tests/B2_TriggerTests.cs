@@ -109,7 +109,7 @@ public class B2_TriggerTests
         B2.Move(b, 5f);
         B2.Move(b, 0f); // back within the delay: no exit
         Host.Run(0.3f);
-        Assert.DoesNotContain("out", log);
+        Assert.Equal(new[] { "in" }, log);
         B2.Move(b, 5f);
         Host.Run(0.2f);
         Assert.Equal("out", log[^1]);

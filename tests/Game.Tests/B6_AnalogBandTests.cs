@@ -43,6 +43,13 @@ public class B6_AnalogBandTests
         a.HostSetValue(0.5f); Host.Step();
         a.HostSetValue(0.9f); Host.Step();
         Assert.Equal(25f, burst);
+        a.HostSetValue(0.1f); Host.Run(0.5f); // below the band, past the cooldown
+        s.SetEmitMode(2);
+        int bursts = 0;
+        s.onChannelBurst[0].AddListener(() => bursts++);
+        s.onCombinedBurst.AddListener(() => bursts++);
+        for (int i = 2; i <= 10; i++) { a.HostSetValue(i / 10f); Host.Step(); } // no frame between upperEnter and upperExit
+        Assert.Equal(2, bursts);
     }
 
     [Fact]

@@ -91,7 +91,7 @@ public class B6_MiscTests
         Assert.Equal(30f, t.transform.eulerAngles.z, 2);
         Assert.Same(cam, t.cam);
         cam.transform.position = new Vector3(5, 0, 5);
-        Host.Step();
+        Host.Run(0.05f);
         Assert.True((t.transform.forward - Vector3.left).magnitude < 1e-3f);
     }
 }

@@ -79,7 +79,8 @@ public class B7_GaugeTests
         b.SetAwakenPercent(150f);
         Assert.Equal("100%", label.text);
         var sl01 = B7.Slider(0, 5);
-        var n = Scene.Add<AwakenGaugeSliderBinder>(x => { Scene.Set(x, "targetSlider", sl01); Scene.Set(x, "sliderUses0to100", false); });
+        sl01.wholeNumbers = true;
+        var n = Scene.Add<AwakenGaugeSliderBinder>(x => { Scene.Set(x, "targetSlider", sl01); Scene.Set(x, "sliderUses0to100", false); Scene.Set(x, "percentageDecimalDigits", 1); });
         n.SetAwakenPercent(25f);
         Assert.Equal(1f, sl01.maxValue);
         Assert.Equal(0.25f, sl01.value);
