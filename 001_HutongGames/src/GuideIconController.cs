@@ -124,13 +124,14 @@ public class GuideIconController : MonoBehaviour
         // 初期表示を保障（期待どおり表示状態でスタート）
         SetIconGroupActive(data.guideIconRoot, true);
 
-        // This local flag can drift from the renderers when HideGuideOnInput or the public API
-        // toggles them, which is why both paths exist.
+        // HideGuideOnInput and the public API toggle the renderers too, so the loop reads this flag
+        // back from them each frame.
         bool isGuideActive = true;
         float lastInputTime = Time.unscaledTime;
 
         while (true)
         {
+            isGuideActive = IsIconGroupActive(data.guideIconRoot);
             // --- 永久非表示（showOnce経由含む）のときは頑なに非表示・何もしない ---
             if (isGuidePermanentlyHidden[index])
             {

@@ -126,7 +126,8 @@ using System.Reflection;
             float value = (float)valueProp.GetValue(playmakerFloatRef, null);
             // Example: a PlayMaker value of 50 with divideValue 100 sets the parameter to 0.5.
             float convertedValue = value / divideValue;
-            targetAnimator.SetFloat(animatorParameterName, convertedValue);
+            if (!dryRun)
+                targetAnimator.SetFloat(animatorParameterName, convertedValue);
 
             if (enableDebugLog)
             {

@@ -116,12 +116,10 @@ public class TransformRecorder : MonoBehaviour
     {
         if (!_isRecording) return;
 
-        // At most one sample per frame, so a frame slower than the interval leaves _timer ahead
-        // and samples catch up over later frames.
         _timer += Time.deltaTime;
 
         // 指定サンプリングレートの時間間隔を超えるまで蓄積
-        if (_timer >= _interval)
+        while (_timer >= _interval)
         {
             // When the buffer is full, recording stops and any time that piles up is dropped.
             if (_currentFrame >= _maxFrames)

@@ -20,7 +20,7 @@ public class WaveValue : FsmStateAction
     public override void OnEnter()
     {
         // Calculate the initial offset based on the startValue
-        initialOffset = (startValue.Value - minValue.Value) / (maxValue.Value - minValue.Value);
+        initialOffset = (float)System.Math.Asin(2f * (startValue.Value - minValue.Value) / (maxValue.Value - minValue.Value) - 1f) - Time.time * waveSpeed.Value;
 
         // Ensure the output is set initially to the startValue
         outputValue.Value = startValue.Value;
@@ -35,8 +35,7 @@ public class WaveValue : FsmStateAction
     {
         // Calculate the value using sine wave, starting from the initial offset
         // The value moves between min and max
-        float normalizedSine = Mathf.Sin(Time.time * waveSpeed.Value) * 0.5f + 0.5f; // normalize Sine to 0-1 range
-        // Mathf.Lerp clamps t to 0..1, so any sum above 1 holds at maxValue.
-        outputValue.Value = Mathf.Lerp(minValue.Value, maxValue.Value, normalizedSine + initialOffset);
+        float normalizedSine = Mathf.Sin(Time.time * waveSpeed.Value + initialOffset) * 0.5f + 0.5f; // normalize Sine to 0-1 range
+        outputValue.Value = Mathf.Lerp(minValue.Value, maxValue.Value, normalizedSine);
     }
 }

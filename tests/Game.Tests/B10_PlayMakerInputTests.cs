@@ -9,55 +9,80 @@ using Xunit;
 
 public class B10_PlayMakerInputTests
 {
+    // "Up" holds the pressing action, its event goes to "Down", whose action's event goes back to "Up".
+    static PlayMakerFSM UpDown(FsmStateAction up, FsmStateAction down)
+    {
+        var pm = new GameObject("Owner").AddComponent<PlayMakerFSM>();
+        pm.Fsm.AddState("Up", up);
+        pm.Fsm.AddState("Down", down);
+        pm.Fsm.AddTransition("Up", "PRESS", "Down");
+        pm.Fsm.AddTransition("Down", "RELEASE", "Up");
+        return pm;
+    }
+
     [Fact]
-    public void VR_Button_holds_storeBool_while_pressed_and_sends_the_release_event_then_disables_the_action()
+    public void VR_Button_holds_storeBool_while_pressed_and_the_state_its_press_leads_to_sees_the_release()
     {
         Host.Reset();
         var grip = new InputAction("Grip", InputActionType.Button);
-        var act = B10Fsm.A<VR_Button>(a => { a.actionReference = InputActionReference.Create(grip); a.buttonReleasedEvent = new FsmEvent("RELEASED"); a.storeBool = new FsmBool(); });
-        var pm = B10Fsm.Make(null, "RELEASED", act);
+        var isDown = new FsmBool();
+        var up = B10Fsm.A<VR_Button>(a => { a.actionReference = InputActionReference.Create(grip); a.buttonPressedEvent = new FsmEvent("PRESS"); a.storeBool = isDown; });
+        var down = B10Fsm.A<VR_Button>(a => { a.actionReference = InputActionReference.Create(grip); a.buttonReleasedEvent = new FsmEvent("RELEASE"); a.storeBool = isDown; });
+        var pm = UpDown(up, down);
         Host.Step();
-        Assert.True(grip.enabled);
         grip.HostPress();
-        Assert.True(act.storeBool.Value);
-        Assert.Equal("Run", pm.ActiveStateName);
+        Host.Step();
+        Assert.Equal("Down", pm.ActiveStateName);
+        Assert.True(isDown.Value);
         grip.HostRelease();
-        Assert.False(act.storeBool.Value);
-        Assert.Equal("RELEASED", pm.ActiveStateName);
-        Assert.False(grip.enabled);
+        Host.Step();
+        Assert.Equal("Up", pm.ActiveStateName);
+        Assert.False(isDown.Value);
     }
 
     [Fact]
-    public void VR_Trigger_sends_its_ongoing_event_and_leaving_the_state_cancels_the_press()
+    public void VR_Trigger_ongoing_event_moves_the_fsm_and_the_next_state_sees_the_end()
     {
         Host.Reset();
-        var trigger = new InputAction("Trigger");
-        var act = B10Fsm.A<VR_Trigger>(a => { a.actionReference = InputActionReference.Create(trigger); a.triggerOngoingEvent = new FsmEvent("SQUEEZE"); a.storeBool = new FsmBool(); });
-        var pm = B10Fsm.Make(null, "SQUEEZE", act);
+        var trigger = new InputAction("Trigger", InputActionType.Button);
+        var isDown = new FsmBool();
+        var up = B10Fsm.A<VR_Trigger>(a => { a.actionReference = InputActionReference.Create(trigger); a.triggerOngoingEvent = new FsmEvent("PRESS"); a.storeBool = isDown; });
+        var down = B10Fsm.A<VR_Trigger>(a => { a.actionReference = InputActionReference.Create(trigger); a.triggerEndedEvent = new FsmEvent("RELEASE"); a.storeBool = isDown; });
+        var pm = UpDown(up, down);
         Host.Step();
         trigger.HostSetValue(0.7f);
-        Assert.Equal("SQUEEZE", pm.ActiveStateName);
-        Assert.False(act.storeBool.Value);
-        Assert.False(trigger.enabled);
+        Host.Step();
+        Assert.Equal("Down", pm.ActiveStateName);
+        Assert.True(isDown.Value);
+        trigger.HostRelease();
+        Host.Step();
+        Assert.Equal("Up", pm.ActiveStateName);
+        Assert.False(isDown.Value);
     }
 
     [Fact]
-    public void VR_Trigger_Value_stores_each_reading_while_squeezed_and_zero_with_its_end_event()
+    public void VR_Trigger_Value_stores_each_reading_after_its_start_event_moves_the_fsm_and_zero_with_its_end_event()
     {
         Host.Reset();
-        var trigger = new InputAction("Trigger");
-        var act = B10Fsm.A<VR_Trigger_Value>(a => { a.actionReference = InputActionReference.Create(trigger); a.triggerEndedEvent = new FsmEvent("END"); a.storeBool = new FsmBool(); });
-        var pm = B10Fsm.Make(null, "END", act);
+        var trigger = new InputAction("Trigger", InputActionType.Button);
+        var isDown = new FsmBool();
+        var reading = new FsmFloat();
+        var up = B10Fsm.A<VR_Trigger_Value>(a => { a.actionReference = InputActionReference.Create(trigger); a.triggerStartedEvent = new FsmEvent("PRESS"); a.storeBool = isDown; a.storeTriggerValue = reading; });
+        var down = B10Fsm.A<VR_Trigger_Value>(a => { a.actionReference = InputActionReference.Create(trigger); a.triggerEndedEvent = new FsmEvent("RELEASE"); a.storeBool = isDown; a.storeTriggerValue = reading; });
+        var pm = UpDown(up, down);
         Host.Step();
         trigger.HostSetValue(0.2f);
-        Assert.True(act.storeBool.Value);
-        Assert.Equal(0.2f, act.storeTriggerValue.Value);
+        Host.Step();
+        Assert.Equal("Down", pm.ActiveStateName);
+        Assert.True(isDown.Value);
         trigger.HostSetValue(0.6f);
-        Assert.Equal(0.6f, act.storeTriggerValue.Value);
+        Host.Step();
+        Assert.Equal(0.6f, reading.Value);
         trigger.HostRelease();
-        Assert.Equal(0f, act.storeTriggerValue.Value);
-        Assert.False(act.storeBool.Value);
-        Assert.Equal("END", pm.ActiveStateName);
+        Host.Step();
+        Assert.Equal(0f, reading.Value);
+        Assert.False(isDown.Value);
+        Assert.Equal("Up", pm.ActiveStateName);
     }
 }
 

@@ -153,13 +153,13 @@ public class B10_PlayMakerMathTests
     public void WaveValue_starts_at_its_start_value_then_follows_a_sine_between_min_and_max()
     {
         Host.Reset();
-        var act = B10Fsm.A<WaveValue>(x => { x.minValue = 0f; x.maxValue = 10f; x.waveSpeed = 2f; x.startValue = 0f; x.outputValue = 0f; });
+        var act = B10Fsm.A<WaveValue>(x => { x.minValue = 0f; x.maxValue = 10f; x.waveSpeed = 2f; x.startValue = 5f; x.outputValue = 0f; });
         B10Fsm.Make(null, null, act);
-        Host.Run(0.5f);
-        float Expected() => 10f * (Mathf.Sin(Time.time * 2f) * 0.5f + 0.5f);
-        Assert.Equal(Expected(), act.outputValue.Value, 3);
-        Host.Run(1.9f);
-        Assert.Equal(Expected(), act.outputValue.Value, 3);
-        Assert.True(act.outputValue.Value < 1f);
+        Host.Step();
+        Assert.Equal(5f, act.outputValue.Value, 0.2f);
+        float lo = 10f, hi = 0f;
+        for (int i = 0; i < 200; i++) { Host.Step(); lo = Mathf.Min(lo, act.outputValue.Value); hi = Mathf.Max(hi, act.outputValue.Value); }
+        Assert.InRange(lo, 0f, 0.1f);
+        Assert.InRange(hi, 9.9f, 10f);
     }
 }

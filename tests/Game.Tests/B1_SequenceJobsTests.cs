@@ -112,17 +112,18 @@ public class B1_SequenceJobsTests
     public void TransformRecorderSamplesAtRateUntilBufferIsFull()
     {
         Host.Reset();
-        var r = Scene.Add<TransformRecorder>(c => { Scene.Set(c, "recordFrameRate", 10); Scene.Set(c, "maxRecordSeconds", 1); });
+        var r = Scene.Add<TransformRecorder>(c => Scene.Set(c, "maxRecordSeconds", 2));
         r.StartRecording();
-        Host.Run(0.35f);
+        Host.Run(0.5f);
         r.transform.localPosition = new Vector3(0, 1, 0);
-        Assert.InRange(r.CurrentFrame, 3, 4);
-        Host.Run(1f);
-        Assert.False(r.IsRecording);
-        Assert.Equal(10, r.CurrentFrame);
+        Host.Run(0.5f);
+        Assert.InRange(r.CurrentFrame, 89, 90);
+        Assert.InRange(Host.Get<float[]>(r, "_timeBuf")[r.CurrentFrame - 1], 0.97f, 0.99f);
         var pos = Host.Get<Vector3[]>(r, "_posBuf");
         Assert.Equal(Vector3.zero, pos[0]);
-        Assert.Equal(new Vector3(0, 1, 0), pos[9]);
-        Assert.Equal(0.9f, Host.Get<float[]>(r, "_timeBuf")[9], 4);
+        Assert.Equal(new Vector3(0, 1, 0), pos[r.CurrentFrame - 1]);
+        Host.Run(1.1f);
+        Assert.False(r.IsRecording);
+        Assert.Equal(180, r.CurrentFrame);
     }
 }

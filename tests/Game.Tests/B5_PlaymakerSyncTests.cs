@@ -104,6 +104,7 @@ public class B5_PlaymakerSyncTests
         s.dryRun = true;
         g.Value = 30f;
         Host.Step();
+        s.OnSyncValue.Invoke();
         Assert.Equal(0.8f, a.GetFloat("P"));
         Assert.Contains(Host.Log, l => l.StartsWith("[DebugSync] Playmaker: 30.0000"));
         s.dryRun = false;

@@ -161,12 +161,13 @@ public class B8_GrabRouteTests
             var r = ScriptableObject.CreateInstance<InputActionReference>();
             r.Set(act);
             sr = new GameObject(n).AddComponent<SpriteRenderer>();
-            return new GuideIconData { inputAction = r, guideIconRoot = sr.gameObject, showOnce = once, onGuideShow = new UnityEvent() };
+            return new GuideIconData { inputAction = r, guideIconRoot = sr.gameObject, showOnce = once, onGuideShow = new UnityEvent(), onGuideHide = new UnityEvent() };
         }
         var a = Icon("Grip", false, out var grip, out var gripIcon);
         var b = Icon("Menu", true, out var menu, out var menuIcon);
-        int shows = 0;
+        int shows = 0, hides = 0;
         a.onGuideShow.AddListener(() => shows++);
+        a.onGuideHide.AddListener(() => hides++);
         var gc = Scene.Add<GuideIconController>(c => { Scene.Set(c, "guideIcons", new[] { a, b, null }); Scene.Set(c, "reappearDelaySeconds", 1f); });
         Assert.Contains("[GuideIconController] AutoHand Playerが割り当てられていません。", Host.Log);
         Host.Step();
@@ -174,12 +175,18 @@ public class B8_GrabRouteTests
         grip.HostPress(); menu.HostPress();
         Assert.False(gripIcon.enabled || menuIcon.enabled);
         Host.Run(0.5f);
+        Assert.Equal(1, hides);
         grip.HostRelease(); menu.HostRelease();
         Host.Run(0.8f);
         Assert.False(gripIcon.enabled);
         Host.Run(0.4f);
         Assert.True(gripIcon.enabled);
         Assert.Equal(1, shows);
+        grip.HostPress(); Host.Step(); grip.HostRelease();
+        gc.ShowGuideIcon(0);
+        Host.Run(1.2f);
+        Assert.Equal(2, hides);
+        Assert.Equal(2, shows);
         Assert.False(menuIcon.enabled);
         gc.ShowGuideIcon(1);
         Assert.False(menuIcon.enabled);

@@ -67,10 +67,6 @@ namespace HutongGames.PlayMaker.Actions
 
         public override void OnExit()
         {
-            // Disabling first cancels a press still in progress, so OnButtonReleased still runs,
-            // resets storeBool and sends the release event before the handlers are removed. The
-            // action is shared, so any other code using it sees it disabled too.
-            actionReference.action.Disable();
             actionReference.action.started -= OnButtonPressed;
             actionReference.action.performed -= OnButtonHeld;
             actionReference.action.canceled -= OnButtonReleased;

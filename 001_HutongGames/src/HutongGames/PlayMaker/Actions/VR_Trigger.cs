@@ -67,9 +67,6 @@ namespace HutongGames.PlayMaker.Actions
 
         public override void OnExit()
         {
-            // Disabling before unsubscribing cancels an active press, so OnActionEnded runs and
-            // storeBool returns to false.
-            actionReference.action.Disable();
             actionReference.action.started -= OnActionStarted;
             actionReference.action.performed -= OnActionOngoing;
             actionReference.action.canceled -= OnActionEnded;

@@ -74,9 +74,6 @@ namespace HutongGames.PlayMaker.Actions
 
         public override void OnExit()
         {
-            // Disabling first cancels an active press, so OnActionEnded still stores the final
-            // value and sends the end event.
-            actionReference.action.Disable();
             actionReference.action.started -= OnActionStarted;
             actionReference.action.performed -= OnActionOngoing;
             actionReference.action.canceled -= OnActionEnded;
