@@ -30,4 +30,17 @@ public class AnimatorStateDebugLogger : MonoBehaviour
             _previousStateHash = _animator.GetCurrentAnimatorStateInfo(_targetLayerIndex).fullPathHash;
         }
     }
+
+    private void Update()
+    {
+        if (_animator != null && _animator.layerCount > _targetLayerIndex)
+        {
+            int currentStateHash = _animator.GetCurrentAnimatorStateInfo(_targetLayerIndex).fullPathHash;
+            if (currentStateHash != _previousStateHash)
+            {
+                Debug.Log($"[AnimatorStateDebugLogger] Layer {_targetLayerIndex}: {_previousStateHash} -> {currentStateHash}", this);
+                _previousStateHash = currentStateHash;
+            }
+        }
+    }
 }

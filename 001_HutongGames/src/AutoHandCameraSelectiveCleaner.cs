@@ -18,6 +18,20 @@ public class AutoHandCameraSelectiveCleaner : MonoBehaviour
     [Header("デバッグログ出力")]
     public bool enableDebugLog = true;
 
+    void Start()
+    {
+        foreach (var cam in targetCameras)
+        {
+            if (cam == null) continue;
+            foreach (var comp in cam.GetComponents<Component>())
+            {
+                if (System.Array.IndexOf(removeComponentNames, comp.GetType().Name) < 0) continue;
+                Log($"[AutoHandCameraSelectiveCleaner] {cam.name} から {comp.GetType().Name} を削除");
+                Destroy(comp);
+            }
+        }
+    }
+
     void Log(string msg)
     {
         if (enableDebugLog)

@@ -81,6 +81,7 @@ public class AutoHandGrabHandUnityEventRouter : MonoBehaviour
     public void RebindFrom(Transform senderAnchor)
     {
         UnsubscribeFromBound();
+        _boundGrabbable = null;
         var g = ResolveGrabbable(senderAnchor);
         if (g == null) { LogW("RebindFrom: Grabbable の解決に失敗しました。senderAnchor/resolve設定を確認してください。"); return; }
         SubscribeTo(g);
@@ -97,6 +98,8 @@ public class AutoHandGrabHandUnityEventRouter : MonoBehaviour
     public void SetResolveAnchor(Transform t)
     {
         resolveAnchor = t;
+        UnsubscribeFromBound();
+        _boundGrabbable = null;
         if (isActiveAndEnabled) Rebind();
     }
 
@@ -191,8 +194,8 @@ public class AutoHandGrabHandUnityEventRouter : MonoBehaviour
         // DirectReference ignores both the sender anchor and the cache.
         if (resolveMode == ResolveMode.DirectReference) return directGrabbable;
 
-        // With caching on, a bound target is reused, so a new anchor has no effect until it is
-        // cleared.
+        // With caching on, a bound target is reused; SetResolveAnchor and RebindFrom clear it
+        // first.
         if (cacheResolvedTarget && _boundGrabbable != null) return _boundGrabbable;
 
         var start = GetStartAnchor(senderAnchor);

@@ -91,6 +91,7 @@ public class CameraButtonManager : MonoBehaviour
 
     private void SwitchCamera(int cameraIndex)
     {
+        CameraManager.Instance.SwitchCamera(cameraIndex);
         Debug.Log($"カメラを {cameraIndex} に切り替えました。");
     }
 

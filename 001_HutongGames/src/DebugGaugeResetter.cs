@@ -72,6 +72,7 @@ public class DebugGaugeResetter : MonoBehaviour
                 // 直接1へ
                 accumulator.ForceSetCurrentSensitivityLevel(1);
             }
+            accumulator.ForceResetLevelProgressToZero();
         }
 
         // UI も追従させたいなら

@@ -128,9 +128,9 @@ public class InputActionToggleLocker : MonoBehaviour
     /// </summary>
     void OnTriggerEnter(Collider other)
     {
-        // The entering collider must be lockAreaTrigger itself and must also appear in
-        // lockTargetColliders for the lock to engage.
-        if (lockAreaTrigger != null && other == lockAreaTrigger)
+        // With lockAreaTrigger set, the lock engages when the entering collider appears in
+        // lockTargetColliders.
+        if (lockAreaTrigger != null)
         {
             // 指定ColliderListに含まれているかチェック
             foreach (var c in lockTargetColliders)
@@ -151,9 +151,9 @@ public class InputActionToggleLocker : MonoBehaviour
     /// </summary>
     void OnTriggerExit(Collider other)
     {
-        // Same two conditions as entry; leaving clears the lock even if another listed collider is
+        // Same conditions as entry; leaving clears the lock even if another listed collider is
         // still inside.
-        if (lockAreaTrigger != null && other == lockAreaTrigger)
+        if (lockAreaTrigger != null)
         {
             foreach (var c in lockTargetColliders)
             {

@@ -29,12 +29,12 @@ public class SetRadialSliderValue : FsmStateAction
 	}
 
 	/// <summary>
-	/// Finishes at once only when the update fails and everyFrame is off. A successful single
-	/// update keeps the state running without calling Finish.
+	/// Sets the value once, then finishes unless everyFrame is on.
 	/// </summary>
 	public override void OnEnter()
 	{
-		if (!UpdateSliderValue() && !everyFrame)
+		UpdateSliderValue();
+		if (!everyFrame)
 		{
 			Finish();
 		}

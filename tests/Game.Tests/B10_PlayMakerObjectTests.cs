@@ -185,12 +185,14 @@ public class B10_PlayMakerObjectTests
     }
 
     [Fact]
-    public void SetRadialSliderValue_sets_the_clamped_value_each_frame_and_logs_a_missing_slider()
+    public void SetRadialSliderValue_sets_once_and_finishes_or_each_frame_and_logs_a_missing_slider()
     {
         Host.Reset();
         var slider = new GameObject("Dial").AddComponent<RadialSlider>();
         var act = B10Fsm.A<SetRadialSliderValue>(a => { a.value = 150f; a.everyFrame = true; });
         var pm = B10Fsm.Make(slider.gameObject, null, act);
+        var single = new GameObject("Dial1").AddComponent<RadialSlider>();
+        var once = B10Fsm.Make(single.gameObject, null, B10Fsm.A<SetRadialSliderValue>(a => a.value = 42f));
         var lost = B10Fsm.Make(null, null, B10Fsm.A<SetRadialSliderValue>());
         Host.Step();
         Assert.Equal(100f, slider.SliderValueRaw);
@@ -198,6 +200,8 @@ public class B10_PlayMakerObjectTests
         Host.Step();
         Assert.Equal(40f, slider.SliderValueRaw);
         Assert.Equal("Run", pm.ActiveStateName);
+        Assert.Equal(42f, single.SliderValueRaw);
+        Assert.Equal("Done", once.ActiveStateName);
         Assert.Equal("Done", lost.ActiveStateName);
         Assert.Contains("Missing RadialSlider component on Owner", Host.Log);
     }

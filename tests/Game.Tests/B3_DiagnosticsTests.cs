@@ -147,14 +147,22 @@ public class B3_DiagnosticsTests
     }
 
     [Fact]
-    public void AutoHandCameraSelectiveCleaner_logs_only_when_enabled()
+    public void AutoHandCameraSelectiveCleaner_removes_listed_components_by_exact_name_at_start()
     {
         Host.Reset();
-        var c = Scene.Add<AutoHandCameraSelectiveCleaner>();
-        Assert.Equal(new[] { "HandStabilizer" }, c.removeComponentNames);
-        Host.Call(c, "Log", "one");
-        c.enableDebugLog = false;
-        Host.Call(c, "Log", "two");
-        Assert.Equal(new[] { "one" }, Host.Log);
+        var cam = Scene.Add<Camera>();
+        cam.gameObject.AddComponent<Light>();
+        cam.gameObject.AddComponent<BoxCollider>();
+        cam.gameObject.AddComponent<AudioSource>();
+        Scene.Add<AutoHandCameraSelectiveCleaner>(x =>
+        {
+            x.targetCameras = new[] { null, cam };
+            x.removeComponentNames = new[] { "Light", "BoxCollider", "audioSource" };
+        });
+        Host.Step();
+        Assert.Null(cam.GetComponent<Light>());
+        Assert.Null(cam.GetComponent<BoxCollider>());
+        Assert.NotNull(cam.GetComponent<AudioSource>());
+        Assert.Equal(2, Count("AutoHandCameraSelectiveCleaner"));
     }
 }

@@ -257,16 +257,20 @@ public class B5_AnimatorTests
     }
 
     [Fact]
-    public void AnimatorStateDebugLogger_RecordsTheLayerStateAtStartOnlyIfTheLayerExists()
+    public void AnimatorStateDebugLogger_LogsEachStateChangeOfAnExistingLayer()
     {
         Host.Reset();
-        var c = B5.On<AnimatorStateDebugLogger>(null, out var a);
-        var far = B5.On<AnimatorStateDebugLogger>(x => Scene.Set(x, "_targetLayerIndex", 5), out _);
+        B5.On<AnimatorStateDebugLogger>(null, out var a);
+        B5.On<AnimatorStateDebugLogger>(x => Scene.Set(x, "_targetLayerIndex", 5), out var far);
+        a.runtimeAnimatorController.AddState("Walk", length: 1f, loop: true);
+        far.runtimeAnimatorController.AddState("Walk", length: 1f, loop: true);
         Host.Step();
-        int hash = a.GetCurrentAnimatorStateInfo(0).fullPathHash;
-        Assert.NotEqual(0, hash);
-        Assert.Equal(hash, Host.Get<int>(c, "_previousStateHash"));
-        Assert.Equal(0, Host.Get<int>(far, "_previousStateHash"));
+        a.Play("Walk"); far.Play("Walk");
+        Host.Step();
+        a.Play("Idle"); far.Play("Idle");
+        Host.Step();
+        Host.Step();
+        Assert.Equal(2, Host.Log.Count(l => l.Contains("AnimatorStateDebugLogger")));
     }
 
     [Fact]

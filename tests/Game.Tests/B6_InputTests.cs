@@ -145,39 +145,39 @@ public class B6_InputTests
     }
 
     [Fact]
-    public void InputActionToggleLocker_toggles_target_unless_locked_by_hand_or_area()
+    public void InputActionToggleLocker_toggles_target_unless_locked_by_hand_or_a_listed_collider_in_the_area()
     {
         Host.Reset();
         var r = B6.Ref(out var a);
         a.Enable();
         var target = new GameObject("T");
-        var area = new GameObject("Area");
-        area.transform.position = new Vector3(9, 0, 0);
-        var areaCol = area.AddComponent<BoxCollider>();
+        var hand = new GameObject("Hand");
+        hand.transform.position = new Vector3(9, 0, 0);
+        var handCol = hand.AddComponent<BoxCollider>();
         var l = Scene.Add<InputActionToggleLocker>(c =>
         {
-            c.gameObject.AddComponent<BoxCollider>();
+            c.lockAreaTrigger = c.gameObject.AddComponent<BoxCollider>();
             c.gameObject.AddComponent<Rigidbody>().isKinematic = true;
             c.targetObject = target; c.toggleAction = r; c.initialState = false;
-            c.lockAreaTrigger = areaCol; c.lockTargetColliders.Add(areaCol);
+            c.lockTargetColliders.Add(handCol);
         });
         Assert.False(target.activeSelf);
-        Assert.True(areaCol.isTrigger);
+        Assert.True(l.lockAreaTrigger.isTrigger);
         a.HostPress(); a.HostRelease();
         Assert.True(target.activeSelf);
         l.Lock();
         a.HostPress(); a.HostRelease();
         Assert.True(target.activeSelf);
         l.Unlock();
-        area.transform.position = Vector3.zero;
+        hand.transform.position = Vector3.zero;
         Host.Step(); Host.Step();
         Assert.True(l.IsLocked());
-        l.SetOff();
-        Assert.False(target.activeSelf);
-        area.transform.position = new Vector3(9, 0, 0);
+        a.HostPress(); a.HostRelease();
+        Assert.True(target.activeSelf);
+        hand.transform.position = new Vector3(9, 0, 0);
         Host.Step(); Host.Step();
         a.HostPress();
-        Assert.True(l.IsOn());
+        Assert.False(target.activeSelf);
     }
 
     [Fact]

@@ -33,20 +33,24 @@ public class B7_CameraUiTests
     {
         Host.Reset();
         Button Btn() { var b = B7.New<Button>(); b.gameObject.AddComponent<Image>(); return b; }
+        Camera a = B7.New<Camera>(), c = B7.New<Camera>();
+        Scene.Add<CameraManager>(x => Scene.Set(x, "cameras", new List<Camera> { a, c }));
         var b0 = Btn(); var b1 = Btn();
         var m = Scene.Add<CameraButtonManager>(x => x.cameraButtons = new List<CameraButtonManager.CameraButton> {
-            new CameraButtonManager.CameraButton { button = b0, cameraIndex = 0 }, new CameraButtonManager.CameraButton { button = b1, cameraIndex = 3 } });
+            new CameraButtonManager.CameraButton { button = b0, cameraIndex = 0 }, new CameraButtonManager.CameraButton { button = b1, cameraIndex = 1 } });
         Host.Step();
         b1.HostClick();
         Assert.Equal(Color.yellow, b1.GetComponent<Image>().color);
         Assert.Equal(Color.white, b0.GetComponent<Image>().color);
-        Assert.Contains(Host.Log, l => l.Contains("3"));
+        Assert.True(c.gameObject.activeSelf);
+        Assert.False(a.gameObject.activeSelf);
         m.useFadeEffect = true;
         b0.HostClick();
         Assert.Equal(Color.yellow, b0.GetComponent<Image>().color);
-        Assert.DoesNotContain(Host.Log, l => l.Contains("0 に"));
+        Assert.True(c.gameObject.activeSelf);
         Host.Run(1.1f);
-        Assert.Contains(Host.Log, l => l.Contains("0 に"));
+        Assert.True(a.gameObject.activeSelf);
+        Assert.False(c.gameObject.activeSelf);
     }
 
     [Fact]

@@ -65,7 +65,7 @@ public class B8_GrabRouteTests
     }
 
     [Fact]
-    public void AutoHandGrabHandUnityEventRouter_routes_by_side_with_cooldown()
+    public void AutoHandGrabHandUnityEventRouter_routes_by_side_with_cooldown_and_follows_a_new_target()
     {
         Host.Reset();
         var item = new GameObject("Item").AddComponent<Grabbable>();
@@ -97,6 +97,20 @@ public class B8_GrabRouteTests
         right.HostGrab(item);
         right.HostRelease();
         Assert.Equal(new[] { "L", "*", "R", "*", "L", "*", "R", "*" }, log);
+
+        // Pointed at another grabbable, the router follows it and leaves the old one.
+        var other = new GameObject("Other").AddComponent<Grabbable>();
+        var third = new GameObject("Third").AddComponent<Grabbable>();
+        router.cooldownSecondsPerSide = 0f;
+        router.ResetState();
+        log.Clear();
+        router.SetResolveAnchor(other.transform);
+        right.HostGrab(item); right.HostRelease();
+        right.HostGrab(other); right.HostRelease();
+        router.RebindFrom(third.transform);
+        right.HostGrab(other); right.HostRelease();
+        right.HostGrab(third); right.HostRelease();
+        Assert.Equal(new[] { "R", "*", "R", "*" }, log);
     }
 
     [Fact]

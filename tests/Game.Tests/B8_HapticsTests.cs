@@ -52,7 +52,7 @@ public class B8_HapticsTests
     }
 
     [Fact]
-    public void HandHapticLoop_repeats_cycles_and_timed_preset_stops_itself()
+    public void HandHapticLoop_repeats_cycles_timed_preset_stops_itself_and_ping_pong_rises()
     {
         Host.Reset();
         int stops = 0;
@@ -80,6 +80,15 @@ public class B8_HapticsTests
         hl.StartPingPongLoop();
         Host.Run(0.1f);
         Assert.Equal(5, p.Count);
+
+        // The default ping-pong curve follows the phase up to full strength and back.
+        hl.enablePingPongLoop = true;
+        hl.pingPongPeriod = 0.1f;
+        hl.StartPingPongLoop();
+        Host.Run(0.2f);
+        var pp = p.Skip(5).Select(x => x.strength).ToList();
+        Assert.True(pp.Max() > 0.9f);
+        Assert.True(pp[1] > pp[0]);
     }
 
     [Fact]

@@ -59,7 +59,7 @@ namespace Autohand
         [Range(0f, 1f)]
         public float pingPongStrength = 1f;
         [Tooltip("ピンポンカーブ（0→1→0の形にするのが推奨）")]
-        public AnimationCurve pingPongCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 0f); // 0→1→0の軌道
+        public AnimationCurve pingPongCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f); // 0→1→0の軌道
         [Tooltip("ピンポンループ停止時のコールバック")]
         public UnityEvent onStopPingPongLoop;
 
