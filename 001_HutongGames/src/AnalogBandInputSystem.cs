@@ -232,11 +232,11 @@ public class AnalogBandInputSystem : MonoBehaviour
             }
 
             // Burst（下→上）--- 個別独立
-            if (!st.burstArmed && st.prev < _lowerEnter && curr >= _lowerEnter && delta > 0f)
+            if (doChannels && !st.burstArmed && st.prev < _lowerEnter && curr >= _lowerEnter && delta > 0f)
             {
                 st.burstArmed = true; st.armTime = Time.time;
             }
-            if (st.burstArmed)
+            if (doChannels && st.burstArmed)
             {
                 // 失効条件：時間超過 or lower_exit を下回る
                 if ((Time.time - st.armTime) > p.burstWindowSec || curr < _lowerExit)

@@ -67,14 +67,14 @@ public class SwordManualAlignment : MonoBehaviour
         // m out for the default 0.3.
         Vector3 currentSwordTipPosition = _rb.position + (_rb.rotation * _swordTipOffsetCorrected());
 
-        Vector3 direction = (targetHolePosition - currentSwordTipPosition).normalized;
+        Vector3 direction = (targetHolePosition - _rb.position).normalized;
 
-        // normalized returns zero when the tip sits on the hole, and LookRotation needs a non-zero
+        // normalized returns zero when the body sits on the hole, and LookRotation needs a non-zero
         // direction.
         if (direction != Vector3.zero)
         {
-            // The sword is turned to face the hole from its tip, so the pull below and this aim
-            // both act on the same error.
+            // The sword is turned to face the hole from its body, so the tip lies on the line to
+            // the hole and the pull below brings it in.
             Quaternion targetRotation = Quaternion.LookRotation(direction, _sheathTransform.up);
             _rb.MoveRotation(Quaternion.Slerp(_rb.rotation, targetRotation, Time.fixedDeltaTime * _rotationSmoothness));
         }

@@ -145,6 +145,8 @@ public class B2_AlignmentTests
         Host.Run(0.5f);
         Assert.InRange((Tip(s, 0.6f) - hole).magnitude, 0f, 0.06f);
         Assert.InRange(s.transform.eulerAngles.y, 15f, 25f);
+        Host.Run(1.5f);
+        Assert.InRange((Tip(s, 0.6f) - hole).magnitude, 0f, 0.001f);   // settles on the hole
     }
 
     [Fact]

@@ -231,6 +231,23 @@ public class B5_IKTests
     }
 
     [Fact]
+    public void BoneRecoilShaker_AddsItsKickOnTopOfTheAnimatedPose()
+    {
+        Host.Reset();
+        var s = Shaker<BoneRecoilShaker>(HumanBodyBones.Hips, out var hips);
+        var pose = Quaternion.Euler(0f, 20f, 0f);
+        hips.localRotation = pose;
+        s.GetComponent<Animator>().HostSetBone(HumanBodyBones.Hips, hips);
+        s.TriggerShock();
+        for (int k = 1; k <= 8; k++)
+        {
+            Host.Step();
+            float t = k / 60f, damp = (1f - t / 0.3f) * (1f - t / 0.3f);
+            Assert.Equal(Mathf.Abs(Mathf.Sin(t * 35f)) * 10f * damp, Quaternion.Angle(pose, hips.localRotation), 1);
+        }
+    }
+
+    [Fact]
     public void LowerBodyShockReactor_KicksTheHipsAndRestartsOnRetrigger()
     {
         Host.Reset();

@@ -53,6 +53,29 @@ public class B6_AnalogBandTests
     }
 
     [Fact]
+    public void AnalogBandInputSystem_combined_only_fires_no_channel_burst()
+    {
+        Host.Reset();
+        var r = B6.Ref(out var a, InputActionType.Value);
+        a.Enable();
+        var preset = ScriptableObject.CreateInstance<AnalogBandInputPreset>();
+        preset.emitMode = AnalogBandInputPreset.EmitMode.CombinedOnly;
+        preset.sameFrameBurstPolicy = AnalogBandInputPreset.SameFrameBurstPolicy.Sum;
+        float burst = 0f;
+        int channelBursts = 0, combinedBursts = 0;
+        var s = Scene.Add<AnalogBandInputSystem>(c =>
+        {
+            c.initialPreset = preset;
+            c.channels = new[] { new AnalogBandInputSystem.Channel { action = r, enabled = true, includeInCombined = true } };
+            c.onBurstSensitivity.AddListener(v => burst += v);
+            c.onCombinedBurst.AddListener(() => combinedBursts++);
+        });
+        s.onChannelBurst[0].AddListener(() => channelBursts++);
+        foreach (var v in new[] { 0.3f, 0.5f, 0.65f, 0.8f }) { a.HostSetValue(v); Host.Step(); }
+        Assert.Equal((0, 1, 25f), (channelBursts, combinedBursts, burst));
+    }
+
+    [Fact]
     public void AnalogBandGroupEnabler_keeps_one_target_enabled_and_cycles()
     {
         Host.Reset();

@@ -39,6 +39,12 @@ namespace VR.Optimization.Samples
         private Quaternion _lastAppliedOffset = Quaternion.identity;
         private bool _hasOffset = false;
 
+        /// <summary>
+        /// The bone's rotation as this component left it, to tell whether anything wrote the bone
+        /// since.
+        /// </summary>
+        private Quaternion _lastWrittenRotation = Quaternion.identity;
+
         private void Awake()
         {
             if (!TryGetComponent(out _animator))
@@ -126,9 +132,11 @@ namespace VR.Optimization.Samples
         {
             if (_hasOffset)
             {
-                // Right-multiplying by the inverse undoes the right-multiplied offset. It gives
-                // the pre-shake rotation only if nothing else wrote the bone in between.
-                _targetBone.localRotation *= Quaternion.Inverse(_lastAppliedOffset);
+                // Right-multiplying by the inverse undoes the right-multiplied offset. It is done
+                // only while the bone still holds what was written here: a pose the Animator wrote
+                // since has no offset in it.
+                if (_targetBone.localRotation.Equals(_lastWrittenRotation))
+                    _targetBone.localRotation *= Quaternion.Inverse(_lastAppliedOffset);
                 _hasOffset = false;
             }
         }
@@ -155,6 +163,7 @@ namespace VR.Optimization.Samples
                 // sin(1.75)≈0.984, damp≈0.694, so the angle is about 6.8 degrees.
                 _lastAppliedOffset = Quaternion.AngleAxis(wave, _axisNormalized);
                 _targetBone.localRotation *= _lastAppliedOffset;
+                _lastWrittenRotation = _targetBone.localRotation;
                 _hasOffset = true;
             }
         }
