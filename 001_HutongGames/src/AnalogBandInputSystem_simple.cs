@@ -429,13 +429,13 @@ public sealed class AnalogBandInputSystem_Simple : MonoBehaviour
                     : Mathf.Min(_st[i].remainAwak, _st[i].riseAwak * dt);
 
                 _st[i].remainSens -= dSens;
-                _st[i].remainAwak -= dAwak;
+                _st[i].remainAwak = sensitivityOnly ? 0f : _st[i].remainAwak - dAwak;
 
                 ApplyDelta(i, dSens, dAwak);
 
                 // Ends the task only when both remaining amounts reach about zero. With
-                // sensitivityOnly set, dAwak is always 0, so a nonzero remainAwak keeps the task
-                // active, and the channel keeps counting as rising until a reset or a Replace.
+                // sensitivityOnly set, remainAwak is dropped without being applied, so only
+                // remainSens decides when the task ends.
                 if (Mathf.Approximately(_st[i].remainSens, 0f) &&
                     Mathf.Approximately(_st[i].remainAwak, 0f))
                 {
