@@ -47,8 +47,8 @@ public class AnimateHandOnInput : MonoBehaviour
             }
         }
 
-        // Actions are enabled only in Start but disabled in OnDisable, so re-enabling the
-        // component does not re-enable them.
+        // Actions are enabled here and again in OnEnable, so re-enabling the component after
+        // OnDisable re-enables them.
         EnableInputActions();
 
         foreach (var animator in targetAnimators)
@@ -61,6 +61,11 @@ public class AnimateHandOnInput : MonoBehaviour
                 LogParameterCheck(animator, gripParam_L);
             }
         }
+    }
+
+    void OnEnable()
+    {
+        EnableInputActions();
     }
 
     void OnDisable()
