@@ -71,6 +71,12 @@ public class AnimatorBoundVisibilityOverride : MonoBehaviour
         CachePerTargetComponents();
     }
 
+    private void OnDisable()
+    {
+        // Unity stops coroutines on deactivation, so the handle is no longer valid.
+        if (!gameObject.activeInHierarchy) _forceRoutine = null;
+    }
+
     // 追加：各 GameObject ごとにパフォーマンス & メモリ削減用のコンポーネントをキャッシュ
     private void CachePerTargetComponents()
     {
