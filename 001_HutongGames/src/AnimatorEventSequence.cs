@@ -95,6 +95,14 @@ public class AnimatorEventSequence : MonoBehaviour
     }
 
     /// <summary>
+    /// Deactivating the GameObject stops the coroutine, so the run is cleared and the Animator restored.
+    /// </summary>
+    private void OnDisable()
+    {
+        if (!gameObject.activeInHierarchy) CancelSequence();
+    }
+
+    /// <summary>
     /// 実行中のシーケンスを中止し、Animator を再開します（発火済みイベントは取消不可）。
     /// </summary>
     public void CancelSequence()
