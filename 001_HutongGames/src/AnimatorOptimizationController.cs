@@ -61,13 +61,20 @@ public class AnimatorOptimizationController : MonoBehaviour
             : AnimatorCullingMode.CullUpdateTransforms;
     }
 
+    private void OnEnable()
+    {
+        if (_animator != null)
+        {
+            _animator.enabled = true;
+        }
+    }
+
     private void OnDisable()
     {
         // シーン終了やオブジェクト破棄時にアニメーターを確実に止める
         if (_animator != null)
         {
-            // Nothing turns the Animator back on in OnEnable. Only SetAvatarActive(true) with
-            // _disableAnimatorOnHidden set enables it again.
+            // OnEnable turns the Animator back on when this component is enabled again.
             _animator.enabled = false;
         }
     }
