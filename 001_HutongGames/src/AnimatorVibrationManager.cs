@@ -66,6 +66,12 @@ public class AnimatorVibrationManager : MonoBehaviour
         _originalRot = target.localRotation;
     }
 
+    private void OnDisable()
+    {
+        // Deactivation halts coroutines, so the running shake is ended and the rest pose restored.
+        if (_isVibrating && !gameObject.activeInHierarchy) StopVibration();
+    }
+
     private void Update()
     {
         if (!loopEnabled) return;
