@@ -120,14 +120,14 @@ public class AutoHandAngleOnlyRotator : MonoBehaviour
         if (Mathf.Abs(newAngle - currentAngle) < 0.01f)
             return;
 
-        // The angle is applied after initialRotation, which means in the pivot's local frame. For
+        // The angle is applied before initialRotation, which means about the world-space axis. For
         // example, +30 within limits of -90..90 turns the pivot 30 degrees about rotationAxis.
         currentAngle = newAngle;
 
         // 回転の適用
         pivotTransform.rotation =
-            initialRotation *
-            Quaternion.AngleAxis(currentAngle, rotationAxis);
+            Quaternion.AngleAxis(currentAngle, rotationAxis) *
+            initialRotation;
 
         DebugLog($"Angle : {currentAngle:F1}");
     }
