@@ -91,6 +91,7 @@ public class AutoHandBoneGrabDriver : MonoBehaviour
 	private float _prevMaxDepenetrationVelocity;
 
 	private int _settleCounter;
+	private int _grabCount;
 
 	// ボーンの初期状態を保持（リリース時に戻すため）
 	private Vector3 _initialBoneLocalPos;
@@ -364,6 +365,9 @@ public class AutoHandBoneGrabDriver : MonoBehaviour
 	{
 		if (_isQuitting || _rb == null) return;
 
+		_grabCount++;
+		if (_isGrabbed) return;
+
 		_isGrabbed = true;
 
 		// 空気抵抗の一時的な増強
@@ -400,6 +404,9 @@ public class AutoHandBoneGrabDriver : MonoBehaviour
 	private void HandleOnReleased(Hand hand, Grabbable grabbed)
 	{
 		if (_isQuitting || _rb == null) return;
+
+		if (_grabCount > 0) _grabCount--;
+		if (_grabCount > 0) return;
 
 		_isGrabbed = false;
 
