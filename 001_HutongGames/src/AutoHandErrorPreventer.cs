@@ -17,11 +17,9 @@ public class AutoHandErrorPreventer : MonoBehaviour
 	/// </summary>
 	private void Awake()
 	{
-		if (targetPlayer == null && !TryGetComponent(out targetPlayer))
+		if (targetPlayer == null)
 		{
-			Debug.LogError($"[{name}] Target Player is not assigned.");
-			enabled = false;
-			return;
+			targetPlayer = gameObject;
 		}
 
 		EnsureEssentialReferences();

@@ -55,8 +55,8 @@ public class B1_ToggleJobsTests
         p.OnExternalTrigger();
         Assert.Equal(3, enables);
         Assert.True(player.gameObject.activeSelf);
-        Assert.False(Scene.Add<AutoHandErrorPreventer>().enabled);
-        Assert.Contains(Host.LogEntries, e => e.type == LogType.Error);
+        Assert.True(Scene.Add<AutoHandErrorPreventer>().enabled);   // no target: its own object
+        Assert.DoesNotContain(Host.LogEntries, e => e.type == LogType.Error);
     }
 
     [Fact]
