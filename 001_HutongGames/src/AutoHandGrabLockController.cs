@@ -94,7 +94,7 @@ public class AutoHandGrabLockController : MonoBehaviour
 
         // With locking off, the body stays non-kinematic after release and keeps falling or moving
         // under physics.
-        if (lockWhenNotGrabbed)
+        if (lockWhenNotGrabbed && !IsHeldByOtherHand(hand))
         {
             SetLocked(true);
         }
@@ -103,6 +103,18 @@ public class AutoHandGrabLockController : MonoBehaviour
         {
             Debug.Log($"[AutoHandGrabLockController] Released: {grabbable.name}", this);
         }
+    }
+
+    private bool IsHeldByOtherHand(Hand releasingHand)
+    {
+        foreach (var h in linkedGrabbable.GetHeldBy())
+        {
+            if (h != null && h != releasingHand)
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     private void SetLocked(bool locked)
