@@ -51,6 +51,7 @@ public class AutoHandLinkedTransformReset : MonoBehaviour
 
     private Vector3 _initialPosition;
     private Quaternion _initialRotation;
+    private Transform _initialParent;
 
     private void Awake()
     {
@@ -74,10 +75,11 @@ public class AutoHandLinkedTransformReset : MonoBehaviour
             targetRigidbody = resetTarget.GetComponent<Rigidbody>();
         }
 
-        // World position and rotation are captured once in Awake, so moving the target later does
-        // not change where it returns to.
-        _initialPosition = resetTarget.position;
-        _initialRotation = resetTarget.rotation;
+        // Position and rotation are captured once in Awake relative to the starting parent, so the
+        // target returns to its spot on that parent even after the parent moves.
+        _initialParent = resetTarget.parent;
+        _initialPosition = resetTarget.localPosition;
+        _initialRotation = resetTarget.localRotation;
 
         // Only release is subscribed; grabbing does not move the object, and there is no check on
         // which Grabbable raised the event.
@@ -102,6 +104,11 @@ public class AutoHandLinkedTransformReset : MonoBehaviour
         if (enableDebugLog)
         {
             Debug.Log($"[AutoHandLinkedTransformReset] OnRelease fired from {grabbable.name}");
+        }
+
+        if (linkedGrabbable.IsHeld())
+        {
+            return;
         }
 
         ResetToInitialTransform();
@@ -129,12 +136,12 @@ public class AutoHandLinkedTransformReset : MonoBehaviour
 
         if (resetPosition)
         {
-            resetTarget.position = _initialPosition;
+            resetTarget.position = _initialParent != null ? _initialParent.TransformPoint(_initialPosition) : _initialPosition;
         }
 
         if (resetRotation)
         {
-            resetTarget.rotation = _initialRotation;
+            resetTarget.rotation = _initialParent != null ? _initialParent.rotation * _initialRotation : _initialRotation;
         }
 
         // Fires on every reset, including calls from other scripts, not only on release.
