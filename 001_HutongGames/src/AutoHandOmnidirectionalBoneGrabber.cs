@@ -77,6 +77,7 @@ public class AutoHandOmnidirectionalBoneGrabber : MonoBehaviour
     private bool _isGrabbed;
     private bool _initialized;
     private bool _isQuitting;
+    private int _grabCount;
 
     private float _prevDrag;
     private float _prevAngularDrag;
@@ -380,9 +381,12 @@ public class AutoHandOmnidirectionalBoneGrabber : MonoBehaviour
 
         // These values are saved so release can restore the drag and depenetration values in place
         // before the grab.
-        _prevDrag = _rb.drag;
-        _prevAngularDrag = _rb.angularDrag;
-        _prevMaxDepenetrationVelocity = _rb.maxDepenetrationVelocity;
+        if (_grabCount++ == 0)
+        {
+            _prevDrag = _rb.drag;
+            _prevAngularDrag = _rb.angularDrag;
+            _prevMaxDepenetrationVelocity = _rb.maxDepenetrationVelocity;
+        }
 
         _rb.drag = grabbedDrag;
         _rb.angularDrag = grabbedAngularDrag;
@@ -416,6 +420,10 @@ public class AutoHandOmnidirectionalBoneGrabber : MonoBehaviour
     private void HandleOnReleased(Hand hand, Grabbable grabbed)
     {
         if (_isQuitting || _rb == null) return;
+
+        // The proxy stays held while another hand still grabs it.
+        if (_grabCount > 0) _grabCount--;
+        if (_grabCount > 0) return;
 
         _isGrabbed = false;
 
