@@ -87,6 +87,12 @@ public class AutoHandPlayerVerticalMover : MonoBehaviour
         player.SetPosition(newPos);
     }
 
+    void OnEnable()
+    {
+        if (verticalInput != null)
+            verticalInput.action.Enable();
+    }
+
     void OnDisable()
     {
         if (verticalInput != null)
