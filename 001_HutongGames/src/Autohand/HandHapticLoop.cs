@@ -315,8 +315,8 @@ namespace Autohand
             {
                 float elapsed = 0f;
                 // If cycleDuration is zero, this inner loop never runs and the outer loop spins
-                // with only the interval wait. If interval is also zero, it never yields and the
-                // frame hangs.
+                // with only the interval wait. If interval is also zero, it waits one frame per
+                // cycle.
                 while (elapsed < p.cycleDuration)
                 {
                     // t maps elapsed time onto the curve's 0..1 range. With cycleDuration 0.1 and
@@ -331,6 +331,7 @@ namespace Autohand
                 }
                 if (debugMode) Debug.Log($"[HandHapticLoop] ループサイクル完了 ({p.name})");
                 if (intervalWait != null) yield return intervalWait;
+                else if (p.cycleDuration <= 0f) yield return null;
             }
         }
 
