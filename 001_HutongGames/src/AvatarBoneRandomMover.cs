@@ -236,6 +236,8 @@ public class AvatarBoneRandomMover : MonoBehaviour
         var state = triggerStates[caller];
 
         // --- 主導権制御 ---
+        if (currentMaster != null && Time.time - masterLastTriggerTime > masterTimeout)
+            currentMaster = null;
         if (currentMaster == null || currentMaster == caller)
         {
             currentMaster = caller;
@@ -352,7 +354,7 @@ public class AvatarBoneRandomMover : MonoBehaviour
                 states[i] = State.Idle;
             }
         }
-        // Disabling also stops Update, so the owner timeout only runs while bones are moving.
+        // Disabling also stops Update, so TryRandomAction checks the owner timeout as well.
         this.enabled = false;
         if (debugMode) Debug.Log("[AvatarBoneRandomMover] Deactivate");
     }
