@@ -21,7 +21,7 @@ public class AwakenOnLayerContact : MonoBehaviour
     [SerializeField] private bool oncePerFrameWhileTouching = true;
 
     /// <summary>
-    /// Colliders counted as touching; entries are added on enter or stay and removed only on exit.
+    /// Colliders counted as touching; entries are added on enter or stay and removed on exit or once destroyed.
     /// </summary>
     private readonly HashSet<Collider> touching = new HashSet<Collider>();
 
@@ -33,6 +33,8 @@ public class AwakenOnLayerContact : MonoBehaviour
     private void Update()
     {
         if (!coordinator) return;
+
+        touching.RemoveWhere(c => !c);
 
         if (addPerSecond > 0f && touching.Count > 0)
         {
