@@ -110,13 +110,16 @@ public class AwakenOnLayerOverlap : MonoBehaviour
             {
                 Collider key = kv.Key;
                 HashSet<Collider> now = kv.Value;
+                if (!key) continue;
 
                 // 前回記憶がなければ生成
-                if (!key.TryGetComponent(out AwakenOnLayerOverlapMemory prevComp))
+                AwakenOnLayerOverlapMemory prevComp = FindMemory(key);
+                if (!prevComp)
                 {
-                    // Previous contacts live on a component added to the watched object, so every
-                    // watcher sharing that object shares them.
+                    // Previous contacts live on a component added to the watched object, one per
+                    // watched collider.
                     prevComp = key.gameObject.AddComponent<AwakenOnLayerOverlapMemory>();
+                    prevComp.owner = key;
                 }
 
                 // Enter判定: 今回ある & 前回なかった
@@ -154,6 +157,15 @@ public class AwakenOnLayerOverlap : MonoBehaviour
         float cur = coordinator.GetCurrentAwaken100();
         float next = Mathf.Clamp(cur + delta, 0f, 100f);
         coordinator.ForceSetAwaken(next);
+    }
+
+    private static AwakenOnLayerOverlapMemory FindMemory(Collider key)
+    {
+        foreach (AwakenOnLayerOverlapMemory m in key.GetComponents<AwakenOnLayerOverlapMemory>())
+        {
+            if (m.owner == key) return m;
+        }
+        return null;
     }
 
     #region Gizmo
@@ -194,6 +206,8 @@ public class AwakenOnLayerOverlapMemory : MonoBehaviour
     /// Copied from the current contact set each physics step; holds the previous step's contacts.
     /// </summary>
     [HideInInspector] public HashSet<Collider> previous = new HashSet<Collider>();
+
+    [HideInInspector] public Collider owner;
 
     public void RefreshFrom(HashSet<Collider> now)
     {
