@@ -27,9 +27,9 @@ public class BillboardSpriteRenderer : MonoBehaviour
         }
         else
         {
-            // LookAt points the forward axis at the camera; lookDir from above is used only in the
-            // Y-locked branch.
-            transform.LookAt(targetCamera.transform);
+            // The forward axis points away from the camera, the same as in the Y-locked branch,
+            // using the full lookDir from above.
+            transform.rotation = Quaternion.LookRotation(lookDir);
         }
     }
 }

@@ -43,7 +43,7 @@ public class B3_CameraTests
         var overhead = Scene.Add<BillboardSpriteRenderer>(x => { Scene.Set(x, "lockYRotation", true); Scene.Set(x, "targetCamera", cam); x.transform.position = new Vector3(5, 0, 0); });
         Host.Step();
         Near(Vector3.left, locked.transform.forward);
-        Near(new Vector3(5, 10, 0).normalized, free.transform.forward);
+        Near(new Vector3(-5, -10, 0).normalized, free.transform.forward);
         Near(Vector3.forward, overhead.transform.forward);
     }
 
