@@ -145,6 +145,12 @@ public sealed class BlendshapeTweenUnityEvent : MonoBehaviour
         if (playOnAwake) Play();
     }
 
+    private void OnDisable()
+    {
+        // Unity ends coroutines when the GameObject is deactivated, so the stale handle is cleared.
+        if (!gameObject.activeInHierarchy) _running = null;
+    }
+
     #endregion
 
     #region Core
