@@ -101,6 +101,7 @@ public class BrightnessManager : MonoBehaviour
         {
             // A Volume under another root would be unloaded with its scene while this manager
             // lives on, taking the edited Color Adjustments with it.
+            brightnessOverrideVolume.transform.SetParent(null);
             DontDestroyOnLoad(brightnessOverrideVolume.gameObject);
             
             if (enableDebugLog)
