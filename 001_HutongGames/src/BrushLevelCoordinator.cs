@@ -230,9 +230,9 @@ public class BrushLevelCoordinator : MonoBehaviour
         }
 
         bool anyContact          = false;
-        // The point multiplier starts at 1, so a touched tag can only raise point gain. A lower
-        // multiplier such as the 0.5 for a weaker brush never takes effect.
-        float highestPointMul    = 1f;
+        // The point multiplier starts at 0 and takes the largest pointMul among touched tags, so
+        // a lower multiplier such as the 0.5 for a weaker brush takes effect.
+        float highestPointMul    = 0f;
         // The awaken multiplier starts at 0. Any touch with a positive awakenMul replaces it and
         // also sets highestRel, which picks the particles. If every touched tag has awakenMul 0,
         // the relation stays None.

@@ -50,7 +50,7 @@ public class B5_BrushTests
         Host.Run(1f);
         Assert.Equal(2.5f, Host.Get<float>(c, "awakenCurrent"), 1);   // lower brush: x0.25
         Assert.True(low.isPlaying);
-        Assert.Equal(10f, acc.tagConfigs[1].pointIncreaseRate);
+        Assert.Equal(5f, acc.tagConfigs[1].pointIncreaseRate);
         acc.AddPoint("Low", 100f);    // brush Lv2
         finger.tag = "Low";
         Host.Run(1f);
