@@ -113,6 +113,8 @@ public class CameraFadeInOut : MonoBehaviour
 
         _pcFadeCanvasGroup = obj.AddComponent<CanvasGroup>();
         _pcFadeCanvasGroup.interactable = false;
+        _pcFadeCanvasGroup.alpha = _fadeCanvasGroup.alpha;
+        _pcFadeCanvasGroup.blocksRaycasts = _fadeCanvasGroup.alpha > 0.01f;
 
         var fadeImgObj = new GameObject("FadeImage_PC");
         fadeImgObj.transform.SetParent(obj.transform, false);
