@@ -71,8 +71,8 @@ public class CameraFadeInOutManual : MonoBehaviour
 
     private void FadeIn(FadeEventPreset preset)
     {
-        // Stopping the outer routine leaves the inner FadeRoutine started with StartCoroutine
-        // still running, so two fades can write the alpha at once.
+        // Stopping the outer routine also stops the nested FadeRoutine, so only one fade
+        // writes the alpha at a time.
         if (fadeRoutine != null) StopCoroutine(fadeRoutine);
         fadeRoutine = StartCoroutine(FadeInRoutine(preset));
     }
@@ -100,7 +100,7 @@ public class CameraFadeInOutManual : MonoBehaviour
         // Set after the null check, so a missing CanvasGroup leaves the previous preset in place.
         lastUsedPreset = preset;
 
-        yield return StartCoroutine(FadeRoutine(0f, 1f, fadeInDuration));
+        yield return FadeRoutine(0f, 1f, fadeInDuration);
 
         if (debugLog) Debug.Log("[CameraFadeInOutManual] FadeIn完了");
 
@@ -121,7 +121,7 @@ public class CameraFadeInOutManual : MonoBehaviour
         onAnyFadeOutStart?.Invoke();
         preset?.onFadeOutStart?.Invoke();
 
-        yield return StartCoroutine(FadeRoutine(1f, 0f, fadeOutDuration));
+        yield return FadeRoutine(1f, 0f, fadeOutDuration);
 
         if (debugLog) Debug.Log("[CameraFadeInOutManual] FadeOut完了");
 
