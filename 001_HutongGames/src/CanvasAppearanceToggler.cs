@@ -193,6 +193,12 @@ public class CanvasAppearanceToggler : MonoBehaviour
         }
 
         var t = targetCanvas.transform;
+        // While hidden, entries already cached keep their pre-hide baseline.
+        var oldGraphics = _isHidden ? _graphics : null;
+        var oldAlpha = _graphicsOriginalAlpha;
+        var oldEnabled = _graphicsOriginalEnabled;
+        var oldRenderers = _isHidden ? _renderers : null;
+        var oldRenderersEnabled = _renderersLastEnabledBeforeHide;
 
         // Graphics（UI Image/Textなど）
         _graphics = t.GetComponentsInChildren<Graphic>(true);
@@ -204,8 +210,9 @@ public class CanvasAppearanceToggler : MonoBehaviour
             var g = _graphics[i];
             if (g != null)
             {
-                _graphicsOriginalAlpha[i] = SafeGetAlpha(g);
-                _graphicsOriginalEnabled[i] = g.enabled;
+                int j = oldGraphics != null ? Array.IndexOf(oldGraphics, g) : -1;
+                _graphicsOriginalAlpha[i] = j >= 0 ? oldAlpha[j] : SafeGetAlpha(g);
+                _graphicsOriginalEnabled[i] = j >= 0 ? oldEnabled[j] : g.enabled;
             }
         }
 
@@ -220,7 +227,8 @@ public class CanvasAppearanceToggler : MonoBehaviour
             var r = _renderers[i];
             if (r != null)
             {
-                _renderersLastEnabledBeforeHide[i] = r.enabled;
+                int j = oldRenderers != null ? Array.IndexOf(oldRenderers, r) : -1;
+                _renderersLastEnabledBeforeHide[i] = j >= 0 ? oldRenderersEnabled[j] : r.enabled;
             }
         }
 
