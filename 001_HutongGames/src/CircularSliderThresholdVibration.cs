@@ -56,6 +56,22 @@ public class CircularSliderThresholdVibration : MonoBehaviour
         OnSliderValueChanged(targetSlider.value);
     }
 
+    private void OnEnable()
+    {
+        if (targetSlider != null)
+        {
+            OnSliderValueChanged(targetSlider.value);
+        }
+    }
+
+    private void OnDisable()
+    {
+        if (isVibrating)
+        {
+            StopVibration();
+        }
+    }
+
     private void OnDestroy()
     {
         if (targetSlider != null)
@@ -83,6 +99,11 @@ public class CircularSliderThresholdVibration : MonoBehaviour
 
     private void StartVibration()
     {
+        if (!isActiveAndEnabled)
+        {
+            return;
+        }
+
         isVibrating = true;
         vibrationCoroutine = StartCoroutine(VibrationRoutine());
 
