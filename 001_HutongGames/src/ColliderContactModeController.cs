@@ -59,6 +59,7 @@ public sealed class ColliderContactModeController : MonoBehaviour
     private float _lastExitTime = -999f;
     private bool _isSubscribed = false;
     private bool _actionsEnabledByMe = false;
+    private bool _contactAnnounced = false;
 
     private void Awake()
     {
@@ -68,6 +69,23 @@ public sealed class ColliderContactModeController : MonoBehaviour
             if (debugLog && thisCollider == null)
                 Debug.LogWarning("[ColliderContactModeController] Colliderが未設定です。", this);
         }
+    }
+
+    private void Update()
+    {
+        // An enter or exit held back by the cooldown is retried here once the cooldown has passed.
+        if (_contactCount > 0 && !_contactAnnounced) { _contactCount--; TryEnter(); }
+        else if (_contactCount == 0 && _contactAnnounced) { _contactCount++; TryExit(); }
+    }
+
+    private void OnEnable()
+    {
+        if (_contactAnnounced) SubscribeActions();
+    }
+
+    private void OnDisable()
+    {
+        UnsubscribeActions();
     }
 
     private void OnCollisionEnter(Collision other)
@@ -128,14 +146,14 @@ public sealed class ColliderContactModeController : MonoBehaviour
         // The count is raised before the cooldown check. A contact that is blocked still counts,
         // so the exit that matches it keeps the balance right.
         _contactCount++;
-        if (_contactCount == 1)
+        if (!_contactAnnounced)
         {
             float now = Time.time;
-            // When the cooldown blocks an enter, the count is left at 1 but no events fire and no
-            // actions are subscribed. The contact is then treated as active, for example by
-            // ToggleMode, without ever having been announced.
+            // When the cooldown blocks an enter, the count is kept and the enter is retried from
+            // Update once the cooldown has passed.
             if (now - _lastEnterTime < cooldown) return;
             _lastEnterTime = now;
+            _contactAnnounced = true;
 
             if (debugLog) Debug.Log("[ColliderContactModeController] 接触開始", this);
             onContactEnterEvents?.Invoke();
@@ -158,13 +176,14 @@ public sealed class ColliderContactModeController : MonoBehaviour
         if (_contactCount > 0)
             _contactCount--;
 
-        if (_contactCount == 0)
+        if (_contactCount == 0 && _contactAnnounced)
         {
             float now = Time.time;
-            // When the cooldown blocks an exit, the count is 0 but the actions stay subscribed and
-            // enabled until the next full enter and exit.
+            // When the cooldown blocks an exit, it is retried from Update once the cooldown has
+            // passed.
             if (now - _lastExitTime < cooldown) return;
             _lastExitTime = now;
+            _contactAnnounced = false;
 
             if (debugLog) Debug.Log("[ColliderContactModeController] 接触終了", this);
             onContactExitEvents?.Invoke();
