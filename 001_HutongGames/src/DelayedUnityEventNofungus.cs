@@ -198,6 +198,12 @@ public sealed class DelayedUnityEventNofungus : MonoBehaviour
         {
             StopSequence();
         }
+        else if (!gameObject.activeInHierarchy)
+        {
+            // Unity ends coroutines when the GameObject is deactivated, so clear the running state.
+            _runningRoutine = null;
+            _isRunning = false;
+        }
     }
     #endregion
 
