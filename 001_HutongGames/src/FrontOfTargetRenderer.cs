@@ -18,6 +18,7 @@ public class FrontOfTargetRenderer : MonoBehaviour
 
     private Renderer selfRenderer;
     private Material runtimeMat;
+    private Material originalMat;
 
     private void Awake()
     {
@@ -34,6 +35,7 @@ public class FrontOfTargetRenderer : MonoBehaviour
         // Optional cleanup (keep instance if you prefer)
         if (Application.isPlaying && runtimeMat != null)
         {
+            if (selfRenderer != null && selfRenderer.sharedMaterial == runtimeMat) selfRenderer.sharedMaterial = originalMat;
             Destroy(runtimeMat);
             runtimeMat = null;
         }
@@ -50,6 +52,8 @@ public class FrontOfTargetRenderer : MonoBehaviour
         // IMPORTANT: use sharedMaterial to avoid auto-instancing the target
         Material src = targetRenderer.sharedMaterial;
         if (src == null) return;
+
+        if (runtimeMat == null) originalMat = selfRenderer.sharedMaterial;
 
         // Clean old runtime inst
         if (runtimeMat != null)
