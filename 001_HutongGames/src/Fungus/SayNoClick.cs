@@ -62,6 +62,11 @@ namespace Fungus
         private DialogInput cachedDialogInput;
         private ClickMode originalClickMode;
 
+        // --- CanvasGroup制御用 ---
+        private CanvasGroup cachedCanvasGroup;
+        private bool originalInteractable;
+        private bool originalBlocksRaycasts;
+
         private bool isStopped = false;
         private bool skipRequested = false;
         private float startTime;
@@ -163,6 +168,9 @@ namespace Fungus
             {
                 // Clicks reach the dialog only in debug mode or when allowClick is set; otherwise
                 // the whole canvas group ignores input.
+                cachedCanvasGroup = group;
+                originalInteractable = group.interactable;
+                originalBlocksRaycasts = group.blocksRaycasts;
                 bool inter = debugClickEnabled || allowClick;
                 group.interactable = inter;
                 group.blocksRaycasts = inter;
@@ -345,6 +353,12 @@ namespace Fungus
             ResetButtonVisuals();
             RestoreWriterAudio();
             RestoreDialogInput();
+            if (cachedCanvasGroup != null)
+            {
+                cachedCanvasGroup.interactable = originalInteractable;
+                cachedCanvasGroup.blocksRaycasts = originalBlocksRaycasts;
+                cachedCanvasGroup = null;
+            }
         }
 
         private void HideButtonVisuals()
