@@ -267,9 +267,14 @@ public sealed class GameObjectStepTogglePairOnInput : MonoBehaviour
             return;
         }
 
-        // A list's step is skipped only when it is completed and its own stop flag is set. A
-        // completed list also returns false from its Try method, so the result is the same either
-        // way.
+        // Input is ignored once a completed list has its own stop flag set. Otherwise both lists
+        // step; a completed list simply returns false from its Try method.
+        if ((_disableCompleted && stopWhenDisableCompleted) || (_enableCompleted && stopWhenEnableCompleted))
+        {
+            if (enableDebugLog) Debug.Log("[GameObjectStepTogglePairOnInput] 完了した列の停止設定により入力を無視します。");
+            return;
+        }
+
         if (!(_disableCompleted && stopWhenDisableCompleted))
         {
             if (TryDisableNext()) didAction = true;
