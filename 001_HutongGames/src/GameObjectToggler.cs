@@ -89,9 +89,9 @@ public class GameObjectToggler : MonoBehaviour
         // 最初のターゲットの状態に基づいて、次の反転状態を決定する
         if (targets != null && targets.Count > 0 && targets[0].target != null)
         {
-            // Only the first entry is read, so if it is null or is an inverted target the
-            // remaining list is not consulted.
-            _nextState = !targets[0].target.activeSelf;
+            // Only the first entry is read (its inversion undone), so if it is null the remaining
+            // list is not consulted.
+            _nextState = targets[0].invertToggle ? targets[0].target.activeSelf : !targets[0].target.activeSelf;
         }
     }
 }
