@@ -286,7 +286,8 @@ public class GrabTriggerActionGroup : MonoBehaviour
         {
             // Rearms only once the trigger falls below the threshold while grab is still held.
             // Holding the trigger down therefore fires once, not once per cooldown.
-            if (debugTriggerValue < triggerThreshold)
+            if (debugTriggerValue < triggerThreshold &&
+                !(debugTriggerValue <= 0.0001f && _cachedTriggerAxis != null && _cachedTriggerAxis.ReadValue() >= triggerThreshold))
             {
                 // Trigger離した → 次の押し込みは必ずエッジからスタート
                 _armedForEdge = true;
