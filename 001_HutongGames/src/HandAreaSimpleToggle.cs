@@ -56,7 +56,7 @@ public class HandAreaSimpleToggle : MonoBehaviour
         if (!other.CompareTag(playerTag)) return;
 
         // The HandIdentity may sit on the collider itself or on any parent.
-        var hand = other.GetComponent<HandIdentity>() ?? other.GetComponentInParent<HandIdentity>();
+        var hand = other.GetComponentInParent<HandIdentity>();
         // Hands outside targetHands are never added, so IsHandInside is false for them.
         if (hand != null && IsMatchingHand(hand.handType))
         {
@@ -73,7 +73,7 @@ public class HandAreaSimpleToggle : MonoBehaviour
 
         if (!other.CompareTag(playerTag)) return;
 
-        var hand = other.GetComponent<HandIdentity>() ?? other.GetComponentInParent<HandIdentity>();
+        var hand = other.GetComponentInParent<HandIdentity>();
         if (hand != null && handsInside.Remove(hand.handType))
         {
             if (enableDebugLog)
