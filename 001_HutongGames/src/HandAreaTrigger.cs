@@ -68,7 +68,8 @@ public class HandAreaTrigger : MonoBehaviour
     {
         if (!other.CompareTag(playerTag)) return;
 
-        var hand = other.GetComponent<HandIdentity>() ?? other.GetComponentInParent<HandIdentity>();
+        var hand = other.GetComponent<HandIdentity>();
+        if (hand == null) hand = other.GetComponentInParent<HandIdentity>();
         // HashSet.Add already ignores duplicates. The Contains check only keeps the log to real
         // entries.
         if (hand != null && !handsInside.Contains(hand.handType))
@@ -83,7 +84,8 @@ public class HandAreaTrigger : MonoBehaviour
     {
         if (!other.CompareTag(playerTag)) return;
 
-        var hand = other.GetComponent<HandIdentity>() ?? other.GetComponentInParent<HandIdentity>();
+        var hand = other.GetComponent<HandIdentity>();
+        if (hand == null) hand = other.GetComponentInParent<HandIdentity>();
         if (hand != null && handsInside.Contains(hand.handType))
         {
             handsInside.Remove(hand.handType);
