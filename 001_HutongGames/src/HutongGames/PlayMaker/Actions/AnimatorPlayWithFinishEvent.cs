@@ -74,6 +74,11 @@ namespace HutongGames.PlayMaker.Actions
 
         public override void OnUpdate()
         {
+            if (everyFrame)
+            {
+                PlayState();
+            }
+
             if (waitForNextFrame)
             {
                 waitForNextFrame = false;
