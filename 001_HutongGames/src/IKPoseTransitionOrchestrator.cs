@@ -233,6 +233,15 @@ public class IKPoseTransitionOrchestrator : MonoBehaviour
         Log("トランジションが中断されました");
     }
 
+    private void OnDisable()
+    {
+        // Unity stops running coroutines when the object is deactivated (not when only this
+        // component is disabled), so clear the state then.
+        if (gameObject.activeInHierarchy) return;
+        _activeCoroutine = null;
+        _isRunning = false;
+    }
+
     // ============================================================
     //  シーケンス実行
     // ============================================================
