@@ -20,12 +20,14 @@ public class IgnoreCollisionWithinList : MonoBehaviour
 
         for (int i = 0; i < objectsToIgnore.Count; i++)
         {
+            if (objectsToIgnore[i] == null) continue;
             // GetComponentsInChildren without true skips colliders on inactive objects, so objects
             // activated later are not covered.
             Collider[] colliders1 = objectsToIgnore[i].GetComponentsInChildren<Collider>();
 
             for (int j = i + 1; j < objectsToIgnore.Count; j++)
             {
+                if (objectsToIgnore[j] == null) continue;
                 Collider[] colliders2 = objectsToIgnore[j].GetComponentsInChildren<Collider>();
 
                 // Every collider of object i ignores every collider of object j. Colliders within
