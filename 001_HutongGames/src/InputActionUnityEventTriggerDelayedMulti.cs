@@ -32,7 +32,7 @@ public class InputActionUnityEventTriggerDelayedMulti : MonoBehaviour
         [Min(0f)] public float delaySeconds = 0f;
 
         /// <summary>
-        /// Cached so coroutines reuse one wait object per item; null means the event fires in the
+        /// Non-null when the item has a delay; null means the event fires in the
         /// same frame it is scheduled.
         /// </summary>
         [System.NonSerialized] public WaitForSecondsRealtime wait;
@@ -81,11 +81,15 @@ public class InputActionUnityEventTriggerDelayedMulti : MonoBehaviour
         UnsubscribeAll();
         DisableAllActions();
 
-        // Without cancelling, scheduled events still run later when the object is enabled again,
-        // since coroutines stop only while it is disabled.
+        // Without cancelling, scheduled events and the cooldown run on while only this component
+        // is disabled. Deactivating the object ends them, so the cooldown flag is cleared then.
         if (cancelPendingOnDisable)
         {
             StopAllCoroutines();
+            isCoolingDown = false;
+        }
+        else if (!gameObject.activeInHierarchy)
+        {
             isCoolingDown = false;
         }
     }
@@ -152,7 +156,7 @@ public class InputActionUnityEventTriggerDelayedMulti : MonoBehaviour
 
     private IEnumerator InvokeWithDelay(DelayedUnityEventItem item)
     {
-        if (item.wait != null) yield return item.wait;
+        if (item.wait != null) yield return new WaitForSecondsRealtime(item.delaySeconds);
         item.unityEvent?.Invoke();
         if (enableDebug) Debug.Log($"[{nameof(InputActionUnityEventTriggerDelayedMulti)}]  Fired '{item.label}'", this);
     }
