@@ -43,8 +43,8 @@ public class InputSimulatedTrigger : MonoBehaviour
             return;
         }
 
-        // Both started and performed are forwarded, so one press can invoke the event twice, first
-        // with the initial value and then with the actuated value.
+        // Both started and performed are subscribed, but only the performed phase invokes the event,
+        // with the actuated value.
         _targetAction.action.started += OnActionInternal;
         _targetAction.action.performed += OnActionInternal;
     }
@@ -63,6 +63,11 @@ public class InputSimulatedTrigger : MonoBehaviour
     /// </summary>
     private void OnActionInternal(InputAction.CallbackContext context)
     {
+        if (!context.performed)
+        {
+            return;
+        }
+
         InputContextData data = new InputContextData
         {
             Power = context.ReadValue<float>(),

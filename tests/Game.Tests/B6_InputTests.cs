@@ -38,7 +38,7 @@ public class B6_InputTests
     }
 
     [Fact]
-    public void InputSimulatedTrigger_forwards_started_and_performed_with_the_power()
+    public void InputSimulatedTrigger_forwards_performed_with_the_power()
     {
         Host.Reset();
         var r = B6.Ref(out var a, InputActionType.Value);
@@ -46,13 +46,13 @@ public class B6_InputTests
         var got = new List<InputSimulatedTrigger.InputContextData>();
         var t = Scene.Add<InputSimulatedTrigger>(c => { Scene.Set(c, "_targetAction", r); Host.Get<UnityEvent<InputSimulatedTrigger.InputContextData>>(c, "_onTriggered").AddListener(got.Add); });
         a.HostSetValue(0.4f);
-        Assert.Equal(2, got.Count);
-        Assert.Equal(0.4f, got[1].Power);
+        Assert.Single(got);
+        Assert.Equal(0.4f, got[0].Power);
         t.InvokeTrigger(new InputSimulatedTrigger.InputContextData { IsCritical = true });
-        Assert.True(got[2].IsCritical);
+        Assert.True(got[1].IsCritical);
         t.enabled = false;
         a.HostSetValue(0.9f);
-        Assert.Equal(3, got.Count);
+        Assert.Equal(2, got.Count);
         Assert.False(Scene.Add<InputSimulatedTrigger>().enabled);
     }
 
