@@ -28,6 +28,7 @@ public class InvokeMultipleEventsAndWaitForInputs : Command
     [SerializeField] private List<UnityEvent> postInputEvents = new List<UnityEvent>();
 
     private bool[] inputReceived;
+    private System.Action<InputAction.CallbackContext>[] inputHandlers;
 
     /// <summary>
     /// Same flow as IconToggleInputAction, but no objects are shown or hidden.
@@ -55,6 +56,7 @@ public class InvokeMultipleEventsAndWaitForInputs : Command
         }
         // Flags are indexed like waitInputActions. Invalid entries are pre-set to true below.
         inputReceived = new bool[waitInputActions.Count];
+        inputHandlers = new System.Action<InputAction.CallbackContext>[waitInputActions.Count];
 
         for (int i = 0; i < waitInputActions.Count; i++)
         {
@@ -63,7 +65,8 @@ public class InvokeMultipleEventsAndWaitForInputs : Command
             var ia = waitInputActions[i];
             if (ia != null && ia.action != null)
             {
-                ia.action.performed += (ctx) => { OnInputPerformed(idx); };
+                inputHandlers[i] = (ctx) => { OnInputPerformed(idx); };
+                ia.action.performed += inputHandlers[i];
                 if (debugLog) Debug.Log($"[InvokeMultipleEventsAndWaitForInputs] 入力待機: {ia.action.name}");
             }
             else
@@ -112,7 +115,8 @@ public class InvokeMultipleEventsAndWaitForInputs : Command
                 var ia = waitInputActions[i];
                 if (ia != null && ia.action != null)
                 {
-                    ia.action.performed -= (ctx) => { OnInputPerformed(i); };
+                    if (inputHandlers != null && i < inputHandlers.Length)
+                        ia.action.performed -= inputHandlers[i];
                 }
             }
         }
@@ -141,7 +145,8 @@ public class InvokeMultipleEventsAndWaitForInputs : Command
                 var ia = waitInputActions[i];
                 if (ia != null && ia.action != null)
                 {
-                    ia.action.performed -= (ctx) => { OnInputPerformed(i); };
+                    if (inputHandlers != null && i < inputHandlers.Length)
+                        ia.action.performed -= inputHandlers[i];
                 }
             }
         }
