@@ -505,11 +505,15 @@ public class JalvevelGaugeSystem : MonoBehaviour
         }
 
         // 3) Max 到達
-        if (state.value >= cfg.maxValue && (!cfg.maxEventFireOnce || !state.maxFired))
+        if (state.value >= cfg.maxValue && !state.maxFired)
         {
             maxEvent?.Invoke();
             state.maxFired = true;
             Logf("[Gauge:", type, "] Max reached");
+        }
+        else if (!cfg.maxEventFireOnce && state.value < cfg.maxValue)
+        {
+            state.maxFired = false;
         }
 
         // 4) UI反映（変化があったときのみ）
