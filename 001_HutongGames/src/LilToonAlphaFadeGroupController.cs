@@ -65,10 +65,10 @@ public class LilToonAlphaFadeGroupController : MonoBehaviour
     // アルファマスク退避用（マテリアルごとに1つ）
     private readonly string[] alphaMaskProps = new string[] { "_AlphaMask", "_AlphaMaskEnable", "_ALPHAMASK" };
     /// <summary>
-    /// Holds one value per material, taken from the first alpha-mask property that has one. Restore
-    /// writes that single value back into every mask property the material has.
+    /// Holds, per material, a map from each alpha-mask property to its saved value. Restore writes
+    /// each value back into its own property.
     /// </summary>
-    private Dictionary<Material, object> alphaMaskBackup = new Dictionary<Material, object>();
+    private Dictionary<Material, Dictionary<string, object>> alphaMaskBackup = new Dictionary<Material, Dictionary<string, object>>();
 
     private Coroutine fadeCoroutine = null;
     /// <summary>
@@ -120,6 +120,8 @@ public class LilToonAlphaFadeGroupController : MonoBehaviour
                 return;
             }
         }
+        // 空スロットは処理対象から外す
+        materials.RemoveAll(m => m == null);
         fadeCoroutine = StartCoroutine(FadeOutInRoutine(unityEventPresets[presetIndex]));
     }
 
@@ -336,7 +338,7 @@ public class LilToonAlphaFadeGroupController : MonoBehaviour
     /// </summary>
     private void BackupAndDisableAlphaMasks()
     {
-        // Only one backup is kept per material. A fresh call throws away anything an earlier pass
+        // One backup set is kept per material. A fresh call throws away anything an earlier pass
         // had not restored.
         alphaMaskBackup.Clear();
         foreach (var mat in materials)
@@ -354,10 +356,8 @@ public class LilToonAlphaFadeGroupController : MonoBehaviour
                         var tex = mat.GetTexture(prop);
                         if (tex != null)
                         {
-                            // Only the first value found per material is kept. A later mask
-                            // property on the same material is cleared but not saved.
-                            if (!alphaMaskBackup.ContainsKey(mat))
-                                alphaMaskBackup[mat] = tex;
+                            // Each mask property's value is kept separately per material.
+                            SaveAlphaMask(mat, prop, tex);
                             mat.SetTexture(prop, null);
                             if (enableDebugLog) Debug.Log($"[LilToonAlphaFadeGroupController] アルファマスク(Texture)一時解除: {prop}");
                             // Skips the float attempt for this property so the same mask is not
@@ -373,8 +373,7 @@ public class LilToonAlphaFadeGroupController : MonoBehaviour
                         // Reached for float properties and for texture slots that are empty. An
                         // empty slot then gets its float value saved and set to 0.
                         var val = mat.GetFloat(prop);
-                        if (!alphaMaskBackup.ContainsKey(mat))
-                            alphaMaskBackup[mat] = val;
+                        SaveAlphaMask(mat, prop, val);
                         mat.SetFloat(prop, 0f);
                         if (enableDebugLog) Debug.Log($"[LilToonAlphaFadeGroupController] アルファマスク(float)一時解除: {prop}");
                     }
@@ -382,6 +381,13 @@ public class LilToonAlphaFadeGroupController : MonoBehaviour
                 }
             }
         }
+    }
+
+    private void SaveAlphaMask(Material mat, string prop, object value)
+    {
+        if (!alphaMaskBackup.TryGetValue(mat, out var values))
+            alphaMaskBackup[mat] = values = new Dictionary<string, object>();
+        values[prop] = value;
     }
 
     /// <summary>
@@ -393,15 +399,14 @@ public class LilToonAlphaFadeGroupController : MonoBehaviour
         {
             // Materials with no saved value, such as ones without any mask property, are left
             // alone.
-            if (alphaMaskBackup.TryGetValue(mat, out var backup))
+            if (alphaMaskBackup.TryGetValue(mat, out var values))
             {
                 foreach (var prop in alphaMaskProps)
                 {
-                    if (mat.HasProperty(prop))
+                    if (mat.HasProperty(prop) && values.TryGetValue(prop, out var backup))
                     {
-                        // One saved object is written into every mask property the material has. A
-                        // texture backup only goes to texture-capable slots through SetTexture, a
-                        // float only through SetFloat.
+                        // Each mask property gets back its own saved value. A texture backup goes
+                        // through SetTexture, a float through SetFloat.
                         if (backup is Texture tex)
                         {
                             mat.SetTexture(prop, tex);
