@@ -11,6 +11,9 @@ public class LipSyncAudioSourceProxy : MonoBehaviour
     [SerializeField, Tooltip("先に作成した LipSyncBufferHandler をセット")]
     private LipSyncBufferHandler _handler;
 
+    // メインスレッドで更新するハンドラーの有効状態
+    private volatile bool _handlerEnabled;
+
     private void Awake()
     {
         // ハンドラーの未設定チェック
@@ -22,6 +25,11 @@ public class LipSyncAudioSourceProxy : MonoBehaviour
         }
     }
 
+    private void Update()
+    {
+        _handlerEnabled = _handler != null && _handler.enabled;
+    }
+
     /// <summary>
     /// UnityのAudioSourceから呼ばれるコールバック。
     /// ここに拡張コンポーネントから呼ばれることでデータ橋渡しが完了する。
@@ -30,9 +38,10 @@ public class LipSyncAudioSourceProxy : MonoBehaviour
     {
         // The enabled check skips forwarding while the handler is disabled, including when it
         // switched itself off in Awake.
-        if (_handler != null && _handler.enabled)
+        var handler = _handler;
+        if (_handlerEnabled && (object)handler != null)
         {
-            _handler.OnDataReceivedSafe(data, channels);
+            handler.OnDataReceivedSafe(data, channels);
         }
     }
 }
