@@ -55,6 +55,9 @@ public sealed class MaterialBatchAlphaFaderURPAndLilToon : MonoBehaviour
     private static readonly int ID_LIL_COLOR2ND = Shader.PropertyToID("_Color2nd");
     private static readonly int ID_URP_BASECOLOR = Shader.PropertyToID("_BaseColor");
     private static readonly int ID_URP_SURFACE = Shader.PropertyToID("_Surface"); // 0=Opaque, 1=Transparent
+    private static readonly int ID_URP_SRCBLEND = Shader.PropertyToID("_SrcBlend");
+    private static readonly int ID_URP_DSTBLEND = Shader.PropertyToID("_DstBlend");
+    private static readonly int ID_URP_ZWRITE = Shader.PropertyToID("_ZWrite");
     // =======================================================
 
     // URPキーワード（Transparent）
@@ -83,6 +86,7 @@ public sealed class MaterialBatchAlphaFaderURPAndLilToon : MonoBehaviour
         public int surfaceOrig;           // 0=Opaque, 1=Transparent
         public int renderQueueOrig;
         public bool hadTransparentKeyword;
+        public float srcBlendOrig, dstBlendOrig, zWriteOrig;
     }
 
     private MatCache[] _mats = Array.Empty<MatCache>();
@@ -148,6 +152,9 @@ public sealed class MaterialBatchAlphaFaderURPAndLilToon : MonoBehaviour
                 _mats[i].hasMain = hasBase;
                 _mats[i].hasSecond = false;
                 if (hasBase) _mats[i].mainOrig = m.GetColor(ID_URP_BASECOLOR);
+                if (m.HasProperty(ID_URP_SRCBLEND)) _mats[i].srcBlendOrig = m.GetFloat(ID_URP_SRCBLEND);
+                if (m.HasProperty(ID_URP_DSTBLEND)) _mats[i].dstBlendOrig = m.GetFloat(ID_URP_DSTBLEND);
+                if (m.HasProperty(ID_URP_ZWRITE)) _mats[i].zWriteOrig = m.GetFloat(ID_URP_ZWRITE);
 
                 // 強制Transparent用のオリジナル状態を保存
                 if (forceTransparentDuringFade)
@@ -451,10 +458,11 @@ public sealed class MaterialBatchAlphaFaderURPAndLilToon : MonoBehaviour
 
                 m.EnableKeyword(KW_URP_SURFACE_TRANSPARENT);
 
-                // A queue of 0 is replaced by the transparent default only when the captured value
-                // is 0; any other value is left as it is.
-                if (c.renderQueueOrig == 0)
-                    m.renderQueue = 3000;        // Unity Transparent 既定
+                // The queue, blend and depth write are switched to transparent settings while fading.
+                m.renderQueue = 3000;        // Unity Transparent 既定
+                if (m.HasProperty(ID_URP_SRCBLEND)) m.SetFloat(ID_URP_SRCBLEND, (float)UnityEngine.Rendering.BlendMode.SrcAlpha);
+                if (m.HasProperty(ID_URP_DSTBLEND)) m.SetFloat(ID_URP_DSTBLEND, (float)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
+                if (m.HasProperty(ID_URP_ZWRITE)) m.SetFloat(ID_URP_ZWRITE, 0f);
             }
             else
             {
@@ -466,6 +474,9 @@ public sealed class MaterialBatchAlphaFaderURPAndLilToon : MonoBehaviour
 
                 if (c.renderQueueOrig != 0) m.renderQueue = c.renderQueueOrig;
                 else m.renderQueue = -1;
+                if (m.HasProperty(ID_URP_SRCBLEND)) m.SetFloat(ID_URP_SRCBLEND, c.srcBlendOrig);
+                if (m.HasProperty(ID_URP_DSTBLEND)) m.SetFloat(ID_URP_DSTBLEND, c.dstBlendOrig);
+                if (m.HasProperty(ID_URP_ZWRITE)) m.SetFloat(ID_URP_ZWRITE, c.zWriteOrig);
             }
 
             // c is a ref into the array, so this write-back stores nothing new.
