@@ -22,6 +22,9 @@ public class MultiColliderPointAccumulator : MonoBehaviour
     /// </summary>
     private readonly System.Collections.Generic.HashSet<Collider> activeOverlaps = new System.Collections.Generic.HashSet<Collider>();
 
+    // 各 (source, other) の重なりを保持
+    private readonly System.Collections.Generic.HashSet<(Collider, Collider)> overlapPairs = new System.Collections.Generic.HashSet<(Collider, Collider)>();
+
     #region UnityLifecycle
 
     void OnEnable()
@@ -71,6 +74,7 @@ public class MultiColliderPointAccumulator : MonoBehaviour
 
         if (isEnter)
         {
+            overlapPairs.Add((source, other));
             activeOverlaps.Add(other);
             Debug.Log("[DEBUG] 重なり追加");
 
@@ -86,11 +90,17 @@ public class MultiColliderPointAccumulator : MonoBehaviour
         {
             if (activeOverlaps.Contains(other))
             {
+                overlapPairs.Remove((source, other));
+                foreach (var pair in overlapPairs)
+                {
+                    if (pair.Item2 == other)
+                        return;
+                }
                 activeOverlaps.Remove(other);
                 Debug.Log("[DEBUG] 重なり解除");
 
                 // Scoring stops only when the last overlap leaves. When two sources touch one
-                // collider, the first exit removes it while the other may still touch it.
+                // collider, it stays until it has left both.
                 if (activeOverlaps.Count == 0)
                 {
                     isAddingPoints = false;
