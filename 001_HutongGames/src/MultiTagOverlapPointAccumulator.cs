@@ -126,7 +126,7 @@ public class MultiTagOverlapPointAccumulator : MonoBehaviour
         }
         foreach (var hit in previousFrameHits)
         {
-            if (!currentFrameHits.Contains(hit) && IsRelevantTag(hit))
+            if (hit && !currentFrameHits.Contains(hit) && IsRelevantTag(hit))
             {
                 onAnyTagExit?.Invoke();
                 DebugLog($"[Exit] {hit.name} (Tag: {hit.tag})");
