@@ -98,6 +98,7 @@ public class MultiTagOverlapPointAccumulatorSimple : MonoBehaviour
 
     private float highestTotalRaw = 0f;
     private float consumedRawOffset = 0f;
+    private int rawOffsetLevel = 1;                 // consumedRawOffset が対応するLv
     private bool bothSpecialMaxFired = false;
 
     [Header("Lv計算から除外するタグ（specialTagA/Bは自動で除外）")]
@@ -197,6 +198,7 @@ public class MultiTagOverlapPointAccumulatorSimple : MonoBehaviour
 
         highestLevelReached = initialLv;
         consumedRawOffset = 0f;
+        rawOffsetLevel = initialLv;
 
         ResolveSpecialTagIndices();
         InitializeContributionBaselines();
@@ -357,14 +359,18 @@ public class MultiTagOverlapPointAccumulatorSimple : MonoBehaviour
         int step = Mathf.Max(1, sensitivityLevelStep);
         // Level comes from the peak total, not the live total, so lowering or resetting tag points
         // never lowers the level. The offset is subtracted so progress can restart at zero without
-        // discarding the peak. Example: peak 250, offset 0, step 100 gives floor(2.5)+1 = Lv3.
+        // discarding the peak. Example: peak 250, offset 0 at Lv1, step 100 gives 1+floor(2.5) = Lv3.
         float effectiveRaw = highestTotalRaw - consumedRawOffset;
         if (effectiveRaw < 0f) effectiveRaw = 0f;
-        // Always at least 1, even when effectiveRaw is 0. With offset 200 and peak 250,
-        // effectiveRaw is 50 and this yields Lv1 on its own, which is below a highestLevelReached
-        // already raised to 3.
-        int computedLevel = Mathf.Max(1, Mathf.FloorToInt(effectiveRaw / step) + 1);
+        // Always at least 1, and counted from the level the offset belongs to. With offset 200 at
+        // Lv3 and peak 250, effectiveRaw is 50 and this yields Lv3.
+        int computedLevel = Mathf.Max(1, rawOffsetLevel + Mathf.FloorToInt(effectiveRaw / step));
         if (sensitivityLevelCap > 0) computedLevel = Mathf.Min(computedLevel, sensitivityLevelCap);
+        if (computedLevel > rawOffsetLevel)
+        {
+            consumedRawOffset += (computedLevel - rawOffsetLevel) * step;
+            rawOffsetLevel = computedLevel;
+        }
 
         // 新しい最高Lvに達したら通知（自動UI更新に使用）
         if (computedLevel > highestLevelReached)
@@ -445,9 +451,9 @@ public class MultiTagOverlapPointAccumulatorSimple : MonoBehaviour
         int step = Mathf.Max(1, sensitivityLevelStep);
         float effectiveRaw = highestTotalRaw - consumedRawOffset;
         if (effectiveRaw < 0f) effectiveRaw = 0f;
-        // Progress is the share of one step, clamped to 0..1; it is not taken modulo the step, so
-        // once effectiveRaw reaches a full step the gauge stays at 1 until something moves the
-        // offset.
+        // Progress is the share of one step, clamped to 0..1. Update moves the offset by whole
+        // steps at each automatic level-up, so the gauge restarts per level and stays at 1 only
+        // at the level cap.
         float within = (effectiveRaw / step);
         if (within < 0f) within = 0f;
         if (within > 1f) within = 1f;
@@ -497,6 +503,7 @@ public class MultiTagOverlapPointAccumulatorSimple : MonoBehaviour
         // progress at once.
         highestTotalRaw = Mathf.Max(highestTotalRaw, baseline);
         consumedRawOffset = baseline;
+        rawOffsetLevel = lvTarget;
 
         SetCurrentLevelInternal(lvTarget, true);
         EmitProgressChangedEvent(true);
@@ -507,6 +514,7 @@ public class MultiTagOverlapPointAccumulatorSimple : MonoBehaviour
     {
         // Sets effectiveRaw to 0 without touching the level or the tag points.
         consumedRawOffset = highestTotalRaw;
+        rawOffsetLevel = highestLevelReached;
         EmitProgressChangedEvent(true);
 
         if (debugLogProgressDetail)
@@ -889,6 +897,7 @@ public class MultiTagOverlapPointAccumulatorSimple : MonoBehaviour
             // After this, effectiveRaw is 0 until the live total climbs past the old peak, so
             // automatic level gain pauses until new points exceed everything collected so far.
             consumedRawOffset = highestTotalRaw; // ← 実値は保持、表示上は0から
+            rawOffsetLevel = highestLevelReached;
             if (debugLogProgressDetail)
             {
                 int step = Mathf.Max(1, sensitivityLevelStep);
@@ -920,9 +929,10 @@ public class MultiTagOverlapPointAccumulatorSimple : MonoBehaviour
         }
 
         // The peak is lifted to the raw total the new level would need, so the formula in Update
-        // agrees with a level granted by hand. Example: Lv4 with step 100 needs a baseline of 300.
+        // agrees with a level granted by hand. Example: Lv4 with step 100 and offset 0 at Lv1 needs a
+        // baseline of 300.
         int step2 = Mathf.Max(1, sensitivityLevelStep);
-        float baseline = (highestLevelReached - 1) * step2;
+        float baseline = consumedRawOffset + (highestLevelReached - rawOffsetLevel) * step2;
         if (highestTotalRaw < baseline) highestTotalRaw = baseline;
         // Only applied when the reset option is on; otherwise the offset stays lower and part of
         // the baseline shows as progress.

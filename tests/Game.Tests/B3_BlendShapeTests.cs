@@ -258,11 +258,11 @@ public class B3_BlendShapeTests
         acc.AddPoint("A", 60f);
         Host.Step();
         Assert.Equal(new[] { 1, 2 }, levels);
-        Assert.Equal(new[] { 0f, 50f, 100f }, progress);
+        Assert.Equal(new[] { 0f, 50f, 10f }, progress);
         g.ForceResetToZeroAndNotify();
         Host.Step();
-        Assert.Equal(new[] { 0f, 50f, 100f, 0f, 100f }, progress);
-        Assert.Equal(100f, g.GetCurrentSensitivityProgress100());
+        Assert.Equal(new[] { 0f, 50f, 10f, 0f, 10f }, progress);
+        Assert.Equal(10f, g.GetCurrentSensitivityProgress100(), 3);
         g.SetAccumulator(null);
         Assert.Equal(0f, g.GetCurrentSensitivityProgress100());
     }
