@@ -43,6 +43,7 @@ public class PalmStomachRubAnimator : MonoBehaviour
     public bool debugLog = false;
 
     private float timer = 0f;
+    private float rubAngle = 0f;
     private Quaternion initialPalmRotation;
     private bool hasStarted = false;
 
@@ -101,7 +102,8 @@ public class PalmStomachRubAnimator : MonoBehaviour
         float speedMod = 1.0f + speedDiff * accent * 0.4f;
 
         // ---- 円運動
-        float angle = (timer * speedMod / secondsPerLoop) * Mathf.PI * 2f;
+        rubAngle += (Time.deltaTime * speedMod / secondsPerLoop) * Mathf.PI * 2f;
+        float angle = rubAngle;
 
         // Builds two axes in the surface plane. With normal (0,0,1), the cross with up gives
         // (-1,0,0) for forward, and right becomes (0,1,0).
