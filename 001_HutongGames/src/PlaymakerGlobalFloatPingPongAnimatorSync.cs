@@ -126,10 +126,12 @@ public class PlaymakerGlobalFloatPingPongAnimatorSync : MonoBehaviour
 
     /// <summary>
     /// Writes the last section's C, or 100 when there are no sections, straight to the global and
-    /// the Animator. The running coroutine is not stopped, so its next frame overwrites this value.
+    /// the Animator. The running sequence is stopped first, so this value stays.
     /// </summary>
     public void GoToGoal()
     {
+        StopAllCoroutines();
+        pingpongCoroutine = null;
         if (playmakerFloatRef != null && valueProp != null)
         {
             PingPongSection lastSection = pingPongSections.Count > 0 ?
