@@ -118,10 +118,10 @@ public class PuppetMasterHandGrabLink : MonoBehaviour
 
         if (alignAnchorsOnGrab)
         {
-            // Anchors sit at each body's centre of mass in local space, so the joint starts at
-            // rest instead of snapping the two bodies together.
+            // Both anchors mark the NPC hand's centre of mass, each in its own body's local space,
+            // so the joint starts at rest instead of snapping the two bodies together.
             anchor = npcHandRigidbody.transform.InverseTransformPoint(npcHandRigidbody.worldCenterOfMass);
-            connectedAnchor = handRb.transform.InverseTransformPoint(handRb.worldCenterOfMass);
+            connectedAnchor = handRb.transform.InverseTransformPoint(npcHandRigidbody.worldCenterOfMass);
         }
 
         // --- Joint生成 ---
@@ -134,9 +134,9 @@ public class PuppetMasterHandGrabLink : MonoBehaviour
         currentJoint.connectedAnchor = connectedAnchor;
 
         // 並進（位置）
-        currentJoint.xMotion = ConfigurableJointMotion.Limited;
-        currentJoint.yMotion = ConfigurableJointMotion.Limited;
-        currentJoint.zMotion = ConfigurableJointMotion.Limited;
+        currentJoint.xMotion = ConfigurableJointMotion.Free;
+        currentJoint.yMotion = ConfigurableJointMotion.Free;
+        currentJoint.zMotion = ConfigurableJointMotion.Free;
         var drive = new JointDrive { positionSpring = positionSpring, positionDamper = positionDamper, maximumForce = positionMaxForce };
         currentJoint.xDrive = drive;
         currentJoint.yDrive = drive;

@@ -118,7 +118,7 @@ public class B8_BoneGrabTests
         var j = npc.GetComponent<ConfigurableJoint>();
         Assert.Same(rig, j.connectedBody);
         Assert.Equal(2500f, j.xDrive.positionSpring);
-        Assert.Equal(ConfigurableJointMotion.Limited, j.zMotion);
+        Assert.Equal(ConfigurableJointMotion.Free, j.zMotion);
         Assert.Equal(5f, npc.mass);
         Assert.Same(hand, got);
 
