@@ -404,8 +404,10 @@ namespace RootMotion.FinalIK
                 }
                 else
                 {
-                    // DisableIK only re-enables the component; the weight is left as it is, so a
-                    // weight zeroed by the start-OFF guard stays 0 here.
+                    // DisableIK re-enables the component; a weight zeroed by the start-OFF guard
+                    // is restored so the look becomes visible.
+                    if (lookAtIK.solver.IKPositionWeight <= 0f)
+                        lookAtIK.solver.IKPositionWeight = (cachedIKWeight > 0f) ? cachedIKWeight : 1f;
                     lookAtIK.enabled = true; // 通常回転に復帰
                 }
 
