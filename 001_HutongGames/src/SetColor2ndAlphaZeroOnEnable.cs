@@ -36,12 +36,14 @@ public class SetColor2ndAlphaZeroOnEnable : MonoBehaviour
 
     void OnEnable()
     {
-        if (_renderer == null) return;
+        if (_renderer == null || _renderer.sharedMaterial == null) return;
 
         _renderer.GetPropertyBlock(_propBlock);
-        // The 1×1 fully transparent texture is set under the _Color2nd ID, on this renderer's
+        // The _Color2nd colour is set with its alpha at zero, on this renderer's
         // block only, leaving the material asset unchanged.
-        _propBlock.SetTexture(Color2ndPropertyId, _emptyTexture);
+        Color color2nd = _renderer.sharedMaterial.GetColor(Color2ndPropertyId);
+        color2nd.a = 0f;
+        _propBlock.SetColor(Color2ndPropertyId, color2nd);
         _renderer.SetPropertyBlock(_propBlock);
     }
 

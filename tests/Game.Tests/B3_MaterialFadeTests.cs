@@ -72,24 +72,24 @@ public class B3_MaterialFadeTests
     }
 
     [Fact]
-    public void SetColor2ndAlphaZeroOnEnable_puts_transparent_texture_in_block_and_clears_it()
+    public void SetColor2ndAlphaZeroOnEnable_puts_transparent_color_in_block_and_clears_it()
     {
         Host.Reset();
         var go = new GameObject("Cloth");
         go.SetActive(false);
         var r = go.AddComponent<MeshRenderer>();
+        r.sharedMaterial = Mat("_Color2nd", new Color(0.1f, 0.2f, 0.3f, 1f));
         var pre = new MaterialPropertyBlock();
         pre.SetFloat("_Foo", 3f);
         r.SetPropertyBlock(pre);
         go.AddComponent<SetColor2ndAlphaZeroOnEnable>();
         go.SetActive(true);
-        var tex = (Texture2D)Block(r).GetTexture("_Color2nd");
-        Assert.Equal("Shared_EmptyAlpha_Tex", tex.name);
-        Assert.Equal((1, 1), (tex.width, tex.height));
+        Assert.Equal(new Color(0.1f, 0.2f, 0.3f, 0f), Block(r).GetColor("_Color2nd"));
         Assert.Equal(3f, Block(r).GetFloat("_Foo"));
-        Assert.Same(tex, Block(OnRenderer<SetColor2ndAlphaZeroOnEnable>(null)).GetTexture("_Color2nd"));
+        Assert.Equal(1f, r.sharedMaterial.GetColor("_Color2nd").a);
+        Assert.Null(Block(OnRenderer<SetColor2ndAlphaZeroOnEnable>(null)).GetTexture("_Color2nd"));
         go.SetActive(false);
-        Assert.Null(Block(r).GetTexture("_Color2nd"));
+        Assert.Equal(default(Color), Block(r).GetColor("_Color2nd"));
         Assert.Equal(0f, Block(r).GetFloat("_Foo"));
     }
 
