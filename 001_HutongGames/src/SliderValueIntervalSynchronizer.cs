@@ -58,6 +58,8 @@ public class SliderValueIntervalSynchronizer : MonoBehaviour
 
     private void OnEnable()
     {
+        // 有効化時は必ず初回同期を行う
+        lastSyncedValue = float.NaN;
         syncCoroutine = StartCoroutine(SyncRoutine());
     }
 
