@@ -128,6 +128,12 @@ public class SpecificTriggerEventDispatcher : MonoBehaviour
         }
     }
 
+    private void OnDisable()
+    {
+        // Deactivating the object kills the cooldown coroutine, so its flag is cleared here.
+        if (!gameObject.activeInHierarchy) _isCoolingDown = false;
+    }
+
     private IEnumerator CoolDownRoutine()
     {
         yield return _waitCoolTime;
