@@ -200,9 +200,9 @@ public class TagContactGaugeAutoRiser : MonoBehaviour
     {
         if (!enabled) return;
 
-        // A destroyed object arrives as null and maps to -1, which is never stored, so its slot
-        // stays taken and the state stays on.
-        int id = otherGO != null ? otherGO.GetInstanceID() : -1;
+        // A destroyed object still keeps its instance ID, so its slot is freed; only a missing
+        // reference maps to -1, which is never stored.
+        int id = !ReferenceEquals(otherGO, null) ? otherGO.GetInstanceID() : -1;
         if (RemoveContactId(id))
         {
             // The count never goes below zero, even when an exit arrives for an ID that was stored
