@@ -45,6 +45,14 @@ public class TeleportPointTrigger_AutoHandPlayer : MonoBehaviour
 		}
 	}
 
+	private void OnDisable()
+	{
+		// Deactivating the object kills the routine, so its busy flag is cleared here.
+		if (gameObject.activeInHierarchy) return;
+		moveCoroutine = null;
+		isTeleporting = false;
+	}
+
 	/// <summary>
 	/// 指定したインデックスのターゲットへプレイヤーを移動させます。
 	/// 遅延時間はリスト（TeleportTarget）に設定された値を使用します。
@@ -108,8 +116,17 @@ public class TeleportPointTrigger_AutoHandPlayer : MonoBehaviour
 
 		if (enableDebugLog) Debug.Log($"[TeleportPointTrigger] Start Teleport: {targetData.targetName}");
 
-		OnTeleportStart.Invoke(index);
-		targetData.OnTeleportRequest.Invoke();
+		try
+		{
+			OnTeleportStart.Invoke(index);
+			targetData.OnTeleportRequest.Invoke();
+		}
+		catch
+		{
+			moveCoroutine = null;
+			isTeleporting = false;
+			throw;
+		}
 
 		// 遅延時間の待機
 		if (targetData.delaySeconds > 0f)
