@@ -133,9 +133,13 @@ public class TimelineAnimatorPhaseBridge : MonoBehaviour
     /// </summary>
     public void PlayPhaseMatched()
     {
-        // A restart stops the old run without restoring, so the new run caches the Animator's
-        // speed and root motion as they are at that moment.
-        if (_routine != null) StopCoroutine(_routine);
+        // A restart stops the old run and restores the Animator first, so the new run caches the
+        // Animator's speed and root motion from before the old run.
+        if (_routine != null)
+        {
+            StopCoroutine(_routine);
+            RestoreAnimator();
+        }
         _routine = StartCoroutine(CoPlayPhaseMatched());
     }
 
@@ -267,10 +271,10 @@ public class TimelineAnimatorPhaseBridge : MonoBehaviour
         }
 
         // （安全対策）念のため明示的に止める
-        if (director.state != PlayState.Playing)
+        if (waitTimelineFinish && director.state == PlayState.Playing)
             director.Stop();
 
-        // This fires after a timeout break too, even while the timeline may still be playing.
+        // This fires after a timeout break too, once the timeline has been stopped.
         onTimelineFinished?.Invoke();
 
         // --- Timeline終了後の滑らかな復帰（AnimatorスピードをEaseInで戻す）---
