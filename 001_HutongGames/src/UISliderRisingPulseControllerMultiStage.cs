@@ -403,6 +403,9 @@ public class UISliderRisingPulseControllerMultiStage : MonoBehaviour
         // The reset is decided on the base value, so the pulse alone cannot trigger a reset.
         if (_baseValue >= resetAt)
         {
+            // Stages at or below the reset point fire before the cycle ends
+            CheckStages(resetAt);
+
             // サイクル終了
             OnCycleCompleted?.Invoke();
 
