@@ -87,6 +87,9 @@ public class UnityEventGroupCycler : MonoBehaviour
 
     private Coroutine runningCoroutine;
 
+    private bool groupFinished;
+    private int runningGroupIndex;
+
     private void OnEnable()
     {
         RefreshLabel();
@@ -123,11 +126,14 @@ public class UnityEventGroupCycler : MonoBehaviour
             {
                 Log("実行中を停止し、次のグループへ割り込み開始します。");
                 StopAllRunning();
-                // The index already points one past the running group, so a run of groups 0 then 1
-                // interrupted starts group 2, not 1.
-                AdvanceIndex();
-                StartCurrentGroup();
-                return;
+                // TriggerNextGroup has already moved the index past the group it started, so that
+                // index starts below as is; an index still on the running group moves forward first.
+                if (currentGroupIndex == runningGroupIndex)
+                {
+                    AdvanceIndex();
+                    StartCurrentGroup();
+                    return;
+                }
             }
         }
 
@@ -251,7 +257,10 @@ public class UnityEventGroupCycler : MonoBehaviour
         }
 
         Log($"グループ開始: [{safeIndex}] {group.groupName}");
-        runningCoroutine = StartCoroutine(RunGroupCoroutine(group, safeIndex));
+        groupFinished = false;
+        runningGroupIndex = safeIndex;
+        Coroutine started = StartCoroutine(RunGroupCoroutine(group, safeIndex));
+        if (!groupFinished) runningCoroutine = started;
     }
 
     private IEnumerator RunGroupCoroutine(EventGroup group, int groupIndex)
@@ -284,6 +293,7 @@ public class UnityEventGroupCycler : MonoBehaviour
 
         Log($"グループ完了: [{groupIndex}] {group.groupName}");
         // Cleared only on a normal finish; StopAllRunning handles the stopped case.
+        groupFinished = true;
         runningCoroutine = null;
     }
 
