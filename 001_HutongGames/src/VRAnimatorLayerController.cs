@@ -60,7 +60,7 @@ public class VRAnimatorLayerController : MonoBehaviour
     {
         // The toggle looks at the pending target rather than the current weight, so a second call
         // during a fade reverses it.
-        _finalTarget = _finalTarget > 0.5f ? 0f : targetWeight;
+        _finalTarget = _finalTarget > targetWeight * 0.5f ? 0f : targetWeight;
     }
 
     private void Update()
