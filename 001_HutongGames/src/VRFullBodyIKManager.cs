@@ -79,6 +79,16 @@ public class VRFullBodyIKManager : MonoBehaviour
         _waitFixedUpdate = new WaitForFixedUpdate();
     }
 
+    private void OnDisable()
+    {
+        // Deactivating the object stops its coroutines, so an interrupted swap is cleared here.
+        if (_isSequenceRunning && !gameObject.activeInHierarchy)
+        {
+            _isSequenceRunning = false;
+            SetEffectorWeights(1f);
+        }
+    }
+
     // -------------------------------------------------------------
     // 1. グローバル重み (FullBodyBipedIK全体) のスムーズ制御メソッド
     // -------------------------------------------------------------
