@@ -115,12 +115,12 @@ public class VRLagBillboardFollower : MonoBehaviour
             if (ignoreRoll)
             {
                 // 水平上向き（Yを常に上に）にして首の傾きを無視
-                desiredRot = Quaternion.LookRotation(toCam, Vector3.up);
+                desiredRot = Quaternion.LookRotation(-toCam, Vector3.up);
             }
             else
             {
                 // カメラの up に合わせてゆるく回転（首の傾きも反映）
-                desiredRot = Quaternion.LookRotation(toCam, cam.up);
+                desiredRot = Quaternion.LookRotation(-toCam, cam.up);
             }
         }
         else
@@ -200,8 +200,8 @@ public class VRLagBillboardFollower : MonoBehaviour
             if (toCam.sqrMagnitude < 1e-6f) toCam = -cam.forward;
             // This must match the rotation rules in LateUpdate, or a snap would be followed by a
             // visible turn.
-            rot = ignoreRoll ? Quaternion.LookRotation(toCam, Vector3.up)
-                             : Quaternion.LookRotation(toCam, cam.up);
+            rot = ignoreRoll ? Quaternion.LookRotation(-toCam, Vector3.up)
+                             : Quaternion.LookRotation(-toCam, cam.up);
         }
         else
         {

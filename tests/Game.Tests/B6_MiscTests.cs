@@ -108,7 +108,7 @@ public class B6_FollowAndGateTests
         var f = Scene.Add<VRLagBillboardFollower>(c => c.localOffset = new Vector3(0, 0, 2));
         Host.Step();
         Near(new Vector3(0, 0, 2), f.transform.position);
-        Near(Vector3.back, f.transform.forward);
+        Near(Vector3.forward, f.transform.forward);
         cam.transform.position = new Vector3(1, 0, 0);
         Host.Step();
         Assert.InRange(f.transform.position.x, 0.01f, 0.2f);
