@@ -20,7 +20,7 @@ public class WaitForMultiActionInput : Command
 
     public override void OnEnter()
     {
-        if (actionInputs == null || actionInputs.Length == 0)
+        if (actionInputs == null || actionInputs.Length == 0 || !HasAnyAction())
         {
             Debug.LogWarning($"WaitForMultiActionInput: No actions assigned on {ParentBlock.BlockName}");
             // With nothing to listen for, the block continues at once instead of stalling.
@@ -52,6 +52,15 @@ public class WaitForMultiActionInput : Command
     }
 
     // --- Private Helpers ---
+
+    private bool HasAnyAction()
+    {
+        foreach (var reference in actionInputs)
+        {
+            if (reference != null && reference.action != null) return true;
+        }
+        return false;
+    }
 
     private void SubscribeAll()
     {
