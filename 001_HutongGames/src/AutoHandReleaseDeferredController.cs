@@ -56,6 +56,11 @@ public class AutoHandReleaseDeferredController : MonoBehaviour
             return;
         }
 
+        if (linkedGrabbable.IsHeld())
+        {
+            return;
+        }
+
         _pendingRelease = true;
 
         if (enableDebugLog)
