@@ -74,6 +74,27 @@ public class B5_AnimatorTests
     }
 
     [Fact]
+    public void AnimateHandOnInput_FollowsInputAgainAfterReenable()
+    {
+        Host.Reset();
+        var a = B5.Anim("Trigger_R");
+        var pinch = new InputAction("pinch");
+        var h = Scene.Add<AnimateHandOnInput>(x =>
+        {
+            x.targetAnimators = new List<Animator> { a };
+            x.pinchAnimationAction_R = new InputActionProperty(pinch);
+            x.gripAnimationAction_R = new InputActionProperty(new InputAction("grip"));
+            x.smoothing = 1f;
+        });
+        Host.Step();
+        h.enabled = false;
+        h.enabled = true;
+        pinch.HostSetValue(1f);
+        Host.Step();
+        Assert.Equal(1f, a.GetFloat("Trigger_R"));
+    }
+
+    [Fact]
     public void AnimatorExtensions_HasParameterOfType_MatchesNameAndType()
     {
         Host.Reset();
