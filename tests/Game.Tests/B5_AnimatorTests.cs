@@ -542,6 +542,24 @@ public class B5_AnimatorTests
     }
 
     [Fact]
+    public void AnimatorEventSequence_RunsAgainAfterDeactivationMidSequence()
+    {
+        Host.Reset();
+        int fired = 0;
+        var e = new AnimatorEventSequence.TimedUnityEvent { delay = 0.5f, unityEvent = new UnityEvent() };
+        e.unityEvent.AddListener(() => fired++);
+        var s = B5.On<AnimatorEventSequence>(x => Scene.Set(x, "eventSequence", new List<AnimatorEventSequence.TimedUnityEvent> { e }), out var a);
+        s.RunSequence();
+        Host.Run(0.2f);
+        s.gameObject.SetActive(false);
+        s.gameObject.SetActive(true);
+        Assert.True(a.enabled);
+        s.RunSequence();
+        Host.Run(0.6f);
+        Assert.Equal(1, fired);
+    }
+
+    [Fact]
     public void MultiTagAnimatorPointAccumulator_AddsPointsOnlyWhileInTheNamedState()
     {
         Host.Reset();
