@@ -50,6 +50,21 @@ public class B8_GrabbableTests
     }
 
     [Fact]
+    public void AutoHandGrabLockController_stays_unlocked_while_other_hand_holds()
+    {
+        Host.Reset();
+        var item = Scene.Add<Grabbable>();
+        AddTo<AutoHandGrabLockController>(item.gameObject, c => Scene.Set(c, "linkedGrabbable", item));
+        var rb = item.GetComponent<Rigidbody>();
+        Hand a = NewHand("A"), b = NewHand("B");
+        a.HostGrab(item); b.HostGrab(item);
+        a.HostRelease();
+        Assert.False(rb.isKinematic);
+        b.HostRelease();
+        Assert.True(rb.isKinematic);
+    }
+
+    [Fact]
     public void AutoHandLinkedTransformReset_returns_object_on_release()
     {
         Host.Reset();
