@@ -216,6 +216,20 @@ public class B8_GrabbableTests
     }
 
     [Fact]
+    public void AutoHandAngleOnlyRotator_turns_tilted_pivot_about_world_axis()
+    {
+        Host.Reset();
+        var rot = Scene.Add<AutoHandAngleOnlyRotator>();
+        rot.transform.rotation = Quaternion.Euler(90, 0, 0);
+        var hand = NewHand("H", new Vector3(0, 0, 1));
+        Host.Step();
+        hand.HostGrab(rot.GetComponent<Grabbable>());
+        hand.transform.position = new Vector3(1, 0, 1);   // 45 deg around world +Y
+        Host.Step();
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0, 45, 0) * Quaternion.Euler(90, 0, 0), rot.transform.rotation) < 0.1f);
+    }
+
+    [Fact]
     public void IgnoreGrabbableCollision_ignores_grabbables_on_other_layers()
     {
         Host.Reset();
