@@ -50,4 +50,25 @@ public class B9_AnalogBandTests
         Assert.Equal(45f, gauge.SensitivityValue, 3);
         Assert.Contains("[CH0] fired", Host.Log);
     }
+
+    [Fact]
+    public void AnalogBand_sensitivity_only_task_finishes()
+    {
+        Host.Reset();
+        var preset = ScriptableObject.CreateInstance<JalvevelGaugePreset>();
+        preset.sensitivity.maxValue = 100f;
+        var gauge = Scene.Add<JalvevelGaugeSystem>(g => { g.initialPreset = preset; g.enableRiseMixer = false; });
+        var trigger = new InputAction("Trigger");
+        Scene.Add<AnalogBandInputSystem_Simple>(b =>
+        {
+            b.jalvevelTarget = gauge;
+            b.verboseLog = true;
+            b.sensitivityOnly = true;
+            b.channels[2].action = InputActionReference.Create(trigger);
+        });
+        trigger.HostSetValue(0.7f);
+        Host.Run(1.5f);
+        Assert.Equal(15f, gauge.SensitivityValue, 3);
+        Assert.Contains("[CH2] finished non-latch", Host.Log);
+    }
 }
