@@ -43,6 +43,22 @@ public class B1_BoneJobsTests
     }
 
     [Fact]
+    public void AvatarBoneRandomMoverLetsAnotherCallerInAfterAShortMotion()
+    {
+        Host.Reset();
+        var preset = new AvatarBoneRandomMover.Preset { presetName = "nod", moveRange = new Vector3(0.1f, 0, 0) };
+        int actions = 0;
+        var m = Scene.Add<AvatarBoneRandomMover>(c => { c.targetBones.Add(B1.Go("Bone").transform); c.presets.Add(preset); c.repeatCount = 1; c.duration = 0.2f; c.onRandomAction.AddListener(() => actions++); });
+        Host.Step();
+        m.ApplyPresetByName("nod");
+        m.TryRandomAction(B1.Go("HandA"));
+        Host.Run(2f);
+        Assert.False(m.enabled);
+        m.TryRandomAction(B1.Go("HandB"));
+        Assert.Equal(2, actions);
+    }
+
+    [Fact]
     public void SimpleBoneRandomMoverRunsPresetCyclesAndSnapsBack()
     {
         Host.Reset();
