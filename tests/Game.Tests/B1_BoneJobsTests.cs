@@ -169,4 +169,23 @@ public class B1_BoneJobsTests
         Assert.Equal(new[] { "started", "completed", "started", "stopped", "started", "completed" }, life);
         Assert.Equal(3, Host.Log.FindAll(l => l == "[TriggerLoggerSafe] a").Count);
     }
+
+    [Fact]
+    public void DelayedUnityEventNofungusStartsAgainAfterTheObjectWasDeactivatedMidSequence()
+    {
+        Host.Reset();
+        int started = 0;
+        var d = Scene.Add<DelayedUnityEventNofungus>(c =>
+        {
+            Scene.Set(c, "events", new List<DelayedUnityEventNofungus.DelayedEvent> { new DelayedUnityEventNofungus.DelayedEvent { delaySeconds = 1f } });
+            Scene.Set(c, "stopOnDisable", false); Scene.Set(c, "restartIfRunning", false);
+            c.onSequenceStarted.AddListener(() => started++);
+        });
+        d.StartSequence();
+        Host.Step();
+        d.gameObject.SetActive(false);
+        d.gameObject.SetActive(true);
+        d.StartSequence();
+        Assert.Equal(2, started);
+    }
 }
