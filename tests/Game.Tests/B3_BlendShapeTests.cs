@@ -112,6 +112,21 @@ public class B3_BlendShapeTests
         Assert.Contains("[BlendshapeTweenUnityEvent] blendShapeIndex(5) が範囲外です。count=2", Host.Log);
     }
 
+    [Fact]
+    public void BlendshapeTweenUnityEvent_plays_again_after_the_object_was_deactivated_mid_tween()
+    {
+        Host.Reset();
+        var smr = Face("Open", "Blink");
+        var t = Scene.Add<BlendshapeTweenUnityEvent>(x => { x.ConfigureTargetByName(smr, "Blink"); Scene.Set(x, "interruptIfPlaying", false); });
+        t.Play();
+        Host.Run(0.1f);
+        t.gameObject.SetActive(false);
+        t.gameObject.SetActive(true);
+        t.Play();
+        Host.Run(0.3f);
+        Assert.Equal(100f, W(smr, "Blink"));
+    }
+
     static VRBlendShapeAnimatorLinker Linker(Action<VRBlendShapeAnimatorLinker> more = null) => OnFace<VRBlendShapeAnimatorLinker>(x =>
     {
         Scene.Set(x, "controlledShapes", new List<VRBlendShapeAnimatorLinker.BlendShapeMap>
