@@ -139,6 +139,29 @@ public class B4_FlowTests
     }
 
     [Fact]
+    public void ColliderContactModeControllerAnnouncesAContactRegainedWithinTheCooldown()
+    {
+        Host.Reset();
+        var action = Button("Mode");
+        var ctl = Scene.Add<ColliderContactModeController>(c =>
+        {
+            c.gameObject.AddComponent<BoxCollider>(); c.gameObject.AddComponent<Rigidbody>();
+            Scene.Set(c, "cooldown", 0.5f);
+            Scene.Set(c, "modeToggleActions", new List<InputActionReference> { InputActionReference.Create(action) });
+        });
+        var hand = new GameObject("Hand");
+        hand.AddComponent<BoxCollider>();
+        Host.Run(0.1f);
+        hand.transform.position = new Vector3(9, 0, 0);
+        Host.Run(0.1f);
+        hand.transform.position = Vector3.zero;
+        Host.Run(0.5f);
+        Assert.True(action.enabled);
+        Press(action);
+        Assert.Equal(ColliderContactModeController.Mode.Strong, ctl.GetCurrentMode());
+    }
+
+    [Fact]
     public void AH_GateOwnerBinderLetsOnlyTheGrabbingHandsButtonThrough()
     {
         Host.Reset();
