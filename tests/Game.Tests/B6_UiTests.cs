@@ -125,4 +125,22 @@ public class B6_ToggleTests
         Assert.True(img.enabled && mr.enabled);
         Assert.Equal((2, 3), (shown, hidden));
     }
+
+    [Fact]
+    public void CanvasAppearanceToggler_shows_the_old_look_after_a_cache_refresh_while_hidden()
+    {
+        Host.Reset();
+        Image img = null;
+        var t = Scene.Add<CanvasAppearanceToggler>(c =>
+        {
+            c.gameObject.AddComponent<Canvas>();
+            img = new GameObject("Img").AddComponent<Image>();
+            img.transform.SetParent(c.transform);
+            img.canvasRenderer.SetAlpha(0.8f);
+        });
+        t.Hide();
+        t.RefreshCache();
+        t.Show();
+        Assert.Equal(0.8f, img.canvasRenderer.GetAlpha());
+    }
 }
