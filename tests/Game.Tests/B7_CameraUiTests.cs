@@ -91,6 +91,15 @@ public class B7_CameraUiTests
     }
 
     [Fact]
+    public void CameraFadeInOut_keeps_the_fallback_overlay_clear_when_not_starting_black()
+    {
+        Host.Reset();
+        Scene.Add<CameraFadeInOut>(x => { Scene.Set(x, "_startWithBlack", false); x.GetComponent<CanvasGroup>().alpha = 0f; });
+        Host.Step();
+        Assert.Equal(0f, GameObject.Find("PC_FadeCanvas").GetComponent<CanvasGroup>().alpha);
+    }
+
+    [Fact]
     public void CameraFadeInOutManual_fades_by_preset_and_back_out()
     {
         Host.Reset();
