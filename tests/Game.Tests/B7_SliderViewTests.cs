@@ -50,6 +50,20 @@ public class B7_SliderViewTests
     }
 
     [Fact]
+    public void CircularSliderThresholdVibration_shakes_again_after_the_object_is_reactivated()
+    {
+        Host.Reset();
+        var sl = B7.Slider(); sl.value = 1f;
+        var target = B7.New<RectTransform>();
+        var v = Scene.Add<CircularSliderThresholdVibration>(x => { Scene.Set(x, "targetSlider", sl); Scene.Set(x, "vibrationTarget", target); });
+        v.gameObject.SetActive(false);
+        v.gameObject.SetActive(true);
+        var seen = new HashSet<Vector3>();
+        for (int i = 0; i < 20; i++) { Host.Step(); seen.Add(target.localPosition); }
+        Assert.True(seen.Count > 2);
+    }
+
+    [Fact]
     public void CountdownEventTrigger_counts_down_shows_text_and_fires_once_at_min()
     {
         Host.Reset();
