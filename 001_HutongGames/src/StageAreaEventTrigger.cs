@@ -50,8 +50,7 @@ public class StageAreaEventTrigger : MonoBehaviour
         if (!other.CompareTag(playerTag)) return;
 
         // The identity may sit on the collider or a parent, so both are searched.
-        HandIdentity identity = other.GetComponent<HandIdentity>()
-                             ?? other.GetComponentInParent<HandIdentity>();
+        HandIdentity identity = other.GetComponentInParent<HandIdentity>();
 
         // Hands are tracked by type, so two colliders of the same hand count once and one exit
         // removes it.
@@ -66,8 +65,7 @@ public class StageAreaEventTrigger : MonoBehaviour
     {
         if (!other.CompareTag(playerTag)) return;
 
-        HandIdentity identity = other.GetComponent<HandIdentity>()
-                             ?? other.GetComponentInParent<HandIdentity>();
+        HandIdentity identity = other.GetComponentInParent<HandIdentity>();
 
         if (identity != null && handsInside.Contains(identity.handType))
         {
