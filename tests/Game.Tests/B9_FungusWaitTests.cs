@@ -97,6 +97,20 @@ public class B9_FungusWaitTests
     }
 
     [Fact]
+    public void SayNoClick_gives_the_dialog_its_clicks_back_after_the_line()
+    {
+        Host.Reset();
+        var dlg = new GameObject("SayDialog");
+        dlg.AddComponent<SayDialog>();
+        var group = dlg.AddComponent<CanvasGroup>();
+        var fc = B9.Chart();
+        B9.Run(fc, B9.Cmd<SayNoClick>(fc, ("storyText", "Hi")));
+        Host.Run(3f);
+        Assert.False(fc.HasExecutingBlocks());
+        Assert.True(group.interactable && group.blocksRaycasts);
+    }
+
+    [Fact]
     public void WaitForActionInput_holds_block_until_performed_and_skips_missing_reference()
     {
         Host.Reset();
