@@ -172,6 +172,24 @@ public class B5_IKTests
     }
 
     [Fact]
+    public void IKPoseTransitionOrchestrator_RunsAgainAfterDeactivationMidSequence()
+    {
+        Host.Reset();
+        int starts = 0;
+        var o = Scene.Add<IKPoseTransitionOrchestrator>(x =>
+        {
+            Host.Set(x, "steps", new[] { new IKPoseTransitionOrchestrator.TransitionStep { waitAfter = 1f } });
+            Host.Set(x, "cancelPreviousOnNew", false);
+            x.OnSequenceStarted.AddListener(() => starts++);
+        });
+        o.Execute();
+        o.gameObject.SetActive(false);
+        o.gameObject.SetActive(true);
+        o.Execute();
+        Assert.Equal(2, starts);
+    }
+
+    [Fact]
     public void IKStateLogger_LogsIKAndHipsStateOnMarkersPeriodicallyAndDelayed()
     {
         Host.Reset();
