@@ -157,6 +157,16 @@ public class B2_CollisionFilterTests
     }
 
     [Fact]
+    public void IgnoreCollisionWithinList_skips_an_unassigned_entry()
+    {
+        Host.Reset();
+        GameObject x = B2.Box("X"), y = B2.Box("Y");
+        Scene.On<IgnoreCollisionWithinList>(new GameObject("List"), l => l.objectsToIgnore = new List<GameObject> { x, null, y });
+        Host.Step();
+        Assert.True(Ignored(x, y));
+    }
+
+    [Fact]
     public void SelectiveColliderCollisionEnabler_reenables_listed_pairs_and_reports_their_contacts()
     {
         Host.Reset();
