@@ -238,6 +238,23 @@ public class B6_InputTests
     }
 
     [Fact]
+    public void InputActionUnityEventTriggerDelayedMulti_takes_input_again_after_deactivation_in_cooldown()
+    {
+        Host.Reset();
+        var r = B6.Ref(out var a);
+        int fired = 0;
+        var item = new InputActionUnityEventTriggerDelayedMulti.DelayedUnityEventItem { unityEvent = new UnityEvent() };
+        item.unityEvent.AddListener(() => fired++);
+        var t = Scene.Add<InputActionUnityEventTriggerDelayedMulti>(c => { Scene.Set(c, "actionReferences", new[] { r }); Scene.Set(c, "delayedEvents", new[] { item }); });
+        a.HostPress(); a.HostRelease();
+        t.gameObject.SetActive(false);
+        t.gameObject.SetActive(true);
+        Host.Run(0.3f);
+        a.HostPress(); a.HostRelease();
+        Assert.Equal(2, fired);
+    }
+
+    [Fact]
     public void CameraFovStickZoom_adds_both_sticks_and_clamps()
     {
         Host.Reset();
