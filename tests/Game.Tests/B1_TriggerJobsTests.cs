@@ -124,4 +124,17 @@ public class B1_TriggerJobsTests
         Assert.True(a.activeSelf); Assert.False(b.activeSelf);
         Assert.Equal(3, toggles);
     }
+
+    [Fact]
+    public void GameObjectTogglerFirstToggleFlipsWhenTheFirstTargetIsInverted()
+    {
+        Host.Reset();
+        var a = B1.Go("a", false); var b = B1.Go("b");
+        var t = Scene.Add<GameObjectToggler>(c => Scene.Set(c, "targets", new List<GameObjectToggler.ToggleTarget>
+        {
+            new GameObjectToggler.ToggleTarget { target = a, invertToggle = true }, new GameObjectToggler.ToggleTarget { target = b }
+        }));
+        t.Toggle();
+        Assert.True(a.activeSelf); Assert.False(b.activeSelf);
+    }
 }
