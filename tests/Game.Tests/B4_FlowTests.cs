@@ -107,6 +107,25 @@ public class B4_FlowTests
     }
 
     [Fact]
+    public void GameObjectStepTogglePairOnInputIgnoresInputOnceAStoppingListIsDone()
+    {
+        Host.Reset();
+        var action = Button("Step");
+        GameObject a1 = new GameObject(), b1 = new GameObject(), b2 = new GameObject();
+        b1.SetActive(false); b2.SetActive(false);
+        Scene.Add<GameObjectStepTogglePairOnInput>(c =>
+        {
+            Scene.Set(c, "inputActionRef", InputActionReference.Create(action));
+            Scene.Set(c, "disableTargets", new[] { a1 });
+            Scene.Set(c, "enableTargets", new[] { b1, b2 });
+            Scene.Set(c, "stopWhenDisableCompleted", true);
+        });
+        Press(action);
+        Press(action);
+        Assert.True(b1.activeSelf && !b2.activeSelf);
+    }
+
+    [Fact]
     public void ColliderContactModeControllerTogglesModesOnlyDuringTaggedContact()
     {
         Host.Reset();
