@@ -63,6 +63,27 @@ public class B3_MaterialGroupTests
         Assert.Contains("[LilToonAlphaFadeGroupController] 指定プリセット番号が不正です", Host.Log);
     }
 
+    [Fact]
+    public void LilToonAlphaFadeGroupController_skips_an_empty_material_slot_and_plays_again()
+    {
+        Host.Reset();
+        var m = Mat(null, "_Color", Color.green);
+        int fired = 0;
+        var g = Scene.Add<LilToonAlphaFadeGroupController>(x =>
+        {
+            x.fadeOutDuration = x.delayAfterFadeOut = x.transparentWaitDuration = x.fadeInDuration = x.waitBeforeFadeOutAgain = 0.1f;
+            Scene.Set(x, "materials", new List<Material> { m, null });
+        });
+        g.unityEventPresets.Add(new LilToonAlphaFadeGroupController.UnityEventPreset { onTransparentDelayEvent = new UnityEvent() });
+        g.unityEventPresets[0].onTransparentDelayEvent.AddListener(() => fired++);
+        g.PlayPreset(0);
+        Host.Run(1f);
+        g.PlayPreset(0);
+        Host.Run(1f);
+        Assert.Equal(2, fired);
+        Assert.Equal(Color.green, m.GetColor("_Color"));
+    }
+
     static MaterialBatchAlphaFaderURPAndLilToon Batch(params Material[] mats)
     {
         var type = typeof(MaterialBatchAlphaFaderURPAndLilToon).GetNestedType("Target", BindingFlags.NonPublic);
