@@ -201,4 +201,21 @@ public class B2_AlignmentTests
         Assert.True(ik.enabled);
         Assert.Equal(new[] { "on", "off", "off", "on" }, log);
     }
+
+    [Fact]
+    public void LookAtIKActivationGate_with_DisableIK_shows_the_look_when_the_target_comes_in_range()
+    {
+        Host.Reset();
+        var target = new GameObject("Target").transform;
+        target.position = new Vector3(0f, 0f, 3f);
+        var ik = Scene.Add<LookAtIK>(x => x.solver.target = target, "Head");
+        Scene.Add<LookAtIKActivationGate>(g =>
+        {
+            Scene.Set(g, "lookAtIK", ik);
+            Scene.Set(g, "inactiveBehavior", LookAtIKActivationGate.InactiveBehavior.DisableIK);
+        });
+        Host.Run(0.1f);
+        Assert.True(ik.enabled);
+        Assert.Equal(1f, ik.solver.IKPositionWeight);
+    }
 }
