@@ -61,6 +61,21 @@ public class B6_JalvevelTests
     }
 
     [Fact]
+    public void JalvevelGaugeSystem_fires_a_repeatable_max_event_once_per_reach()
+    {
+        Host.Reset();
+        int max = 0;
+        var g = Gauge(c => c.awakeningMaxReached.AddListener(() => max++));
+        g.SetSensitivity(50f);
+        g.SetAwakeningToMax();
+        Host.Run(1f);
+        g.SetAwakening(10f);
+        g.SetAwakeningToMax();
+        Host.Run(1f);
+        Assert.Equal(2, max);
+    }
+
+    [Fact]
     public void JalvevelTriggerGradualAdderMulti_adds_while_allowed_colliders_stay_inside()
     {
         Host.Reset();
