@@ -80,6 +80,18 @@ public class B5_PlaymakerSyncTests
     }
 
     [Fact]
+    public void PlaymakerGlobalFloatPingPongAnimatorSync_GoalDuringTheSequenceStays()
+    {
+        Host.Reset();
+        var g = Global("G", 0f);
+        var s = Scene.Add<PlaymakerGlobalFloatPingPongAnimatorSync>(x => { x.targetAnimator = B5.Anim("P"); x.animatorParameterName = "P"; x.playmakerGlobalFloatName = "G"; });
+        Host.Run(0.5f);
+        s.OnGoToGoal.Invoke();
+        Host.Run(1f);
+        Assert.Equal(100f, g.Value);
+    }
+
+    [Fact]
     public void PlaymakerGlobalFloatToAnimatorSync_Debuggable_SyncsOnEnableOnRequestAndPollsInDebug()
     {
         Host.Reset();
