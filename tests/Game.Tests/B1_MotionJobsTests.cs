@@ -90,4 +90,20 @@ public class B1_MotionJobsTests
         Host.Step();
         Assert.Equal(2, starts);
     }
+
+    [Fact]
+    public void PalmStomachRubAnimatorKeepsAGentleSpeedAfterRunningLong()
+    {
+        Host.Reset();
+        var palm = B1.Go("Palm").transform;
+        var center = B1.Go("Center").transform;
+        Scene.Add<PalmStomachRubAnimator>(c => { c.handPalm = palm; c.stomachCenter = center; });
+        Host.Run(30f);
+        for (int i = 0; i < 60; i++)
+        {
+            var before = palm.position;
+            Host.Step();
+            Assert.InRange(Vector3.Distance(before, palm.position), 0f, 0.012f);
+        }
+    }
 }
