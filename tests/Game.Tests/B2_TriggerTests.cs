@@ -89,6 +89,26 @@ public class B2_TriggerTests
     }
 
     [Fact]
+    public void MultiColliderPointAccumulator_keeps_adding_while_the_target_still_touches_another_source()
+    {
+        Host.Reset();
+        var src1 = B2.Box("Src1", trigger: true, body: false);
+        var src2 = B2.Box("Src2", 1f, trigger: true, body: false);
+        var target = B2.Box("T", 5f, tag: "Target");
+        var acc = Scene.On<MultiColliderPointAccumulator>(new GameObject("Acc"), a =>
+        {
+            Scene.Set(a, "sourceColliders", new[] { src1.GetComponent<Collider>(), src2.GetComponent<Collider>() });
+            Scene.Set(a, "targetColliders", new[] { target.GetComponent<Collider>() });
+            Scene.Set(a, "delayBeforeAdding", 0f);
+        });
+        B2.Move(target, 0.5f);
+        B2.Move(target, 1.5f);
+        float p = acc.GetCurrentPoint();
+        Host.Run(0.5f);
+        Assert.InRange(acc.GetCurrentPoint() - p, 4f, 6f);
+    }
+
+    [Fact]
     public void GaugeTriggerZone_fires_on_first_enter_and_after_the_delay_on_last_exit()
     {
         Host.Reset();
