@@ -474,4 +474,18 @@ public class B2_TriggerTests
         Assert.Equal(0f, acc.GetCurrentPoint("Arm"));
         Assert.Equal(3, acc.GetCurrentSensitivityLevel());
     }
+
+    [Fact]
+    public void MultiTagOverlapPointAccumulatorSimple_levels_up_from_a_start_level_above_one()
+    {
+        Host.Reset();
+        var acc = Scene.Add<MultiTagOverlapPointAccumulatorSimple>(a =>
+        {
+            Scene.Set(a, "startLevel", 2);
+            a.tagConfigs = new[] { new MultiTagOverlapPointAccumulatorSimple.TagPointConfig { targetTag = "Arm", maxPoint = 500f } };
+        });
+        acc.AddPoint("Arm", 100f);
+        Host.Step();
+        Assert.Equal(3, acc.GetCurrentSensitivityLevel());
+    }
 }
