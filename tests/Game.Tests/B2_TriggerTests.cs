@@ -353,6 +353,26 @@ public class B2_TriggerTests
     }
 
     [Fact]
+    public void SpecificTriggerEventDispatcher_fires_again_after_deactivation_during_cooldown()
+    {
+        Host.Reset();
+        int n = 0;
+        var go = B2.Box("Grab", 0f);
+        var d = Scene.On<SpecificTriggerEventDispatcher>(go, x =>
+        {
+            Scene.Set(x, "targetObject", new GameObject("Target"));
+            Scene.Set(x, "useExternalReset", false);
+            Host.Get<UnityEvent>(x, "onTriggerActivated").AddListener(() => n++);
+        });
+        d.ExecuteTrigger();
+        go.SetActive(false);
+        go.SetActive(true);
+        Host.Run(0.5f);
+        d.ExecuteTrigger();
+        Assert.Equal(2, n);
+    }
+
+    [Fact]
     public void SpeedBasedTriggerHandler_picks_the_event_by_body_speed_with_a_cooldown()
     {
         Host.Reset();
