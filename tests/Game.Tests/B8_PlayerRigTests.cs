@@ -189,4 +189,26 @@ public class B8_PlayerRigTests
         Assert.True(Vector3.Distance(new Vector3(5, 1.6f, 5), hmd.position) < 1e-4f);
         Assert.Equal(90f, p.transform.eulerAngles.y, 1);
     }
+
+    [Fact]
+    public void TeleportPointTrigger_teleports_again_after_deactivation_during_delay()
+    {
+        Host.Reset();
+        var p = Rig(out var hmd);
+        p.headCamera = hmd.gameObject.AddComponent<Camera>();
+        var target = new TeleportTarget { delaySeconds = 0.5f, targetTransform = Point(new Vector3(5, 1.6f, 5), 0) };
+        int done = 0;
+        var tp = Scene.Add<TeleportPointTrigger_AutoHandPlayer>(c =>
+        {
+            Scene.Set(c, "autoHandPlayer", p);
+            Scene.Set(c, "teleportTargets", new List<TeleportTarget> { target });
+            c.OnTeleportComplete.AddListener(_ => done++);
+        });
+        tp.TeleportToIndex(0);
+        tp.gameObject.SetActive(false);
+        tp.gameObject.SetActive(true);
+        tp.TeleportToIndex(0);
+        Host.Run(0.6f);
+        Assert.Equal(1, done);
+    }
 }
