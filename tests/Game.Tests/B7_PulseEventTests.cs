@@ -126,6 +126,20 @@ public class B7_PulseEventTests
     }
 
     [Fact]
+    public void UnityEventGroupCycler_runs_zero_delay_groups_on_every_trigger()
+    {
+        Host.Reset();
+        int n = 0;
+        var e = new UnityEvent(); e.AddListener(() => n++);
+        var groups = new List<UnityEventGroupCycler.EventGroup> {
+            new UnityEventGroupCycler.EventGroup { events = { new UnityEventGroupCycler.TimedUnityEvent { action = e } } } };
+        var c = Scene.Add<UnityEventGroupCycler>(x => Scene.Set(x, "groups", groups));
+        c.TriggerNextGroup();
+        c.TriggerNextGroup();
+        Assert.Equal(2, n);
+    }
+
+    [Fact]
     public void GrabReleaseUnityEventListRouter_routes_grab_and_release_to_active_list()
     {
         Host.Reset();
