@@ -171,6 +171,16 @@ public class B9_FungusWaitTests
     }
 
     [Fact]
+    public void WaitForMultiActionInput_continues_when_no_slot_has_an_action()
+    {
+        Host.Reset();
+        var fc = B9.Chart();
+        B9.Run(fc, B9.Cmd<WaitForMultiActionInput>(fc, ("actionInputs", new UnityEngine.InputSystem.InputActionReference[] { null })));
+        Host.Step();
+        Assert.False(fc.HasExecutingBlocks());
+    }
+
+    [Fact]
     public void WaitForPhysicsTrigger_continues_when_observer_touches_target()
     {
         Host.Reset();
