@@ -54,6 +54,20 @@ public class B5_TimelineTests
     }
 
     [Fact]
+    public void TimelineAnimatorPhaseBridge_RestartWhilePlayingRestoresTheAnimatorSpeedAfter()
+    {
+        Host.Reset();
+        var a = B5.Anim();
+        var d = Director(1);
+        var b = Scene.Add<TimelineAnimatorPhaseBridge>(x => { Host.Set(x, "animator", a); Host.Set(x, "director", d); });
+        b.PlayPhaseMatched();
+        Host.Run(0.3f);
+        b.PlayPhaseMatched();
+        Host.Run(1.5f);
+        Assert.Equal(1f, a.speed);
+    }
+
+    [Fact]
     public void TimelineOffsetFix_PutsTheTargetBackWhenTheTimelineStops()
     {
         Host.Reset();
