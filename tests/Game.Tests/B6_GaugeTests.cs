@@ -123,6 +123,26 @@ public class B6_GaugeTests
     }
 
     [Fact]
+    public void TagContactGaugeAutoRiser_turns_off_when_the_touching_body_is_destroyed()
+    {
+        Host.Reset();
+        var onOff = new List<bool>();
+        Scene.Add<TagContactGaugeAutoRiser>(c =>
+        {
+            c.gameObject.AddComponent<Rigidbody>();
+            c.gameObject.AddComponent<BoxCollider>();
+            c.gaugeSystem = PlainGauge(); c.targetTags = new[] { "Hand" };
+            c.onTurnOn.AddListener(() => onOff.Add(true)); c.onTurnOff.AddListener(() => onOff.Add(false));
+        });
+        var hand = new GameObject("Hand") { tag = "Hand" };
+        hand.AddComponent<BoxCollider>();
+        Host.Run(0.2f);
+        Object.Destroy(hand);
+        Host.Run(0.2f);
+        Assert.Equal(new[] { true, false }, onOff);
+    }
+
+    [Fact]
     public void TagPointThresholdWithBlendShapes_fires_once_and_maps_points_to_weights()
     {
         Host.Reset();
