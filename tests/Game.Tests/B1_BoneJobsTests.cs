@@ -43,6 +43,22 @@ public class B1_BoneJobsTests
     }
 
     [Fact]
+    public void AvatarBoneRandomMoverLetsAnotherCallerInAfterAShortMotion()
+    {
+        Host.Reset();
+        var preset = new AvatarBoneRandomMover.Preset { presetName = "nod", moveRange = new Vector3(0.1f, 0, 0) };
+        int actions = 0;
+        var m = Scene.Add<AvatarBoneRandomMover>(c => { c.targetBones.Add(B1.Go("Bone").transform); c.presets.Add(preset); c.repeatCount = 1; c.duration = 0.2f; c.onRandomAction.AddListener(() => actions++); });
+        Host.Step();
+        m.ApplyPresetByName("nod");
+        m.TryRandomAction(B1.Go("HandA"));
+        Host.Run(2f);
+        Assert.False(m.enabled);
+        m.TryRandomAction(B1.Go("HandB"));
+        Assert.Equal(2, actions);
+    }
+
+    [Fact]
     public void SimpleBoneRandomMoverRunsPresetCyclesAndSnapsBack()
     {
         Host.Reset();
@@ -152,5 +168,24 @@ public class B1_BoneJobsTests
         Host.Run(1.2f);
         Assert.Equal(new[] { "started", "completed", "started", "stopped", "started", "completed" }, life);
         Assert.Equal(3, Host.Log.FindAll(l => l == "[TriggerLoggerSafe] a").Count);
+    }
+
+    [Fact]
+    public void DelayedUnityEventNofungusStartsAgainAfterTheObjectWasDeactivatedMidSequence()
+    {
+        Host.Reset();
+        int started = 0;
+        var d = Scene.Add<DelayedUnityEventNofungus>(c =>
+        {
+            Scene.Set(c, "events", new List<DelayedUnityEventNofungus.DelayedEvent> { new DelayedUnityEventNofungus.DelayedEvent { delaySeconds = 1f } });
+            Scene.Set(c, "stopOnDisable", false); Scene.Set(c, "restartIfRunning", false);
+            c.onSequenceStarted.AddListener(() => started++);
+        });
+        d.StartSequence();
+        Host.Step();
+        d.gameObject.SetActive(false);
+        d.gameObject.SetActive(true);
+        d.StartSequence();
+        Assert.Equal(2, started);
     }
 }

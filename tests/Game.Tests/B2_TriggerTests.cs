@@ -89,6 +89,26 @@ public class B2_TriggerTests
     }
 
     [Fact]
+    public void MultiColliderPointAccumulator_keeps_adding_while_the_target_still_touches_another_source()
+    {
+        Host.Reset();
+        var src1 = B2.Box("Src1", trigger: true, body: false);
+        var src2 = B2.Box("Src2", 1f, trigger: true, body: false);
+        var target = B2.Box("T", 5f, tag: "Target");
+        var acc = Scene.On<MultiColliderPointAccumulator>(new GameObject("Acc"), a =>
+        {
+            Scene.Set(a, "sourceColliders", new[] { src1.GetComponent<Collider>(), src2.GetComponent<Collider>() });
+            Scene.Set(a, "targetColliders", new[] { target.GetComponent<Collider>() });
+            Scene.Set(a, "delayBeforeAdding", 0f);
+        });
+        B2.Move(target, 0.5f);
+        B2.Move(target, 1.5f);
+        float p = acc.GetCurrentPoint();
+        Host.Run(0.5f);
+        Assert.InRange(acc.GetCurrentPoint() - p, 4f, 6f);
+    }
+
+    [Fact]
     public void GaugeTriggerZone_fires_on_first_enter_and_after_the_delay_on_last_exit()
     {
         Host.Reset();
@@ -333,6 +353,26 @@ public class B2_TriggerTests
     }
 
     [Fact]
+    public void SpecificTriggerEventDispatcher_fires_again_after_deactivation_during_cooldown()
+    {
+        Host.Reset();
+        int n = 0;
+        var go = B2.Box("Grab", 0f);
+        var d = Scene.On<SpecificTriggerEventDispatcher>(go, x =>
+        {
+            Scene.Set(x, "targetObject", new GameObject("Target"));
+            Scene.Set(x, "useExternalReset", false);
+            Host.Get<UnityEvent>(x, "onTriggerActivated").AddListener(() => n++);
+        });
+        d.ExecuteTrigger();
+        go.SetActive(false);
+        go.SetActive(true);
+        Host.Run(0.5f);
+        d.ExecuteTrigger();
+        Assert.Equal(2, n);
+    }
+
+    [Fact]
     public void SpeedBasedTriggerHandler_picks_the_event_by_body_speed_with_a_cooldown()
     {
         Host.Reset();
@@ -452,6 +492,20 @@ public class B2_TriggerTests
         acc.ResetPoints("Arm");
         Host.Run(0.5f);
         Assert.Equal(0f, acc.GetCurrentPoint("Arm"));
+        Assert.Equal(3, acc.GetCurrentSensitivityLevel());
+    }
+
+    [Fact]
+    public void MultiTagOverlapPointAccumulatorSimple_levels_up_from_a_start_level_above_one()
+    {
+        Host.Reset();
+        var acc = Scene.Add<MultiTagOverlapPointAccumulatorSimple>(a =>
+        {
+            Scene.Set(a, "startLevel", 2);
+            a.tagConfigs = new[] { new MultiTagOverlapPointAccumulatorSimple.TagPointConfig { targetTag = "Arm", maxPoint = 500f } };
+        });
+        acc.AddPoint("Arm", 100f);
+        Host.Step();
         Assert.Equal(3, acc.GetCurrentSensitivityLevel());
     }
 }

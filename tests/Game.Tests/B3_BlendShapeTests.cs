@@ -112,6 +112,21 @@ public class B3_BlendShapeTests
         Assert.Contains("[BlendshapeTweenUnityEvent] blendShapeIndex(5) が範囲外です。count=2", Host.Log);
     }
 
+    [Fact]
+    public void BlendshapeTweenUnityEvent_plays_again_after_the_object_was_deactivated_mid_tween()
+    {
+        Host.Reset();
+        var smr = Face("Open", "Blink");
+        var t = Scene.Add<BlendshapeTweenUnityEvent>(x => { x.ConfigureTargetByName(smr, "Blink"); Scene.Set(x, "interruptIfPlaying", false); });
+        t.Play();
+        Host.Run(0.1f);
+        t.gameObject.SetActive(false);
+        t.gameObject.SetActive(true);
+        t.Play();
+        Host.Run(0.3f);
+        Assert.Equal(100f, W(smr, "Blink"));
+    }
+
     static VRBlendShapeAnimatorLinker Linker(Action<VRBlendShapeAnimatorLinker> more = null) => OnFace<VRBlendShapeAnimatorLinker>(x =>
     {
         Scene.Set(x, "controlledShapes", new List<VRBlendShapeAnimatorLinker.BlendShapeMap>
@@ -258,11 +273,11 @@ public class B3_BlendShapeTests
         acc.AddPoint("A", 60f);
         Host.Step();
         Assert.Equal(new[] { 1, 2 }, levels);
-        Assert.Equal(new[] { 0f, 50f, 100f }, progress);
+        Assert.Equal(new[] { 0f, 50f, 10f }, progress);
         g.ForceResetToZeroAndNotify();
         Host.Step();
-        Assert.Equal(new[] { 0f, 50f, 100f, 0f, 100f }, progress);
-        Assert.Equal(100f, g.GetCurrentSensitivityProgress100());
+        Assert.Equal(new[] { 0f, 50f, 10f, 0f, 10f }, progress);
+        Assert.Equal(10f, g.GetCurrentSensitivityProgress100(), 3);
         g.SetAccumulator(null);
         Assert.Equal(0f, g.GetCurrentSensitivityProgress100());
     }

@@ -107,6 +107,25 @@ public class B4_FlowTests
     }
 
     [Fact]
+    public void GameObjectStepTogglePairOnInputIgnoresInputOnceAStoppingListIsDone()
+    {
+        Host.Reset();
+        var action = Button("Step");
+        GameObject a1 = new GameObject(), b1 = new GameObject(), b2 = new GameObject();
+        b1.SetActive(false); b2.SetActive(false);
+        Scene.Add<GameObjectStepTogglePairOnInput>(c =>
+        {
+            Scene.Set(c, "inputActionRef", InputActionReference.Create(action));
+            Scene.Set(c, "disableTargets", new[] { a1 });
+            Scene.Set(c, "enableTargets", new[] { b1, b2 });
+            Scene.Set(c, "stopWhenDisableCompleted", true);
+        });
+        Press(action);
+        Press(action);
+        Assert.True(b1.activeSelf && !b2.activeSelf);
+    }
+
+    [Fact]
     public void ColliderContactModeControllerTogglesModesOnlyDuringTaggedContact()
     {
         Host.Reset();
@@ -136,6 +155,29 @@ public class B4_FlowTests
         ctl.ToggleMode();
         Assert.Equal(ColliderContactModeController.Mode.Weak, ctl.GetCurrentMode());
         Assert.Equal(new[] { "Cont", "Weak", "Stro", "Weak", "Cont", "Weak" }, log);
+    }
+
+    [Fact]
+    public void ColliderContactModeControllerAnnouncesAContactRegainedWithinTheCooldown()
+    {
+        Host.Reset();
+        var action = Button("Mode");
+        var ctl = Scene.Add<ColliderContactModeController>(c =>
+        {
+            c.gameObject.AddComponent<BoxCollider>(); c.gameObject.AddComponent<Rigidbody>();
+            Scene.Set(c, "cooldown", 0.5f);
+            Scene.Set(c, "modeToggleActions", new List<InputActionReference> { InputActionReference.Create(action) });
+        });
+        var hand = new GameObject("Hand");
+        hand.AddComponent<BoxCollider>();
+        Host.Run(0.1f);
+        hand.transform.position = new Vector3(9, 0, 0);
+        Host.Run(0.1f);
+        hand.transform.position = Vector3.zero;
+        Host.Run(0.5f);
+        Assert.True(action.enabled);
+        Press(action);
+        Assert.Equal(ColliderContactModeController.Mode.Strong, ctl.GetCurrentMode());
     }
 
     [Fact]

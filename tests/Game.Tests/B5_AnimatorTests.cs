@@ -74,6 +74,27 @@ public class B5_AnimatorTests
     }
 
     [Fact]
+    public void AnimateHandOnInput_FollowsInputAgainAfterReenable()
+    {
+        Host.Reset();
+        var a = B5.Anim("Trigger_R");
+        var pinch = new InputAction("pinch");
+        var h = Scene.Add<AnimateHandOnInput>(x =>
+        {
+            x.targetAnimators = new List<Animator> { a };
+            x.pinchAnimationAction_R = new InputActionProperty(pinch);
+            x.gripAnimationAction_R = new InputActionProperty(new InputAction("grip"));
+            x.smoothing = 1f;
+        });
+        Host.Step();
+        h.enabled = false;
+        h.enabled = true;
+        pinch.HostSetValue(1f);
+        Host.Step();
+        Assert.Equal(1f, a.GetFloat("Trigger_R"));
+    }
+
+    [Fact]
     public void AnimatorExtensions_HasParameterOfType_MatchesNameAndType()
     {
         Host.Reset();
@@ -518,6 +539,24 @@ public class B5_AnimatorTests
         Assert.Equal(new[] { "start", "e1", "e2", "e3", "end" }, log);
         Assert.True(a.enabled);
         Assert.False(s.IsRunning);
+    }
+
+    [Fact]
+    public void AnimatorEventSequence_RunsAgainAfterDeactivationMidSequence()
+    {
+        Host.Reset();
+        int fired = 0;
+        var e = new AnimatorEventSequence.TimedUnityEvent { delay = 0.5f, unityEvent = new UnityEvent() };
+        e.unityEvent.AddListener(() => fired++);
+        var s = B5.On<AnimatorEventSequence>(x => Scene.Set(x, "eventSequence", new List<AnimatorEventSequence.TimedUnityEvent> { e }), out var a);
+        s.RunSequence();
+        Host.Run(0.2f);
+        s.gameObject.SetActive(false);
+        s.gameObject.SetActive(true);
+        Assert.True(a.enabled);
+        s.RunSequence();
+        Host.Run(0.6f);
+        Assert.Equal(1, fired);
     }
 
     [Fact]

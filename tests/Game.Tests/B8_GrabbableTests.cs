@@ -50,6 +50,21 @@ public class B8_GrabbableTests
     }
 
     [Fact]
+    public void AutoHandGrabLockController_stays_unlocked_while_other_hand_holds()
+    {
+        Host.Reset();
+        var item = Scene.Add<Grabbable>();
+        AddTo<AutoHandGrabLockController>(item.gameObject, c => Scene.Set(c, "linkedGrabbable", item));
+        var rb = item.GetComponent<Rigidbody>();
+        Hand a = NewHand("A"), b = NewHand("B");
+        a.HostGrab(item); b.HostGrab(item);
+        a.HostRelease();
+        Assert.False(rb.isKinematic);
+        b.HostRelease();
+        Assert.True(rb.isKinematic);
+    }
+
+    [Fact]
     public void AutoHandLinkedTransformReset_returns_object_on_release()
     {
         Host.Reset();
@@ -198,6 +213,20 @@ public class B8_GrabbableTests
         hand.transform.position = new Vector3(1, 0, 1);
         Host.Step();
         Assert.Equal(315f, rot.transform.eulerAngles.y, 1);
+    }
+
+    [Fact]
+    public void AutoHandAngleOnlyRotator_turns_tilted_pivot_about_world_axis()
+    {
+        Host.Reset();
+        var rot = Scene.Add<AutoHandAngleOnlyRotator>();
+        rot.transform.rotation = Quaternion.Euler(90, 0, 0);
+        var hand = NewHand("H", new Vector3(0, 0, 1));
+        Host.Step();
+        hand.HostGrab(rot.GetComponent<Grabbable>());
+        hand.transform.position = new Vector3(1, 0, 1);   // 45 deg around world +Y
+        Host.Step();
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0, 45, 0) * Quaternion.Euler(90, 0, 0), rot.transform.rotation) < 0.1f);
     }
 
     [Fact]
