@@ -38,12 +38,12 @@ public static class PlayMakerUtils_Extensions
         {
             return -1;
         }
-        int num = startIndex + count;
+        int end = startIndex + count;
         // Null is matched separately because calling Equals on a null element would throw. The
         // element's own Equals decides other matches.
         if (value == null)
         {
-            for (int j = startIndex; j < num; j++)
+            for (int j = startIndex; j < end; j++)
             {
                 if (target[j] == null)
                 {
@@ -52,7 +52,7 @@ public static class PlayMakerUtils_Extensions
             }
             return -1;
         }
-        for (int i = startIndex; i < num; i++)
+        for (int i = startIndex; i < end; i++)
         {
             if ((target[i] != null) && target[i].Equals(value))
             {
@@ -74,9 +74,8 @@ public static class PlayMakerUtils_Extensions
 
     public static int LastIndexOf(ArrayList target, object value, int startIndex, int count)
     {
-        ArrayList target2 = target;
         // An empty list returns -1 before any range check, whatever the indices.
-        if (target2.Count == 0)
+        if (target.Count == 0)
         {
             return -1;
         }
@@ -90,21 +89,21 @@ public static class PlayMakerUtils_Extensions
         }
         // Scans startIndex to startIndex + count - 1 from the high end, so the highest matching
         // index wins.
-        int num = (startIndex + count) - 1;
+        int last = (startIndex + count) - 1;
         if (value == null)
         {
-            for (int j = num; j >= startIndex; j--)
+            for (int j = last; j >= startIndex; j--)
             {
-                if (target2[j] == null)
+                if (target[j] == null)
                 {
                     return j;
                 }
             }
             return -1;
         }
-        for (int i = num; i >= startIndex; i--)
+        for (int i = last; i >= startIndex; i--)
         {
-            if ((target2[i] != null) && target2[i].Equals(value))
+            if ((target[i] != null) && target[i].Equals(value))
             {
                 return i;
             }
