@@ -467,7 +467,7 @@ public sealed class MaterialBatchAlphaFaderURPAndLilToon : MonoBehaviour
             else
             {
                 if (m.HasProperty(ID_URP_SURFACE))
-                    m.SetFloat(ID_URP_SURFACE, (float)c.surfaceOrig);
+                    m.SetFloat(ID_URP_SURFACE, c.surfaceOrig);
 
                 if (c.hadTransparentKeyword) m.EnableKeyword(KW_URP_SURFACE_TRANSPARENT);
                 else m.DisableKeyword(KW_URP_SURFACE_TRANSPARENT);
