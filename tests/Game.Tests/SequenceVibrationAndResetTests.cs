@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using Xunit;
 
-public class ProjectGapsTests
+public class SequenceVibrationAndResetTests
 {
     [Fact]
     public void ObjectMoverAppliesPoseByIndexAndIgnoresOutOfRange()
