@@ -402,15 +402,17 @@ public class HandHapticFadeController : MonoBehaviour
             yield return _fadeWait;
         }
 
+        // Cleared only on normal completion; StopFade and StartFadeInternal clear it themselves
+        // when they cancel the coroutine. It is cleared before onFadeFinished, so a fade that a
+        // listener starts keeps its handle.
+        _fadeRoutine = null;
+
         if (stopLoopOnFadeEnd)
         {
             TryStopLoop();
         }
 
         onFadeFinished?.Invoke();
-        // Cleared only on normal completion; StopFade and StartFadeInternal clear it themselves
-        // when they cancel the coroutine.
-        _fadeRoutine = null;
         Log("Fade finished");
     }
 

@@ -184,12 +184,13 @@ public class HandHapticSimpleFadeController : MonoBehaviour
 		    yield return _wait;
 	    }
 
+	    // Cleared here because a routine that ends on its own is not reached by StopFade; the
+	    // early-exit path above returns without clearing it. It is cleared before onFadeFinished,
+	    // so a fade that a listener starts keeps its handle.
+	    _fadeRoutine = null;
 	    // キリのいい所（0）で終了
 	    if (stopLoopOnFadeEnd) TryStopLoop();
 	    onFadeFinished?.Invoke();
-	    // Cleared here because a routine that ends on its own is not reached by StopFade; the
-	    // early-exit path above returns without clearing it.
-	    _fadeRoutine = null;
 	    Log("Fade finished");
     }
 

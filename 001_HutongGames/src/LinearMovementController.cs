@@ -186,10 +186,11 @@ public class LinearMovementController : MonoBehaviour
             onPreMovementCompleted?.Invoke();
         }
 
+        // Cleared before the arrival event, so a move that a listener starts keeps its handle.
+        movementCoroutine = null;
+
         // 各地点に登録されたイベントを発火
         destinationEvent?.Invoke();
-
-        movementCoroutine = null;
     }
 
     #region Editor / Debug Utilities

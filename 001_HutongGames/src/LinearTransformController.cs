@@ -177,10 +177,11 @@ public class LinearTransformController : MonoBehaviour
             onPreTransformCompleted?.Invoke();
         }
 
-        destEvent?.Invoke();
-
-        // Cleared only on a normal finish; a stopped routine never gets here.
+        // Cleared only on a normal finish; a stopped routine never gets here. It is cleared before
+        // the arrival event, so a move that a listener starts keeps its handle.
         transformCoroutine = null;
+
+        destEvent?.Invoke();
     }
 
     // --- Configuration Setters ---

@@ -93,8 +93,9 @@ public class LiquidFadeOut : MonoBehaviour {
         UpdateAlpha(currentColor, 0f);
         targetRenderer.enabled = false;
         
-        onFadeOutComplete?.Invoke();
+        // Cleared before the event, so a fade that a listener starts keeps its handle.
         fadeCoroutine = null;
+        onFadeOutComplete?.Invoke();
     }
 
     private void UpdateAlpha(Color color, float alpha) {

@@ -116,8 +116,9 @@ public class MoveToTargetEventController : MonoBehaviour
         if (enableDebugLog)
             Debug.Log("[MoveToTargetEventController] 移動・回転完了");
 
-        onMoveComplete?.Invoke();
+        // Cleared before the event, so a move that a listener starts keeps its state and handle.
         isMoving = false;
         moveRoutine = null;
+        onMoveComplete?.Invoke();
     }
 }

@@ -150,6 +150,10 @@ public class MultiLinearMovementManager : MonoBehaviour {
             yield return waitForFixedUpdate;
         }
 
+        // The reference is cleared before the completion events, so a new sequence started from
+        // inside them keeps its handle.
+        sequenceCoroutine = null;
+
         // 端数誤差を修正し、目標座標に完全に吸着させる
         for (int i = 0; i < count; i++) {
             var target = movementTargets[i];
@@ -164,8 +168,5 @@ public class MultiLinearMovementManager : MonoBehaviour {
         }
 
         onAllMovementCompleted?.Invoke();
-        // The reference is cleared only after the last event, so a new sequence started from
-        // inside these events is not dropped.
-        sequenceCoroutine = null;
     }
 }

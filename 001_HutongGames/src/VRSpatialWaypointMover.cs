@@ -108,11 +108,12 @@ public class VRSpatialWaypointMover : MonoBehaviour
         transform.position = target;
         if (!preEventFired) onPreMovementCompleted?.Invoke();
         
+        // Cleared so OnDisable and StartMoving do not stop a coroutine that has already finished,
+        // and before the event, so a move that a listener starts keeps its handle.
+        movementCoroutine = null;
+
         // 到着イベントを発火
         destinationEvent?.Invoke();
-        
-        // Cleared so OnDisable and StartMoving do not stop a coroutine that has already finished.
-        movementCoroutine = null;
     }
 
     // --- 座標キャプチャ用メソッド ---

@@ -118,6 +118,15 @@ public class HapticsTests
 
         fade.StartFade(0f);
         Assert.Equal(new[] { "start1", "done", "start0", "done" }, log);
+
+        bool chain = true;           // a listener chains a second fade, which StopFade still stops
+        fade.onFadeFinished.AddListener(() => { if (chain) { chain = false; fade.StartFadeSeconds(1f, 1f); } });
+        fade.StartFade(1f);
+        Host.Run(0.2f);
+        fade.StopFade();
+        p.Clear();
+        Host.Run(0.1f);
+        Assert.Empty(p);
     }
 
     [Fact]
@@ -154,5 +163,13 @@ public class HapticsTests
         Host.Run(0.1f);
         Assert.Equal(new[] { 1f, 0.667f, 0.333f }, p.Take(3).Select(x => (float)System.Math.Round(x.strength, 3)));
         Assert.Equal(1, done);
+
+        fc.onFadeFinished.AddListener(() => { if (done == 2) fc.StartSlowFadeSeconds(1f); });
+        fc.StartFadeFromStrength(1f);
+        Host.Run(0.1f);              // the listener chains a 1 s fade, which StopFade still stops
+        fc.StopFade();
+        p.Clear();
+        Host.Run(0.1f);
+        Assert.Empty(p);
     }
 }

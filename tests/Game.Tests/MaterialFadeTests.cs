@@ -137,6 +137,13 @@ public class MaterialFadeTests
         f.enabled = false;
         Assert.True(r.enabled);
         Assert.Equal(0.8f, Block(f).GetColor("_BaseColor").a);
+        f.enabled = true;            // a listener restarts the fade; disabling still stops that one
+        Host.Get<UnityEngine.Events.UnityEvent>(f, "onFadeOutComplete").AddListener(() => { if (done == 2) f.StartFadeOut(); });
+        f.StartFadeOut();
+        Host.Run(0.8f);
+        f.enabled = false;
+        Host.Run(0.8f);
+        Assert.True(r.enabled);
 
         var bad = OnRenderer<LiquidFadeOut>(Mat("_Color", Color.white));
         Assert.False(bad.enabled);

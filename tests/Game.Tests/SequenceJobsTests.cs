@@ -56,6 +56,13 @@ public class SequenceJobsTests
         Assert.False(m.isMoving);
         Assert.InRange(m.transform.position.x, 1.4f, 1.6f);
         Assert.Equal(new[] { "start", "done", "start" }, log);
+        m.onMoveComplete.AddListener(() => { if (target.position == Vector3.zero) { target.position = new Vector3(0, 0, 2); m.StartMoveToTarget(); } });
+        m.StartMoveToTarget();
+        Host.Run(1.2f);              // arrives; the listener starts a move on to (0,0,2)
+        Assert.True(m.isMoving);
+        m.StopMove();
+        Host.Run(1f);
+        Assert.InRange(m.transform.position.z, 0.2f, 0.8f);
     }
 
     [Fact]

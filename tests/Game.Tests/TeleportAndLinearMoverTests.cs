@@ -149,6 +149,13 @@ public class TeleportAndLinearMoverTests
         Host.Run(0.6f);
         Assert.Equal(Vector3.zero, m.transform.position);
         Assert.Equal(new[] { "start", "start", "pre", "A" }, log);
+        Host.Get<UnityEvent>(m, "onReachedB").AddListener(m.MoveNext);
+        m.MoveToB();
+        Host.Run(0.6f);              // B reached; the listener starts toward C
+        m.MoveToA();                 // replaces the move toward C
+        Host.Run(0.6f);
+        Assert.Equal(Vector3.zero, m.transform.position);
+        Assert.DoesNotContain("C", log);
     }
 
     [Fact]
@@ -175,5 +182,12 @@ public class TeleportAndLinearMoverTests
         Assert.Equal(new Vector3(1f, 0f, 0f), m.transform.position);
         Assert.Equal(0f, Quaternion.Angle(Quaternion.Euler(0f, 180f, 0f), m.transform.rotation), 1);
         Assert.Equal(new[] { "pre", "B", "pre", "C" }, log);
+        Host.Get<UnityEvent>(m, "onReachedB").AddListener(m.MoveNext);
+        m.MoveToB();
+        Host.Run(0.35f);             // B reached; the listener starts toward C
+        m.MoveToA();                 // replaces the move toward C
+        Host.Run(0.4f);
+        Assert.Equal(Vector3.zero, m.transform.position);
+        Assert.Single(log.FindAll(e => e == "C"));
     }
 }

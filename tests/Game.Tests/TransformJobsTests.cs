@@ -265,6 +265,15 @@ public class TransformJobsTests
         mgr.ToggleAllMovement();
         Host.Run(1.1f);
         Assert.Equal(Vector3.zero, b.position);
+        bool back = true;            // a listener sends them back; a new start replaces that
+        int all = 0;
+        EventFields.Ev(mgr, "onAllMovementCompleted").AddListener(() => { all++; if (back) { back = false; mgr.AllMoveToA(); } });
+        mgr.AllMoveToB();
+        Host.Run(1.1f);
+        mgr.AllMoveToB();
+        Host.Run(1.1f);
+        Assert.Equal(2, all);
+        Assert.Equal(new Vector3(2, 0, 0), a.position);
     }
 
     [Fact]
@@ -340,5 +349,13 @@ public class TransformJobsTests
         m.MoveToB();
         Host.Run(1.1f);
         Assert.Equal(new[] { "pre@0.8", "B", "pre@2.2", "B" }, log);
+        log.Clear();
+        EventFields.Ev(m, "onReachedA").AddListener(m.MoveNext);
+        m.MoveToA();
+        Host.Run(1.1f);              // A reached; the listener starts toward B
+        m.MoveToC();                 // replaces the move toward B
+        Host.Run(1.1f);
+        Assert.Equal(new Vector3(2, 0, 2), m.transform.position);
+        Assert.DoesNotContain("B", log);
     }
 }
