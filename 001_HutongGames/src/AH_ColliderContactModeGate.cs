@@ -113,12 +113,21 @@ public sealed class AH_ColliderContactModeGate : MonoBehaviour
             return;
         }
 
-        // Only the presence of handGate is checked here; none of its state is read.
         if (handGate == null)
         {
             if (debugLog)
             {
                 Debug.LogWarning("[AH_ColliderContactModeGate] handGate未設定", this);
+            }
+            return;
+        }
+
+        // Only a press made by the hand that handGate records as owner passes.
+        if (!handGate.IsOwnerControl(context.control))
+        {
+            if (debugLog)
+            {
+                Debug.Log("[AH_ColliderContactModeGate] 無効：掴み手の入力ではない", this);
             }
             return;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
@@ -69,6 +70,13 @@ public sealed class AH_HandExclusiveInputGate : MonoBehaviour
     {
         _currentOwner = Owner.None;
         if (enableDebugLogs) Debug.Log("[AH_HandExclusiveInputGate] Owner=None", this);
+    }
+
+    /// <summary>True when the control belongs to the owner hand's button action.</summary>
+    public bool IsOwnerControl(InputControl control)
+    {
+        var aref = _currentOwner == Owner.Left ? leftButton : _currentOwner == Owner.Right ? rightButton : null;
+        return control != null && aref != null && aref.action != null && aref.action.controls.Contains(control);
     }
 
     private void OnLeftPerformed(InputAction.CallbackContext _)

@@ -290,12 +290,16 @@ public class AnimatorBoundVisibilityOverride : MonoBehaviour
     private System.Collections.IEnumerator ForceRoutine()
     {
         // 毎フレーム、アニメーション適用の後に上書きし続ける
+        bool? notified = null;
         while (_isForceActive)
         {
             // Waiting for the frame's end puts the write after the animator evaluates, so it wins
             // over the animated value for that frame.
             yield return _waitEOF;
-            ApplyToTargets(_lastForcedState);
+            // The turned on/off events fire only when the forced state has switched.
+            bool state = _lastForcedState;
+            ApplyToTargets(state, notified != state);
+            notified = state;
         }
 
         _forceRoutine = null;
@@ -330,7 +334,7 @@ public class AnimatorBoundVisibilityOverride : MonoBehaviour
     }
 
     // 最適化：Find を排除・キャッシュを利用
-    private void ApplyToTargets(bool turnOn)
+    private void ApplyToTargets(bool turnOn, bool notify = true)
     {
         if (targets == null || targets.Length == 0)
         {
@@ -407,6 +411,7 @@ public class AnimatorBoundVisibilityOverride : MonoBehaviour
         }
 
         // イベント呼び出し
+        if (!notify) return;
         if (turnOn)
         {
             onTurnedOn?.Invoke();

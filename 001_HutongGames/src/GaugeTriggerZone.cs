@@ -44,8 +44,8 @@ public class GaugeTriggerZone : MonoBehaviour
     {
         CancelInvoke(nameof(SafetyCheck));
 
-        // Disabling the zone fires OnExitLast if anything was counted inside, so listeners never
-        // stay in the entered state.
+        // Disabling the zone fires OnExitLast if anything was counted inside or an exit was
+        // pending, so listeners never stay in the entered state.
         ForceExitAll();
     }
     private void OnTriggerEnter(Collider other)
@@ -137,13 +137,15 @@ public class GaugeTriggerZone : MonoBehaviour
 
     private void ForceExitAll()
     {
+        // A pending exit is fired now, since stopping its coroutine would drop it.
+        bool exitPending = exitCoroutine != null;
         if (exitCoroutine != null)
         {
             StopCoroutine(exitCoroutine);
             exitCoroutine = null;
         }
 
-        if (insideCount > 0)
+        if (insideCount > 0 || exitPending)
         {
             // Count is zeroed before invoking so listeners that query IsAnyInside already see
             // false.

@@ -24,8 +24,8 @@ public class SelectiveColliderCollisionEnabler : MonoBehaviour
 
     private List<Collider> targetColliders = new List<Collider>();
     /// <summary>
-    /// Pairs are ordered as (own collider, other collider). Both colliders carry a notifier, so one
-    /// contact between A and B records (A,B) and (B,A), and each event fires twice.
+    /// Pairs are stored with the lower instance ID first. Both colliders carry a notifier, so one
+    /// contact between A and B is reported as (A,B) and as (B,A), and both give the same pair.
     /// </summary>
     private HashSet<(Collider, Collider)> activePairs = new HashSet<(Collider, Collider)>();
 
@@ -102,7 +102,7 @@ public class SelectiveColliderCollisionEnabler : MonoBehaviour
     // 子コンポーネントから呼ばれる
     internal void NotifyEnter(Collider a, Collider b)
     {
-        var pair = (a, b);
+        var pair = a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
         if (activePairs.Contains(pair)) return;
 
         activePairs.Add(pair);
@@ -115,7 +115,7 @@ public class SelectiveColliderCollisionEnabler : MonoBehaviour
 
     internal void NotifyExit(Collider a, Collider b)
     {
-        var pair = (a, b);
+        var pair = a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
         if (!activePairs.Contains(pair)) return;
 
         activePairs.Remove(pair);
@@ -141,9 +141,10 @@ public class SelectiveColliderCollisionEnabler : MonoBehaviour
             if (GetComponent<Rigidbody>() == null)
             {
                 var rb = gameObject.AddComponent<Rigidbody>();
-                // Kinematic, so the added body does not fall under gravity or get pushed by
-                // contacts.
-                rb.isKinematic = true;
+                // Not kinematic, since two kinematic bodies report no contacts; with gravity off and
+                // all motion frozen the added body does not fall or get pushed by contacts.
+                rb.useGravity = false;
+                rb.constraints = RigidbodyConstraints.FreezeAll;
             }
         }
 

@@ -20,6 +20,7 @@ public class TiltedBillboardText : MonoBehaviour
         if (!cam)
         {
             cam = Camera.main; // メインカメラを自動取得
+            if (!cam) return;
         }
 
         // カメラ方向を向く回転

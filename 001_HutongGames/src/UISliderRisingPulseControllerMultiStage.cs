@@ -108,6 +108,7 @@ public class UISliderRisingPulseControllerMultiStage : MonoBehaviour
     private float _currentPulseOffset;   // 現在のランダム揺れ
 
     private int _frameCounter = 0;
+    private bool _reachedMax;            // Reaching the maximum was notified; cleared when below it
 
     // ステージの発火管理（サイクル中は一度だけ）
     private bool[] _stageFired;
@@ -386,15 +387,16 @@ public class UISliderRisingPulseControllerMultiStage : MonoBehaviour
     {
         if (resetMode == ResetMode.Disabled)
         {
-            // The comparison uses the base value, not the displayed one. Once the value is held at
-            // maxValue this stays true, so the event fires on every frame while the value sits
-            // there.
+            // The comparison uses the base value, not the displayed one. The event fires once on
+            // arrival, and again only after the value has dropped below maxValue.
             if (_baseValue >= maxValue)
             {
                 // 最大値で停止（リセット無効）と同時に「到達」を通知（ステージとは別通知）
                 _baseValue = maxValue;
-                OnReachedMaxWithoutReset?.Invoke();
+                if (!_reachedMax) OnReachedMaxWithoutReset?.Invoke();
+                _reachedMax = true;
             }
+            else _reachedMax = false;
             return false; // リセットは発生していない
         }
 

@@ -200,6 +200,12 @@ public class AlignmentTests
         Host.Run(0.15f);
         Assert.True(ik.enabled);
         Assert.Equal(new[] { "on", "off", "off", "on" }, log);
+        Scene.Set(gate, "allowedArea", new GameObject("Area").AddComponent<BoxCollider>());
+        gate.SetGateModeArea();
+        Assert.False(ik.enabled);    // the target at z=5 is outside the area
+        target.position = Vector3.zero;
+        Host.Run(0.15f);
+        Assert.True(ik.enabled);
     }
 
     [Fact]

@@ -509,7 +509,10 @@ public class AnimatorTests
         rend.enabled = true;
         Host.Step();
         Assert.True(rend.enabled);
-        Assert.Equal(new[] { "off", "on", "off", "off" }, log);
+        o.ForceOnStart();
+        Host.Step();
+        Host.Step();
+        Assert.Equal(new[] { "off", "on", "off", "on" }, log);
     }
 
     [Fact]

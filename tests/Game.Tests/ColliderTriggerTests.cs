@@ -134,8 +134,12 @@ public class ColliderTriggerTests
         Host.Run(0.2f);
         Assert.Equal("out", log[^1]);
         Boxes.Move(a, 0f);
+        Boxes.Move(a, 5f);
+        zone.enabled = false;        // the exit is still pending: it fires now
+        zone.enabled = true;
+        Boxes.Move(a, 0f);
         zone.enabled = false;
-        Assert.Equal(new[] { "in", "out" }, log.GetRange(log.Count - 2, 2));
+        Assert.Equal(new[] { "in", "out", "in", "out", "in", "out" }, log);
         Assert.False(zone.IsAnyInside());
     }
 

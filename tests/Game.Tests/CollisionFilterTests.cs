@@ -170,7 +170,7 @@ public class CollisionFilterTests
     public void SelectiveColliderCollisionEnabler_reenables_listed_pairs_and_reports_their_contacts()
     {
         Host.Reset();
-        GameObject a = Solid("A", 5f), b = Boxes.Box("B", body: false), c = Solid("C", -5f);
+        GameObject a = Boxes.Box("A", 5f, body: false), b = Boxes.Box("B", body: false), c = Solid("C", -5f);
         Physics.IgnoreCollision(Col(a), Col(b));
         var log = new List<string>();
         Scene.On<SelectiveColliderCollisionEnabler>(new GameObject("En"), e =>
@@ -180,11 +180,10 @@ public class CollisionFilterTests
             e.onCollisionExitEvent.AddListener(() => log.Add("out"));
         });
         Assert.False(Ignored(a, b));
-        Assert.True(b.GetComponent<Rigidbody>().isKinematic);
         Boxes.Move(c, 0f);
         Assert.Empty(log);
         Boxes.Move(a, 0f);
         Boxes.Move(a, 5f);
-        Assert.Equal(new[] { "in", "in", "out", "out" }, log);
+        Assert.Equal(new[] { "in", "out" }, log);
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using StandIn;
 using UnityEngine;
+using UnityEngine.InputSystem.Controls;
 using Xunit;
 
 public class PistonPhotoBillboardTests
@@ -84,6 +85,9 @@ public class PistonPhotoBillboardTests
     public void TiltedBillboardText_faces_away_from_the_camera_with_a_roll()
     {
         Host.Reset();
+        var idle = Scene.Add<TiltedBillboardText>();
+        Host.Step();
+        Assert.DoesNotContain(Host.LogEntries, e => e.type == LogType.Exception);
         var cam = new GameObject("Cam") { tag = "MainCamera" }.AddComponent<Camera>();
         var t = Scene.Add<TiltedBillboardText>(c => { c.transform.position = new Vector3(0, 0, 5); c.tiltAngleZ = 30f; });
         Host.Step();
@@ -130,26 +134,39 @@ public class FollowAndGateTests
     {
         Host.Reset();
         var r = InputRefs.Ref(out var a);
+        ButtonControl lb = new ButtonControl("/left/a"), rb = new ButtonControl("/right/a");
+        a.HostBind(lb); a.HostBind(rb);
+        var left = InputRefs.Ref(out var la, name: "L"); la.HostBind(lb);
+        var right = InputRefs.Ref(out var ra, name: "R"); ra.HostBind(rb);
+        void Press(ButtonControl b) { b.HostPress(); b.HostRelease(); }
         var log = new List<string>();
         AH_ModeCycler.Mode M(string n) { var m = new AH_ModeCycler.Mode { name = n, onEnter = new UnityEngine.Events.UnityEvent(), onExit = new UnityEngine.Events.UnityEvent() }; m.onEnter.AddListener(() => log.Add(n)); return m; }
         AH_ColliderContactModeGate g = null;
+        AH_HandExclusiveInputGate hand = null;
         Scene.Add<AH_ModeCycler>(c =>
         {
             c.modes = new[] { M("OFF"), M("ON"), M("HIGH") };
-            c.gameObject.AddComponent<AH_HandExclusiveInputGate>();
+            hand = c.gameObject.AddComponent<AH_HandExclusiveInputGate>();
+            Scene.Set(hand, "leftButton", left);
+            Scene.Set(hand, "rightButton", right);
             g = c.gameObject.AddComponent<AH_ColliderContactModeGate>();
             Scene.Set(g, "inputAction", r);
         });
         Host.Step();
-        a.HostPress(); a.HostRelease();
+        hand.SetOwnerLeft();
+        Press(lb);
         g.OnContactEnter();
-        a.HostPress(); a.HostRelease();
-        a.HostPress(); a.HostRelease();
+        Press(lb);
+        Press(rb);                    // the other hand doesn't hold it
+        hand.ClearOwner();
+        Press(lb);                    // nothing is held
+        hand.SetOwnerLeft();
+        Press(lb);
         g.OnContactExit();
-        a.HostPress(); a.HostRelease();
+        Press(lb);
         g.OnContactEnter();
         g.enabled = false; g.enabled = true;
-        a.HostPress(); a.HostRelease();
+        Press(lb);
         Assert.Equal(new[] { "OFF", "ON", "HIGH" }, log);
         var lone = Scene.Add<AH_ColliderContactModeGate>(c => Scene.Set(c, "inputAction", r));
         lone.OnContactEnter();

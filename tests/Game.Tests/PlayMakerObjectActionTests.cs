@@ -57,6 +57,9 @@ public class PlayMakerObjectActionTests
         leg.transform.SetParent(parent.transform);
         leg.transform.position = new Vector3(-5, 0, 0);
         foreach (var part in new[] { arm, leg }) part.AddComponent<BoxCollider>().isTrigger = true;
+        var knee = leg.AddComponent<BoxCollider>();   // a second collider on the leg, out of reach
+        knee.isTrigger = true;
+        knee.center = new Vector3(0, -20, 0);
         GameObject Mover(string tag)
         {
             var m = new GameObject(tag) { tag = tag };
@@ -69,6 +72,7 @@ public class PlayMakerObjectActionTests
         var other = Mover("Enemy");
         var act = FsmBuilder.A<MultiChildColliderTriggerEvent>(a => { a.parentObject = parent; a.collideTag = "Player"; a.sendEvent = new FsmEvent("TOUCH"); a.storeCollider = new FsmGameObject(); });
         var pm = FsmBuilder.Make(null, "TOUCH", act);
+        pm.Fsm.AddTransition("TOUCH", "TOUCH", "Done");   // a second event would leave TOUCH
         Host.Step();
         other.transform.position = leg.transform.position;
         Host.Run(0.1f);

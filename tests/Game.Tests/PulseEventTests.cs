@@ -34,7 +34,7 @@ public class PulseEventTests
         r.SetValue(99f);
         Host.Run(0.1f);
         Assert.Equal(100f, sl.value);
-        Assert.True(atMax > 0);
+        Assert.Equal(1, atMax);
         r.StopPulse();
         r.AddValue(-40f);
         Host.Run(0.2f);

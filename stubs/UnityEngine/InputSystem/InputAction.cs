@@ -27,6 +27,7 @@ namespace UnityEngine.InputSystem
             }
 
             public InputAction action => m_Action;
+            public InputControl control => m_Control;
             public bool performed => m_Phase == InputActionPhase.Performed;
             public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(m_Value, m_Action?.name);
         }

@@ -154,6 +154,8 @@ namespace RootMotion.FinalIK
             else
             {
                 EvaluateAreaAndApply();
+                isMonitoring = true;
+                distanceRoutine = StartCoroutine(DistanceWatchLoop());
             }
 
             armRoutine = null;
@@ -207,6 +209,8 @@ namespace RootMotion.FinalIK
             else
             {
                 EvaluateAreaAndApply();
+                isMonitoring = true;
+                distanceRoutine = StartCoroutine(DistanceWatchLoop());
             }
         }
 
@@ -241,6 +245,8 @@ namespace RootMotion.FinalIK
                     else
                     {
                         EvaluateAreaAndApply();
+                        isMonitoring = true;
+                        distanceRoutine = StartCoroutine(DistanceWatchLoop());
                     }
                 }
             }
@@ -258,11 +264,11 @@ namespace RootMotion.FinalIK
 
         private IEnumerator DistanceWatchLoop()
         {
-            // The loop ends on its own if the mode is switched to Area, even if the coroutine is
-            // not stopped.
-            while (isMonitoring && gateMode == GateMode.Distance)
+            // Checks the current mode each time, so in Area mode the target's position is
+            // re-tested at the same interval.
+            while (isMonitoring)
             {
-                if (armed) EvaluateDistanceAndApply();
+                ReevaluateNow();
                 yield return _checkWait;
             }
         }

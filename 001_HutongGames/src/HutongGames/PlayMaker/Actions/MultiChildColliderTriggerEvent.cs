@@ -51,10 +51,11 @@ namespace HutongGames.PlayMaker.Actions
             // 階層内すべてのColliderを取得
             targetColliders = parentObject.Value.GetComponentsInChildren<Collider>(true);
 
-            // Callbacks are added per GameObject, so an object holding two Colliders is visited
-            // once for each Collider.
+            // Callbacks are added per GameObject, so an object holding two Colliders is attached
+            // only for its first Collider.
             foreach (var c in targetColliders)
             {
+                if (c.GetComponent<Collider>() != c) continue;
                 AttachProxy(c.gameObject);
             }
         }
