@@ -139,7 +139,7 @@ public class GaugeTriggerZone : MonoBehaviour
     {
         // A pending exit is fired now, since stopping its coroutine would drop it.
         bool exitPending = exitCoroutine != null;
-        if (exitCoroutine != null)
+        if (exitPending)
         {
             StopCoroutine(exitCoroutine);
             exitCoroutine = null;

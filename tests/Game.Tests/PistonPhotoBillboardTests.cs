@@ -85,7 +85,7 @@ public class PistonPhotoBillboardTests
     public void TiltedBillboardText_faces_away_from_the_camera_with_a_roll()
     {
         Host.Reset();
-        var idle = Scene.Add<TiltedBillboardText>();
+        Scene.Add<TiltedBillboardText>();
         Host.Step();
         Assert.DoesNotContain(Host.LogEntries, e => e.type == LogType.Exception);
         var cam = new GameObject("Cam") { tag = "MainCamera" }.AddComponent<Camera>();
